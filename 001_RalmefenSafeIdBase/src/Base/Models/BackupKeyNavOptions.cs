@@ -1,0 +1,7 @@
+namespace Ralmefen.SafeId.Base.Models
+{
+    public class BackupKeyNavOptions
+    {
+        public bool IsResetCode { get; set; }
+    }
+}

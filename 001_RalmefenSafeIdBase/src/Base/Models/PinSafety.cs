@@ -1,0 +1,6 @@
+namespace Ralmefen.SafeId.Base.Models
+{
+    public class PinSafety
+    {
+    }
+}

@@ -1,0 +1,26 @@
+namespace Ralmefen.SafeId.Base.Interfaces
+{
+    public interface IEncryptionService
+    {
+        void ClearKey();
+
+        bool ValidateKey();
+
+        void SetKey(string key1, string key2);
+
+        void SetServerBackupKey(string key);
+
+        bool IsServerBackupKeySetup();
+
+        string GetKey();
+
+        string GetKey2();
+
+        string EncryptString(string valueToEncrypt, bool isKey2);
+        string DecryptString(string valueToDecrypt, bool isKey2);
+
+        string EncryptServerString(string valueToEncrypt);
+        string DecryptServerString(string valueToDecrypt);
+        
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ralmefen.SafeId.Base.Models
+{
+    public enum OtpType
+    {
+        Hotp,
+        Totp,
+    }
+}

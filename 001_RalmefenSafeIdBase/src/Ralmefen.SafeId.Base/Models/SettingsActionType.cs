@@ -1,0 +1,8 @@
+namespace Ralmefen.SafeId.Base.Models
+{
+    public enum SettingsActionType
+    {
+        AddToken,
+        SyncTokens
+    }
+}

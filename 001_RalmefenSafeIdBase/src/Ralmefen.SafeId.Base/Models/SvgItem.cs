@@ -1,0 +1,8 @@
+namespace Ralmefen.SafeId.Base.Models
+{
+    public enum SvgItem
+    {
+        Copy = 0,
+        Refresh = 1
+    }
+}

@@ -1,0 +1,11 @@
+namespace Ralmefen.SafeId.Base.Models
+{
+    public enum TokenSelectMode
+    {
+        Select,
+        Edit,
+        Delete,
+        View,
+        Zoom
+    }
+}

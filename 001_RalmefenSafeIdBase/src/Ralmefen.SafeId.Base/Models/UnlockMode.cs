@@ -1,0 +1,10 @@
+namespace Ralmefen.SafeId.Base.Models
+{
+    public enum UnlockMode
+    {
+        None,
+        Pin,
+        Bio,
+        Any
+    }
+}

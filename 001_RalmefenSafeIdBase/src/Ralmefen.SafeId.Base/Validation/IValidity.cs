@@ -1,0 +1,7 @@
+namespace Ralmefen.SafeId.Base.Validation
+{
+    public interface IValidity
+    {
+        bool IsValid { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ralmefen.SafeId.Base.Models
+{
+    public class AnalyticsSettings
+    {
+        public bool AnalyticsEnabled { get; set; }
+        public bool CrashlyticsEnabled { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ralmefen.SafeId.Base.Models
+{
+    public class AppSettingsModel
+    {
+        public string SafeIdApi { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ralmefen.SafeID.Common.Models
+{
+    public class BackupKeyUpdateRequest
+    {
+        public string KeyHash { get; set; }
+    }
+}

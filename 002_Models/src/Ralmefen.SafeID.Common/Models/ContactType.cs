@@ -1,0 +1,9 @@
+namespace Ralmefen.SafeID.Common.Models
+{
+    public enum ContactType
+    {
+        Email = 0,
+
+        Phone = 1
+    }
+}

@@ -1,0 +1,11 @@
+namespace Ralmefen.SafeID.Common.Models
+{
+    public class VerificationMessageRequest
+    {
+        public string Identity { get; set; }
+
+        public string DeviceUUID { get; set; }
+
+        public string DeviceName { get; set; }
+    }
+}

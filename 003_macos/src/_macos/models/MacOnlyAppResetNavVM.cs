@@ -1,0 +1,6 @@
+namespace Ralmefen.SafeId.Authenticator.Mc.Models
+{
+    public class MacOnlyAppResetNavVM
+    {
+    }
+}
