@@ -2,9 +2,9 @@ using Ralmefen.SafeId.Base.Services;
 
 namespace Ralmefen.SafeId.Base.Helpers
 {
-    public class ErrorCodeHelper
+    public static class ErrorCodeHelper
     {
-        public static string GetErrorMessage(int code)
+        public static string GetErrorMessage(this int code)
         {
             switch (code)
             {

@@ -316,7 +316,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
 
                 var identity = new UserIdentity
                 {
-                    IdType = IdType.DEEPCredentialsAccount,
+                    IdType = IdType.Email,
                     Identity = Identity,                    
                     UserId = userDetail.Id
                 };
@@ -342,7 +342,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 }
                 else if (requestResponse.Data.ErrorCode != 0)
                 {
-                    if(requestResponse.Data.ErrorCode == (int)ErrorCode.IdentityAlreadyExists)
+                    if(requestResponse.Data.ErrorCode == (int)ErrorCodes.AlreadyAdded)
                         ErrorMessage = TextProvider.GetValue("identity_already_exists_add_id");
                     else
                         ErrorMessage = string.Format(TextProvider.GetValue("add_identity_failed"), ErrorCodeHelper.GetErrorMessage(requestResponse.Data.ErrorCode));
@@ -472,9 +472,9 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 }
                 else if (requestResponse.Data.ErrorCode != 0)
                 {
-                    if (requestResponse.Data.ErrorCode == (int)ErrorCode.InvalidOTP)
+                    if (requestResponse.Data.ErrorCode == (int)ErrorCodes.InvalidCode)
                         ErrorMessage = TextProvider.GetValue("invalid_verification_code");
-                    else if (requestResponse.Data.ErrorCode == (int)ErrorCode.DeviceNotValid)
+                    else if (requestResponse.Data.ErrorCode == (int)ErrorCodes.InvalidDevice)
                         ErrorMessage = TextProvider.GetValue("invalid_device");
                     else
                         ErrorMessage = string.Format(TextProvider.GetValue("add_identity_failed"), ErrorCodeHelper.GetErrorMessage(requestResponse.Data.ErrorCode));
@@ -513,7 +513,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 }
                 else if (requestResponse.Data.ErrorCode != 0)
                 {
-                    if (requestResponse.Data.ErrorCode == (int)ErrorCode.PrimaryIdentityCannotBeRemoved)
+                    if (requestResponse.Data.ErrorCode == (int)ErrorCodes.CannotDeletePrimaryIdentity)
                         await PlatformService.DisplayAlert(TextProvider.GetValue("action_failed"), TextProvider.GetValue("cannot_delete_primary_identity"));
                     else
                         await PlatformService.DisplayAlert(TextProvider.GetValue("action_failed"), string.Format(TextProvider.GetValue("delete_identity_failed"), ErrorCodeHelper.GetErrorMessage(requestResponse.Data.ErrorCode)));

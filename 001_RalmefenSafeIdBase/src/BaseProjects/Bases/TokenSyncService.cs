@@ -61,8 +61,8 @@ namespace Ralmefen.SafeId.Base.Services
                     _platformService.NavigateToOnUI(
                         typeof(RegisterOnlineAccountViewModel),
                         null,
-                        animated: false,
-                        resetStack: false);
+                        force: false,
+                        nostack: false);
                 }
                 else
                 {
@@ -76,8 +76,8 @@ namespace Ralmefen.SafeId.Base.Services
                                 _platformService.NavigateToOnUI(
                                     typeof(RegisterOnlineAccountViewModel),
                                     null,
-                                    animated: false,
-                                    resetStack: false);
+                                    force: false,
+                                    nostack: false);
                             }
                         },
                         "Yes",
@@ -125,8 +125,8 @@ namespace Ralmefen.SafeId.Base.Services
             _platformService.NavigateToOnUI(
                         typeof(CloudBackupKeyViewModel),
                         null,
-                        animated: false,
-                        resetStack: false);
+                        force: false,
+                        nostack: false);
             return false;
         }
 
@@ -211,8 +211,8 @@ namespace Ralmefen.SafeId.Base.Services
                 _platformService.NavigateToOnUI(
                     typeof(CloudBackupKeyViewModel),
                     null,
-                    animated: false,
-                    resetStack: false);
+                    force: false,
+                    nostack: false);
 
                 return null;
             }

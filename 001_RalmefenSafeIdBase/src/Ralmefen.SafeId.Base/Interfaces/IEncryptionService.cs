@@ -6,7 +6,7 @@ namespace Ralmefen.SafeId.Base.Interfaces
 
         bool ValidateKey();
 
-        void SetKey(string key1, string key2);
+        void SetKey(string key1, string key2 = null);
 
         void SetServerBackupKey(string key);
 
@@ -16,8 +16,8 @@ namespace Ralmefen.SafeId.Base.Interfaces
 
         string GetKey2();
 
-        string EncryptString(string valueToEncrypt, bool isKey2);
-        string DecryptString(string valueToDecrypt, bool isKey2);
+        string EncryptString(string valueToEncrypt, bool isKey2 = false);
+        string DecryptString(string valueToDecrypt, bool isKey2 = false);
 
         string EncryptServerString(string valueToEncrypt);
         string DecryptServerString(string valueToDecrypt);

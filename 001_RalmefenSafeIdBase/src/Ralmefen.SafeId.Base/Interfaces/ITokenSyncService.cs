@@ -14,19 +14,19 @@ namespace Ralmefen.SafeId.Base.Interfaces
             System.Action pinVerifyCallback,
             System.Action<TokenSyncItemViewModel, object> selectItemCallback,
             System.Action<List<TokenSyncItemViewModel>, string, bool> tokenReloadCallback,
-            bool isTokenHome);
+            bool isTokenHome = false);
 
         Task<bool> SyncTokensAsync(
             System.Action pinVerifyCallback,
             System.Action<TokenSyncItemViewModel, object> selectItemCallback,
             System.Action<List<TokenSyncItemViewModel>, string, bool> tokenReloadCallback,
-            bool isTokenHome);
+            bool isTokenHome = false);
 
         Task DownloadTokensIntheQueue(
             System.Action pinVerifyCallback,
             System.Action<TokenSyncItemViewModel, object> selectItemCallback,
             System.Action<List<TokenSyncItemViewModel>, string, bool> tokenReloadCallback,
-            bool isTokenHome);
+            bool isTokenHome = false);
 
         
         Task<bool> DeleteToken(TokenModel token);
@@ -36,7 +36,7 @@ namespace Ralmefen.SafeId.Base.Interfaces
         Task CheckAndUpdatePushToken();
 
         Task<bool> EmailBackupKey(string key);
-        Task<(List<TokenSyncItemViewModel> tokenItemViewModels, string errorMessage)> 
+        Task<(List<TokenSyncItemViewModel> list, string time)> 
             LoadTokensFromCacheAndLocal(System.Action<TokenSyncItemViewModel, object> selectItemCallback);
     }
 }

@@ -348,7 +348,7 @@ namespace Ralmefen.SafeId.Base.Services
             {
                 _bioLoginType = TextProvider.GetValue("face");
             }
-            _canSupportLocalAuthentication = canSupportLocalAuthentication != LocalAuthentications.NotSupported;
+            _canSupportLocalAuthentication = canSupportLocalAuthentication != LocalAuthentications.None;
             _bioLoginTypeChecked = true;
 
             return _bioLoginType;
@@ -477,7 +477,7 @@ namespace Ralmefen.SafeId.Base.Services
             return _remoteTokensList;
         }
 
-        public async Task<bool> SaveKeyValue(string key, string value, bool isRemove, long expiryTime = 0)
+        public async Task<bool> SaveKeyValue(string key, string value, bool isRemove = false, long expiryTime = 0)
         {
             if (isRemove)
             {

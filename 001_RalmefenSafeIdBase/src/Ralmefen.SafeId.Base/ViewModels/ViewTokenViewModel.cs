@@ -87,7 +87,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
             string hostSecret = null;
             if (!_tokenModel.Decrypted) //if token is not yet decrypted
             {
-                if (_tokenModel.TkAuth != OTPAlgorithm.TOTP && !string.IsNullOrEmpty(_encryptionService.GetKey2()))
+                if (_tokenModel.TkAuth != UnlockMode.None && !string.IsNullOrEmpty(_encryptionService.GetKey2()))
                 {
                     secret = _encryptionService.DecryptString(_tokenModel.Secret, true);
                     if (!string.IsNullOrEmpty(_tokenModel.Hostsecret))
@@ -108,7 +108,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
             }
             else
             {
-                if (!string.IsNullOrEmpty(_tokenModel.Secret) && _tokenModel.TkAuth != OTPAlgorithm.TOTP)
+                if (!string.IsNullOrEmpty(_tokenModel.Secret) && _tokenModel.TkAuth != UnlockMode.None)
                 {
                     SecretStatus = TextProvider.GetValue("secret_present");
                 }
@@ -125,7 +125,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
             }
             else
             {
-                if (!string.IsNullOrEmpty(_tokenModel.Hostsecret) && _tokenModel.TkAuth != OTPAlgorithm.TOTP)
+                if (!string.IsNullOrEmpty(_tokenModel.Hostsecret) && _tokenModel.TkAuth != UnlockMode.None)
                 {
                     HostSecretStatus = TextProvider.GetValue("secret_present");
                 }

@@ -16,6 +16,10 @@ namespace Ralmefen.SafeID.Common.Models
 
         NameNGenNRuntime = 8,
 
-        All = 11
+        All = 11,
+
+        UploadFromAnotherAccount = 12,
+
+        DownloadFromAnotherAccount = 13
     }
 }

@@ -341,7 +341,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
             token.Id = Guid.NewGuid();
            
             bool isKey2 = false;
-            if (token.TkAuth != AuthenticationType.NoRequirement)
+            if (token.TkAuth != UnlockMode.None)
             {
                 isKey2 = true;
                 //Figure out the merged poilcy for the token
