@@ -13,6 +13,7 @@ using Ralmefen.SafeId.Base.ItemViewModels;
 using Ralmefen.SafeId.Base.Services;
 using Ralmefen.SafeId.Base.Models;
 using Ralmefen.SafeId.Base.Helpers;
+using OtpType = Ralmefen.SafeId.Base.Models.OtpType;
 
 namespace Ralmefen.SafeId.Authenticator.Mc.Custom
 {
@@ -80,7 +81,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
         #endregion
 
         #region Constructor
-        public CircleProgress(int clockStrokeWidth, bool heroMode, bool isDesktop)
+        public CircleProgress(int clockStrokeWidth, bool heroMode = false, bool isDesktop = false)
         {
             _sandClock = new SandClock(clockStrokeWidth);
             _heroMode = heroMode;
@@ -258,7 +259,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                     }
                 }
             }
-            if (Token.Token.Type == OtpType.HOTP) //regenerate OTP if it's HOTP
+            if (Token.Token.Type == OtpType.Hotp) //regenerate OTP if it's HOTP
             {
                 if (locationX > this.TimerDimentions.Left)
                 {
@@ -394,7 +395,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
             var animate = true;
             var color = "#304FFE";
             float sweepAngle;
-            if (Token.Token.Type == OtpType.HOTP)
+            if (Token.Token.Type == OtpType.Hotp)
             {
                 var secondsPast = (DateTime.Now - _lastHOTPGeneratedTime).TotalSeconds;
                 if (secondsPast > seconds)
@@ -483,7 +484,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                 }
                 _sandClock.Paint(canvas, valuDisplayTimeValidTill);//Show the time remaining
             }
-            else if (Token.Token.Type == OtpType.TOTP)//Draw the countdown timer
+            else if (Token.Token.Type == OtpType.Totp)//Draw the countdown timer
             {
                 using (var path = new SKPath())
                 {
@@ -533,7 +534,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
             {
                 return;
             }
-            if (Token.Token.Type == OtpType.TOTP)
+            if (Token.Token.Type == OtpType.Totp)
             {
                 var window = ((DateTime.Now.Ticks - UnixEpochTicks) / TicksToSeconds) / Token.Token.Period;
                 if (window != _lastWindow || _otpText == null)
@@ -565,7 +566,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
         /// <param name="drawCenter">Percentage value for the middle of the line. This will be calculated based on the textsize and current y</param>
         /// <param name="text">Text for measurement</param>
         /// <param name="gap">A value + for later text size extraction</param>
-        protected (float x, float h, bool c) MeasaureText(SKPaint paint, float width, float height, float drawCenter, string text, float gap)
+        protected (float x, float h, bool c) MeasaureText(SKPaint paint, float width, float height, float drawCenter, string text, float gap = 0)
         {
             if (height < 0)
             {//First time
@@ -697,9 +698,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
         {
             switch (otpHash)
             {
-                case OtpHash.SHA256:
+                case OtpHash.Sha256:
                     return OtpHashMode.Sha256;
-                case OtpHash.SHA1:
+                case OtpHash.Sha1:
                     return OtpHashMode.Sha1;
                 default:
                     return OtpHashMode.Sha512;
@@ -735,7 +736,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                 ErrorOTP = "ERR010";
                 return;
             }
-            if (model.Type == OtpType.TOTP)
+            if (model.Type == OtpType.Totp)
             {
                 try
                 {

@@ -129,7 +129,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             if (type == typeof(TokenListViewModel))
             {
 
-                if (_platformService.AppUiSettings?.TokenUIStyle == Base.Models.TokensUIMode.Grid)
+                if (_platformService.AppUiSettings?.TokenUIStyle == Base.Models.TokensUIMode.Hero)
                 {
                     PerformSegue("GridTokenSegue", this);
                 }

@@ -76,7 +76,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             alert.AddButton(noText ?? "No");
             alert.BeginSheetForResponse(NSApplication.SharedApplication.KeyWindow, (result) =>
             {
-                bool isYes = alert.Buttons[0].State == NSCellStateValue.On && alert.Buttons[0].AccessibilityLabel == yesTextValue;
+                bool isYes = result == 1000;
                 resultCallback(isYes);
             });
 

@@ -206,7 +206,7 @@ namespace Ralmefen.SafeId.Base.Services
                     return;
                 }
 
-                // Seconds with no input: the platform's count of the last user input, but never more than the time since the timer was (re)started.
+                // Seconds with no input: the platform's count since the last user input, at most the time since the last SetAppInteractionEvent.
                 var idleSeconds = (int)(DateTime.UtcNow - _lastInteractionTime).TotalSeconds;
                 if (LastEventTimeCallback != null)
                 {

@@ -57,7 +57,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
 
             if(_verifyViewModel.DisplayPin)
             {
-                var txtPinVerify = ControlHelper.GetALabel(TextProvider.GetValue("please_enter_pin"), 13f, false, multiLine: true, selectable: true);
+                var txtPinVerify = ControlHelper.GetALabel(TextProvider.GetValue("please_enter_pin"), 13f, false, wordWrap: true, selectable: true);
                 popView.AddSubview(txtPinVerify);
                 popView.AddConstraints(ControlHelper.GetConstraints(txtPinVerify, new List<ControlHelper.ConstraintOption>
                     {
@@ -95,7 +95,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
             if(_verifyViewModel.DisplayServerOtp)
             {
 
-                var lblServerOtp= ControlHelper.GetALabel(TextProvider.GetValue("please_enter_host_otp"), 13f, false, multiLine: true, selectable: true);
+                var lblServerOtp= ControlHelper.GetALabel(TextProvider.GetValue("please_enter_host_otp"), 13f, false, wordWrap: true, selectable: true);
                 popView.AddSubview(lblServerOtp);
                 popView.AddConstraints(ControlHelper.GetConstraints(lblServerOtp, new List<ControlHelper.ConstraintOption>
                     {
@@ -168,7 +168,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
                 height += 34;
             }
 
-            var btnCancel = ControlHelper.GetAButton(TextProvider.GetValue("cancel"), isCancel:true);
+            var btnCancel = ControlHelper.GetAButton(TextProvider.GetValue("cancel"), isNegative:true);
             btnCancel.Activated += (s, e) =>
             {
                 _verifyViewModel.CancelCommand?.Execute(null);

@@ -4,6 +4,7 @@ using AppKit;
 using CoreGraphics;
 using CoreFoundation;
 using Ralmefen.SafeId.Authenticator.Mc.Views;
+using Ralmefen.SafeId.Base.Helpers;
 
 namespace Ralmefen.SafeId.Authenticator.Mc.Helpers
 {
@@ -26,7 +27,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Helpers
             return NSColor.FromRgb(244, 67, 54);
         }
 
-        public static NSImageView GetAnImage(int w, int h, string imagePath, bool platformIndependant = false)
+        public static NSImageView GetAnImage(int w, int h, string imagePath = null, bool platformIndependant = false)
         {
             var imageView = new NSImageView();
             imageView.SetBoundsSize(new CGSize(w, h));
@@ -56,7 +57,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Helpers
             return imageView;
         }
 
-        public static NSButton GetAButton(string title,bool isNegative)
+        public static NSButton GetAButton(string title,bool isNegative = false)
         {
             var button = new NSButton();
             button.SetButtonType(NSButtonType.MomentaryPushIn);
@@ -72,7 +73,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Helpers
             return button;
         }
 
-        public static void UpdateButtonStyle(NSButton button, bool isNegative)
+        public static void UpdateButtonStyle(NSButton button, bool isNegative = false)
         {
             button.WantsLayer = true;
             button.Layer.BackgroundColor = isNegative ? NSColor.FromRgb(117, 117, 117).CGColor : NSColor.FromRgb(198, 40, 40).CGColor;
@@ -114,13 +115,14 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Helpers
             return progress;
         }
 
-        public static NSTextField GetALabel(string title, float fontSize, bool isBold = false, bool wordWrap = true, bool adjuestConentHugging = true, bool centerAlign = true)
+        public static NSTextField GetALabel(string title, float fontSize = LabelMedium, bool isBold = false, bool wordWrap = true, bool adjuestConentHugging = true, bool centerAlign = true, bool selectable = false, bool textColor = false)
         {
             var label = new NSTextField();
 
             label.StringValue = title ?? string.Empty;
             label.DrawsBackground = false;
             label.Editable = false;
+            label.Selectable = selectable;
             label.Bordered = false;
             label.Font = isBold ? NSFont.BoldSystemFontOfSize(fontSize) : NSFont.SystemFontOfSize(fontSize);
 
@@ -129,6 +131,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Helpers
 
             label.Alignment = centerAlign ? NSTextAlignment.Center : NSTextAlignment.Left;
             label.TranslatesAutoresizingMaskIntoConstraints = false;
+
+            if (textColor)
+                label.TextColor = NSColorHelper.FromHex(AppStyles.GetAppTextColor(AppDelegate.ThemeId));
 
             if (adjuestConentHugging)
             {
@@ -198,14 +203,15 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Helpers
             return textField;
         }
 
-        public static ReturnKeyNSSecureTextField GetAKeyDownSecureTextField(Action returnCommand,string value = null, bool centerAlign = true)
+        public static ReturnKeyNSSecureTextField GetAKeyDownSecureTextField(Action returnCommand,string value = null, bool centerAlign = true, bool enabled = true)
         {
             var textField = new ReturnKeyNSSecureTextField(returnCommand)
             {
                 DrawsBackground = false,
                 Editable = true,
                 WantsLayer = true,
-                Bezeled = true
+                Bezeled = true,
+                Enabled = enabled
             };
 
             textField.StringValue = value ?? string.Empty;
@@ -220,14 +226,15 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Helpers
             return textField;
         }
 
-        public static ReturnKeyNSTextField GetAKeyDownTextField(Action returnCommand, string placeHolder, string value , bool centerAlign = true)
+        public static ReturnKeyNSTextField GetAKeyDownTextField(Action returnCommand, string placeHolder = null, string value = null, bool centerAlign = true, bool enabled = true)
         {
             var textField = new ReturnKeyNSTextField(returnCommand)
             {
                 DrawsBackground = false,
                 Editable = true,
                 WantsLayer = true,
-                Bezeled = true
+                Bezeled = true,
+                Enabled = enabled
             };
 
             textField.StringValue = value ?? string.Empty;
@@ -266,7 +273,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Helpers
             TopBottom
         }
 
-        public static NSLayoutConstraint[] GetConstraints(NSView view, List<ConstraintOption> constraints)
+        public static NSLayoutConstraint[] GetConstraints(this NSView view, List<ConstraintOption> constraints)
         {
             var rConstraints = new List<NSLayoutConstraint>();
             foreach (var constraint in constraints)

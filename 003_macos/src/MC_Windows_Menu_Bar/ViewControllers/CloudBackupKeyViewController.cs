@@ -153,7 +153,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             {
                 _viewModel.BackupKey = _textBackupKey?.StringValue?.Trim();
                 _viewModel.VerifyCodeCommand.Execute("verify");
-            }, TextProvider.GetValue("enter_backup_code"), placeHolderCenterAlign: true);
+            }, TextProvider.GetValue("enter_backup_code"), centerAlign: true);
             
             View.AddSubview(_textBackupKey);
 

@@ -173,7 +173,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                 }
 
                 DisplayNames(canvas, width, otpTextHeight, issuerNameHeight, accountNameHeight, organizationHeight);
-                var shape = GetSVGIconData(SvgItem.Expand, width - (_iconWidth + Padding + CopyButtonPadding * 2), height - (_iconWidth + Padding + CopyButtonPadding * 2), new SKSize(_iconWidth - CopyButtonPadding * 2, _iconWidth - CopyButtonPadding * 2));
+                var shape = GetSVGIconData(SvgItem.Copy, width - (_iconWidth + Padding + CopyButtonPadding * 2), height - (_iconWidth + Padding + CopyButtonPadding * 2), new SKSize(_iconWidth - CopyButtonPadding * 2, _iconWidth - CopyButtonPadding * 2));
                 
 
                 if (shape != null)

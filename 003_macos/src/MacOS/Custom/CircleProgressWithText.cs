@@ -158,7 +158,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                 DisplayTexts(canvas, issuerNameHeight, otpTextHeight, accountNameHeight, width);
                 if (_isDesktop)
                 {
-                    var shape = GetSVGIconData(SvgItem.Expand, textAreaWidth + Gap + CopyButtonPadding, issuerNameHeight * 1.5f, new SKSize(copyButtonSize - issuerNameHeight, otpTextHeight - issuerNameHeight));
+                    var shape = GetSVGIconData(SvgItem.Copy, textAreaWidth + Gap + CopyButtonPadding, issuerNameHeight * 1.5f, new SKSize(copyButtonSize - issuerNameHeight, otpTextHeight - issuerNameHeight));
 
                     if (shape != null)
                     {

@@ -1,3 +1,4 @@
+using Ralmefen.SafeId.Base.Extensions;
 using Ralmefen.SafeId.Base.Interfaces;
 using Ralmefen.SafeId.Base.Services;
 using Ralmefen.SafeId.Base.ViewModels;

@@ -389,7 +389,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 var token = BitConverter.ToString(deviceToken.ToArray()).Replace("-", "");
                 NSUserDefaults.StandardUserDefaults.SetString(token, "PushDeviceToken");
                 BaseAppNavigation.Resolve<INotificationManageService>()
-                    .UpdatePushToken(token, DeviceType.Mac, PushType.Apns);
+                    .UpdatePushToken(token, DeviceType.Mac, PushType.Apple);
             }
             catch (Exception e)
             {

@@ -114,7 +114,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc
 
         private (NSTextField, int) AddTextField(NSView topView, int marginLeft, string label, string value, int marginTop = 5, bool isMainView = false, bool addValue = true)
         {
-            var txtLabel = ControlHelper.GetALabel(label, 13f, bold: true);
+            var txtLabel = ControlHelper.GetALabel(label, 13f, isBold: true);
             MainContainer.AddSubview(txtLabel);
             MainContainer.AddConstraints(ControlHelper.GetConstraints(txtLabel, new List<ControlHelper.ConstraintOption>
             {

@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+using Ralmefen.SafeId.Authenticator.Mc;
+using Ralmefen.SafeId.Authenticator.Mc.Services;
+using Ralmefen.SafeId.Base.Helpers;
+using Ralmefen.SafeId.Base.Interfaces;
+using Ralmefen.SafeId.Base.Services;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SafeId.Tests
+{
+    // Starts the program as Main does: a fresh HOME (its own SQLite file and keychain file), the AppDelegate
+    // with the container it builds, then the start-up steps of RootViewController.ViewDidLoad. Dialogs are
+    // answered the way a user would, through the PlatformService callbacks the Mac screens set.
+    public class AppHarness
+    {
+        public string Home { get; }
+        public AppDelegate AppDelegate { get; private set; }
+        public PlatformService Platform { get; private set; }
+        public List<string> Alerts { get; } = new List<string>();
+        public List<string> Questions { get; } = new List<string>();
+        public List<Type> Navigations { get; } = new List<Type>();
+        public bool AnswerYes { get; set; } = true;
+
+        private AppHarness(string home)
+        {
+            Home = home ?? Path.Combine(Path.GetTempPath(), "safeid-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Home);
+        }
+
+        // safeIdApi: the server the app's settings point at (null keeps the shipped settings file).
+        public static async Task<AppHarness> StartAsync(string safeIdApi = null, string home = null)
+        {
+            var harness = new AppHarness(home);
+            Environment.SetEnvironmentVariable("HOME", harness.Home);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+
+            harness.AppDelegate = new AppDelegate();
+            harness.Platform = (PlatformService)BaseAppNavigation.Resolve<IPlatformService>();
+            harness.Platform.ShowAlertDialogCallback = (title, message, ok) => harness.Alerts.Add(message);
+            harness.Platform.ShoYesNoDialogCallback = (title, message, callback, yes, no) =>
+            {
+                harness.Questions.Add(message);
+                callback(harness.AnswerYes);
+            };
+            harness.Platform.NavigationChangedCallback = (type, obj) => harness.Navigations.Add(type);
+
+            IFileReaderService fileReader = BaseAppNavigation.Resolve<IFileReaderService>();
+            if (safeIdApi != null)
+            {
+                fileReader = new SettingsFileReader(fileReader, safeIdApi);
+            }
+            await SettingsProvider.Setup(fileReader);
+            harness.Platform.CurrentLanguage = "en";
+            await TextProvider.Setup(BaseAppNavigation.Resolve<ITextService>(), "en", true);
+            await PolicyHelper.SetupActivePolicy(harness.Platform, BaseAppNavigation.Resolve<ILocalDatabaseService>());
+            return harness;
+        }
+
+        // The same data folder, as the next run of the program.
+        public Task<AppHarness> RestartAsync(string safeIdApi = null)
+        {
+            return StartAsync(safeIdApi, Home);
+        }
+
+        public T Resolve<T>()
+        {
+            return BaseAppNavigation.Resolve<T>();
+        }
+
+        // Commands run async void, as on the Mac: wait for what they lead to.
+        public static async Task WaitUntil(Func<bool> condition, int timeoutMilliseconds = 10000)
+        {
+            var until = DateTime.UtcNow.AddMilliseconds(timeoutMilliseconds);
+            while (!condition())
+            {
+                Assert.True(DateTime.UtcNow < until, "timed out waiting");
+                await Task.Delay(20);
+            }
+        }
+
+        // Points the settings file's SafeIdApi at a test server; every other file comes from the app's Content.
+        private class SettingsFileReader : IFileReaderService
+        {
+            private readonly IFileReaderService _inner;
+            private readonly string _safeIdApi;
+
+            public SettingsFileReader(IFileReaderService inner, string safeIdApi)
+            {
+                _inner = inner;
+                _safeIdApi = safeIdApi;
+            }
+
+            public Task<string> GetTextFromFile(string path)
+            {
+                return path == "appsettings.json"
+                    ? Task.FromResult(Newtonsoft.Json.JsonConvert.SerializeObject(new { SafeIdApi = _safeIdApi }))
+                    : _inner.GetTextFromFile(path);
+            }
+
+            public string GetBaseFilePath()
+            {
+                return _inner.GetBaseFilePath();
+            }
+        }
+    }
+}
