@@ -21,7 +21,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Services
 
         public string DevicePlatfrom => "MacOS";
 
-        public String LocalDataPath => Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+        public String LocalDataPath => Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
 
         public void Back()
         {

@@ -12,7 +12,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Services
 
         public MacLoggerService()
         {
-            DirectoryPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SafeID", "Logs");
+            DirectoryPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "SafeID", "Logs");
         }
 
         public string DirectoryPath { get; }
