@@ -34,7 +34,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Helpers
             }
             if (name.Contains("http"))
             {
-                var imagePath = IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Images", itemKey);
+                var imagePath = IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "Images", itemKey);
                 if (IO.File.Exists(imagePath))
                 {
                     try
@@ -84,7 +84,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Helpers
             }
             if (name.Contains("http"))
             {
-                var imagePath = IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Images", itemKey);
+                var imagePath = IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "Images", itemKey);
                 if (IO.File.Exists(imagePath))
                 {
                     try
@@ -140,9 +140,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Helpers
             {
                 using (var client = new WebClient())
                 {
-                    if (!IO.Directory.Exists(IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Images")))
+                    if (!IO.Directory.Exists(IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "Images")))
                     {
-                        IO.Directory.CreateDirectory(IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Images"));
+                        IO.Directory.CreateDirectory(IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "Images"));
                     }
                     await client.DownloadFileTaskAsync(new Uri(url), path);
                     NSImage image;
