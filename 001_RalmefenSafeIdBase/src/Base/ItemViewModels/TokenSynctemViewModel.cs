@@ -27,6 +27,7 @@ namespace Ralmefen.SafeId.Base.ItemViewModels
         public TokenSyncItemViewModel(TokenModel tokenModel, Action<TokenSyncItemViewModel, object> selectCallback)
         {
             TokenModel = tokenModel;
+            Id = tokenModel.Id;
             SelectItemCommand = new ActionParamCommand(param => { selectCallback.Invoke(this, param); });
         }
 
