@@ -28,19 +28,11 @@ namespace Ralmefen.SafeId.Base.Helpers
             var ivBytes = RandomNumberGenerator.GetBytes(byteLength);
             var plainTextBytes = Encoding.UTF8.GetBytes(plainText);
 
-            using (var aes = Aes.Create())
+            using (var aes = CreateAes(DeriveKey(passPhrase, saltBytes, keySize), ivBytes))
+            using (var encryptor = aes.CreateEncryptor())
             {
-                aes.Mode = CipherMode.CBC;
-                aes.Padding = PaddingMode.PKCS7;
-                aes.KeySize = keySize;
-                aes.Key = DeriveKey(passPhrase, saltBytes, keySize);
-                aes.IV = ivBytes;
-
-                using (var encryptor = aes.CreateEncryptor())
-                {
-                    var cipherTextBytes = encryptor.TransformFinalBlock(plainTextBytes, 0, plainTextBytes.Length);
-                    return Convert.ToBase64String(saltBytes.Concat(ivBytes).Concat(cipherTextBytes).ToArray());
-                }
+                var cipherTextBytes = encryptor.TransformFinalBlock(plainTextBytes, 0, plainTextBytes.Length);
+                return Convert.ToBase64String(saltBytes.Concat(ivBytes).Concat(cipherTextBytes).ToArray());
             }
         }
 
@@ -54,21 +46,13 @@ namespace Ralmefen.SafeId.Base.Helpers
                 var ivBytes = cipherTextBytesWithSaltAndIv.Skip(byteLength).Take(byteLength).ToArray();
                 var cipherTextBytes = cipherTextBytesWithSaltAndIv.Skip(byteLength * 2).ToArray();
 
-                using (var aes = Aes.Create())
+                using (var aes = CreateAes(DeriveKey(passPhrase, saltBytes, keySize), ivBytes))
+                using (var decryptor = aes.CreateDecryptor())
                 {
-                    aes.Mode = CipherMode.CBC;
-                    aes.Padding = PaddingMode.PKCS7;
-                    aes.KeySize = keySize;
-                    aes.Key = DeriveKey(passPhrase, saltBytes, keySize);
-                    aes.IV = ivBytes;
+                    var plainTextBytes = decryptor.TransformFinalBlock(cipherTextBytes, 0, cipherTextBytes.Length);
 
-                    using (var decryptor = aes.CreateDecryptor())
-                    {
-                        var plainTextBytes = decryptor.TransformFinalBlock(cipherTextBytes, 0, cipherTextBytes.Length);
-
-                        // strict decoding: what a wrong key yields is not valid UTF-8
-                        return new UTF8Encoding(false, true).GetString(plainTextBytes);
-                    }
+                    // strict decoding: what a wrong key yields is not valid UTF-8
+                    return new UTF8Encoding(false, true).GetString(plainTextBytes);
                 }
             }
             catch (Exception)
@@ -139,12 +123,17 @@ namespace Ralmefen.SafeId.Base.Helpers
                 }
             }
 
+            return CreateAes(keyAndIv.Take(CryptoJSKeyLength).ToArray(), keyAndIv.Skip(CryptoJSKeyLength).ToArray());
+        }
+
+        private static Aes CreateAes(byte[] key, byte[] iv)
+        {
             var aes = Aes.Create();
             aes.Mode = CipherMode.CBC;
             aes.Padding = PaddingMode.PKCS7;
-            aes.KeySize = CryptoJSKeyLength * 8;
-            aes.Key = keyAndIv.Take(CryptoJSKeyLength).ToArray();
-            aes.IV = keyAndIv.Skip(CryptoJSKeyLength).ToArray();
+            aes.KeySize = key.Length * 8;
+            aes.Key = key;
+            aes.IV = iv;
 
             return aes;
         }
