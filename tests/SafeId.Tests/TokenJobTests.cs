@@ -1,0 +1,482 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading.Tasks;
+using AppKit;
+using Autofac;
+using CoreGraphics;
+using Foundation;
+using Newtonsoft.Json;
+using Ralmefen.SafeId.Authenticator.Mc;
+using Ralmefen.SafeId.Authenticator.Mc.Custom;
+using Ralmefen.SafeId.Authenticator.Mc.Models;
+using Ralmefen.SafeId.Base.Helpers;
+using Ralmefen.SafeId.Base.Interfaces;
+using Ralmefen.SafeId.Base.ItemViewModels;
+using Ralmefen.SafeId.Base.Models;
+using Ralmefen.SafeId.Base.Services;
+using Ralmefen.SafeId.Base.ViewModels;
+using Xunit;
+
+namespace SafeId.Tests
+{
+    public class TokenListTests
+    {
+        [Fact]
+        public async Task ListShowsRfcCodesCopiesThemAndTheNextHotpCodeIsStored()
+        {
+            var app = await TokenJobSetup.StartWithTokensAsync(TokenJobSetup.TotpLink, TokenJobSetup.HotpLink);
+            var list = app.Resolve<TokenListViewModel>();
+            list.LoadData(false);
+            await AppHarness.WaitUntil(() => list.TokenList.Count == 2 && list.SelectedItem != null);
+
+            // each row of TokenListViewTableDelegate is a CircleProgressWithText that draws the code; copy copies what it shows
+            var totp = list.TokenList.Single(i => i.Token.Type == OtpType.Totp);
+            var before = TokenJobSetup.CurrentTotps();
+            var totpCode = TokenJobSetup.CopyShownCode(new CircleProgressWithText(true), totp);
+            Assert.Contains(totpCode, before.Concat(TokenJobSetup.CurrentTotps()));
+            Assert.Equal(TextProvider.GetValue("otp_copied"), list.DialogMessage);
+
+            var hotp = list.TokenList.Single(i => i.Token.Type == OtpType.Hotp);
+            var hotpView = new CircleProgressWithText(true);
+            Assert.Equal("755224", TokenJobSetup.CopyShownCode(hotpView, hotp));
+
+            // next HOTP code: the double click on the timer circle (ClickHandle runs from an NSTimer, which never fires here)
+            typeof(CircleProgress).GetMethod("GenerateNewHOTP", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(hotpView, null);
+            await AppHarness.WaitUntil(() => hotp.Token.Counter == 1);
+            Assert.Equal("287082", TokenJobSetup.CopyShownCode(hotpView, hotp, paintFirst: false));
+
+            var next = await app.RestartAsync();
+            var stored = await next.Resolve<ILocalDatabaseService>().DnGetTokenList();
+            Assert.Equal(1, stored.Single(t => t.Type == OtpType.Hotp).Counter);
+        }
+
+        [Fact]
+        public async Task GridModeIsStoredAndTheGridShowsTheSelectedTokensCode()
+        {
+            var app = await TokenJobSetup.StartWithTokensAsync(TokenJobSetup.TotpLink);
+            var list = app.Resolve<TokenListViewModel>();
+
+            list.ToolbarItemCommand.Execute("gridmode");
+            await AppHarness.WaitUntil(() => TokenJobSetup.StoredUiStyle(app) == TokensUIMode.Hero);
+            Assert.Equal(TokensUIMode.Hero, app.Platform.AppUiSettings.TokenUIStyle);
+            Assert.Equal(typeof(TokenListViewModel), app.Navigations.LastOrDefault());
+
+            // GridTokenListViewController: grid mode, the width of its view, the hero card shows the selected token
+            var grid = app.Resolve<TokenHeroListViewModel>();
+            grid.IsGridMode = true;
+            app.Platform.AppWidth = 600;
+            var loaded = false;
+            grid.DataLoadedCallback = () => loaded = true;
+            grid.LoadData(false);
+            await AppHarness.WaitUntil(() => loaded);
+            Assert.Equal(5, grid.TokenList.Count);
+            Assert.Equal(grid.TokenList[0], grid.SelectedItem);
+            Assert.Equal(4, grid.TokenList.Count(i => i.IsDummy));
+
+            var before = TokenJobSetup.CurrentTotps();
+            var code = TokenJobSetup.CopyShownCode(new CircleProgressHero(), grid.SelectedItem);
+            Assert.Contains(code, before.Concat(TokenJobSetup.CurrentTotps()));
+
+            // next run: RootViewController reads the stored style and, after the login, shows the grid
+            var next = await app.RestartAsync();
+            next.Platform.AppInitialized = false;
+            var root = new RootViewController(IntPtr.Zero)
+            {
+                BackButton = new NSToolbarItem { View = new NSView() },
+                HomeButton = new NSToolbarItem { View = new NSView() },
+                SyncButton = new NSToolbarItem { View = new NSView() },
+            };
+            root.ViewDidLoad();
+            await AppHarness.WaitUntil(() => root.PerformedSegues.Contains("LoginViewSegue"));
+            var login = next.Resolve<LoginAppViewModel>();
+            login.FocusPinCallback = () => { };
+            await login.Init();
+            login.Pin = TokenJobSetup.Pin;
+            login.LoginCommand.Execute(null);
+            await AppHarness.WaitUntil(() => root.PerformedSegues.Contains("GridTokenSegue"));
+            Assert.DoesNotContain("TokenViewSegue", root.PerformedSegues);
+        }
+    }
+
+    public class TokenManageTests
+    {
+        [Fact]
+        public async Task ViewTokenShowsTheTokensDetails()
+        {
+            var app = await TokenJobSetup.StartWithTokensAsync(
+                $"otpauth://totp/ACME:alice?secret={TokenJobSetup.RfcSecret}&issuer=ACME&digits=8&period=60&tksn=SN-42");
+            var list = await TokenJobSetup.LoadListAsync(app);
+
+            list.ToolbarItemCommand.Execute("view");
+            await AppHarness.WaitUntil(() => app.Navigations.LastOrDefault() == typeof(ViewTokenViewModel));
+
+            // as ViewTokenViewController resolves it
+            var view = BaseAppNavigation.Resolve<ViewTokenViewModel>(new NamedParameter("tokenModel", app.Platform.LastNavigationObject));
+            view.LoadData();
+            await AppHarness.WaitUntil(() => view.TokenExpireTime != null);
+
+            Assert.Equal("ACME", view.TokenModel.Issuer);
+            Assert.Equal("alice", view.TokenModel.AccountName);
+            Assert.Equal("SN-42", view.TokenModel.TkSn);
+            Assert.Equal(8, view.TokenModel.Digits);
+            Assert.Equal(60, view.TokenModel.Period);
+            Assert.Equal(TextProvider.GetValue("secret_present_valid"), view.SecretStatus);
+            Assert.Equal(TextProvider.GetValue("na"), view.LastBackupTime);
+            Assert.Equal(TextProvider.GetValue("na"), view.TokenExpireTime);
+            Assert.Equal(TextProvider.GetValue("yes"), view.AllowBackup);
+            Assert.Equal(TextProvider.GetValue("no_restricion_min_number"), view.PinNumbersValidationRule);
+        }
+
+        [Fact]
+        public async Task RenamedTokenKeepsItsNamesAndDeleteAsksFirst()
+        {
+            var app = await TokenJobSetup.StartWithTokensAsync(TokenJobSetup.TotpLink, TokenJobSetup.HotpLink);
+            var list = await TokenJobSetup.LoadListAsync(app);
+            var renamed = list.TokenList.Single(i => i.Token.Type == OtpType.Totp);
+            var deleted = list.TokenList.Single(i => i.Token.Type == OtpType.Hotp);
+
+            // TokenEditViewController: the fields go into the selected token, then save
+            list.SelectedItem = renamed;
+            list.ToolbarItemCommand.Execute("edit");
+            Assert.True(list.EditVisible);
+            list.SelectedItem.Token.AccountName = "alice@work";
+            list.SelectedItem.Token.Issuer = "ACME Corp";
+            list.SelectedItem.Token.OrganisationName = "ACME Ltd";
+            list.EditAccountCommand.Execute("save");
+            await AppHarness.WaitUntil(() => !list.EditVisible);
+
+            list.SelectedItem = deleted;
+            app.AnswerYes = false;
+            list.ToolbarItemCommand.Execute("delete");
+            Assert.Equal(TextProvider.GetValue("sure_to_delete_token"), app.Questions.Single());
+            Assert.Equal(2, list.TokenList.Count);
+
+            app.AnswerYes = true;
+            list.ToolbarItemCommand.Execute("delete");
+            await AppHarness.WaitUntil(() => list.TokenList.Count == 1);
+
+            var next = await app.RestartAsync();
+            var stored = (await next.Resolve<ILocalDatabaseService>().DnGetTokenList(true)).Single();
+            Assert.Equal(renamed.Token.Id, stored.Id);
+            Assert.Equal("alice@work", stored.AccountName);
+            Assert.Equal("ACME Corp", stored.Issuer);
+            Assert.Equal("ACME Ltd", stored.OrganisationName);
+        }
+
+        [Fact]
+        public async Task TokenThatNeedsThePinIsShownOnlyAfterThePinIsEntered()
+        {
+            var app = await TokenJobSetup.StartWithTokensAsync(TokenJobSetup.TotpLink + "&tso=" + TokenJobSetup.Tso("pin"));
+
+            // SettingsViewController: app lock off (switch off, save, confirm with the PIN); the token keeps needing the PIN
+            var settings = await TokenJobSetup.OpenSettingsAsync(app);
+            settings.CardItemClickedCommand.Execute("lock_card");
+            settings.AppPinLockEnabled = false;
+            settings.SaveAppLockSettingsCommand.Execute(null);
+            settings.CurrentPin = TokenJobSetup.Pin;
+            settings.VerifyPinForActionCommand.Execute(null);
+            await AppHarness.WaitUntil(() => !app.Platform.AppLockEnabled);
+
+            // next run: the app opens without the PIN, the token's secret stays locked
+            var next = await app.RestartAsync();
+            await TokenJobSetup.LoginAsync(next, null);
+            var list = await TokenJobSetup.LoadListAsync(next);
+            var unlockShown = false;
+            list.PinUnlockViewShowCallback = () => unlockShown = true;
+            var item = list.TokenList.Single();
+            Assert.False(item.Token.Decrypted);
+
+            // a click on the locked code view asks for the PIN (PinVerifyPopup / UnlockTokenViewController)
+            var view = new CircleProgressWithText(true) { Frame = new CGRect(0, 0, 320, 64) };
+            view.Token = item;
+            view.SetNeedsDisplayInRect(view.Bounds);
+            view.MouseDown(new NSEvent());
+            var verify = list.PinVerifyViewModel;
+            await AppHarness.WaitUntil(() => verify.VisiblePopup);
+            Assert.True(unlockShown);
+            Assert.True(verify.DisplayPin);
+
+            verify.Pin = "2468";
+            verify.ServerOtp = string.Empty;
+            verify.VerifyCommand.Execute(null);
+            await AppHarness.WaitUntil(() => !string.IsNullOrEmpty(verify.ErrorMessage));
+            Assert.True(verify.VisiblePopup);
+            Assert.False(item.Token.Decrypted);
+
+            verify.Pin = TokenJobSetup.Pin;
+            verify.VerifyCommand.Execute(null);
+            await AppHarness.WaitUntil(() => !verify.VisiblePopup);
+            var before = TokenJobSetup.CurrentTotps();
+            var code = TokenJobSetup.CopyShownCode(view, item, paintFirst: false);
+            Assert.Contains(code, before.Concat(TokenJobSetup.CurrentTotps()));
+        }
+    }
+
+    public class LockAndMenuTests
+    {
+        [Fact]
+        public async Task MenuLockAndTheIdleTimeOfThePolicyLockTheApp()
+        {
+            var app = await TokenJobSetup.StartWithTokensAsync(TokenJobSetup.TotpLink + "&tso=" + TokenJobSetup.Tso("pin", appIdleSeconds: 1));
+            Assert.Equal(1, app.Platform.ActivePolicy.AppIdleLockTimeSeconds);
+            var encryption = app.Resolve<IEncryptionService>();
+            var menu = TokenJobSetup.LoadMainMenu(app);
+            var screen = TokenJobSetup.ShowScreen(new TokenListViewController(IntPtr.Zero));
+            await AppHarness.WaitUntil(() => TokenJobSetup.ViewModelOf<TokenListViewModel>(screen).SelectedItem != null);
+
+            menu.LockApp(null);
+            await AppHarness.WaitUntil(() => app.Navigations.LastOrDefault() == typeof(LoginAppViewModel));
+            Assert.True(string.IsNullOrEmpty(encryption.GetKey()));
+
+            app.Navigations.Clear();
+            await TokenJobSetup.LoginAsync(app, TokenJobSetup.Pin);
+            Assert.False(string.IsNullOrEmpty(encryption.GetKey()));
+
+            // the login started the idle timer of the policy the token brought: idle longer than that, the app locks
+            app.Platform.LastEventTimeCallback = () => 5;
+            await AppHarness.WaitUntil(() => app.Navigations.LastOrDefault() == typeof(LoginAppViewModel), 5000);
+            Assert.True(string.IsNullOrEmpty(encryption.GetKey()));
+        }
+
+        [Fact]
+        public async Task MenuCommandsReachTheScreenThatRegisteredForThem()
+        {
+            var app = await TokenJobSetup.StartWithTokensAsync(TokenJobSetup.TotpLink);
+            app.AnswerYes = false;
+            var menu = TokenJobSetup.LoadMainMenu(app);
+
+            var listScreen = TokenJobSetup.ShowScreen(new TokenListViewController(IntPtr.Zero));
+            await AppHarness.WaitUntil(() => TokenJobSetup.ViewModelOf<TokenListViewModel>(listScreen).SelectedItem != null);
+            menu.GridModeClick(null);
+            await AppHarness.WaitUntil(() => TokenJobSetup.StoredUiStyle(app) == TokensUIMode.Hero);
+
+            // the grid screen (GridTokenSegue) takes the menu over
+            var gridScreen = TokenJobSetup.ShowScreen(new GridTokenListViewController(IntPtr.Zero));
+            var grid = TokenJobSetup.ViewModelOf<TokenHeroListViewModel>(gridScreen);
+            await AppHarness.WaitUntil(() => grid.SelectedItem != null);
+            menu.ListModeClick(null);
+            await AppHarness.WaitUntil(() => TokenJobSetup.StoredUiStyle(app) == TokensUIMode.List);
+
+            menu.ViewToken(null);
+            await AppHarness.WaitUntil(() => app.Navigations.LastOrDefault() == typeof(ViewTokenViewModel));
+            Assert.Same(grid.SelectedItem.Token, app.Platform.LastNavigationObject);
+
+            menu.EditToken(null);
+            Assert.True(grid.EditVisible);
+
+            menu.DeleteToken(null);
+            Assert.Contains(TextProvider.GetValue("sure_to_delete_token"), app.Questions);
+
+            menu.AddTokenClick(null);
+            await AppHarness.WaitUntil(() => app.Navigations.LastOrDefault() == typeof(AddTokenViewModel));
+
+            menu.LockApp(null);
+            await AppHarness.WaitUntil(() => app.Navigations.LastOrDefault() == typeof(LoginAppViewModel));
+
+            // the account screen takes the menu over for the backup key
+            var accountScreen = new MyAccountViewController(IntPtr.Zero);
+            var accountChanges = new List<string>();
+            TokenJobSetup.ViewModelOf<MyAccountViewModel>(accountScreen).PropertyChanged += (s, e) => accountChanges.Add(e.PropertyName);
+            menu.ViewBackupKey(null);
+            await AppHarness.WaitUntil(() => accountChanges.Contains(nameof(MyAccountViewModel.SendEmailVisible)));
+            menu.ResetBackupKey(null);
+            Assert.Contains(TextProvider.GetValue("reset_backup_key_warning_msg"), app.Questions);
+
+            // and the identities screen for adding an identity
+            var identitiesScreen = TokenJobSetup.ShowScreen(new MyIdentitiesViewController(IntPtr.Zero));
+            menu.AddIdentity(null);
+            Assert.True(TokenJobSetup.ViewModelOf<UserIdentitiesViewModel>(identitiesScreen).IdentityAddDisplay);
+
+            menu.ResetSafeIDData(null);
+            Assert.Equal(typeof(MacOnlyAppResetNavVM), app.Navigations.LastOrDefault());
+            menu.AboutSafeIDView(null);
+            await AppHarness.WaitUntil(() => app.Navigations.LastOrDefault() == typeof(AboutSafeIdViewModel));
+            menu.OpenSettings(null);
+            await AppHarness.WaitUntil(() => app.Navigations.LastOrDefault() == typeof(SettingsHomeViewModel));
+        }
+    }
+
+    // The app as a user has it after the first run: PIN created (RegisterViewControler), online account skipped
+    // (RegisterOnlineAccountViewController), tokens added as links typed by hand (AddTokenViewController).
+    internal static class TokenJobSetup
+    {
+        public const string Pin = "1357";
+
+        // RFC 4226 / RFC 6238 test secret "12345678901234567890" in Base32
+        public const string RfcSecret = "GEZDGNBVGY3TQOJQGEZDGNBVGY3TQOJQ";
+        public const string TotpLink = "otpauth://totp/ACME:alice?secret=" + RfcSecret + "&issuer=ACME&algorithm=SHA256&digits=8&period=30";
+        public const string HotpLink = "otpauth://hotp/Bank:bob?secret=" + RfcSecret + "&issuer=Bank&counter=0";
+        private static readonly byte[] RfcKey = Encoding.ASCII.GetBytes("12345678901234567890");
+
+        public static async Task<AppHarness> StartWithTokensAsync(params string[] links)
+        {
+            var app = await AppHarness.StartAsync();
+
+            var register = app.Resolve<RegisterAppViewModel>();
+            register.FocusPinCallback = () => { };
+            register.Init();
+            register.ControlCreatePinCommand.Execute("show");
+            register.Pin.Value = Pin;
+            register.ConfirmPin.Value = Pin;
+            register.CreatePinCommand.Execute(null);
+            await AppHarness.WaitUntil(() => app.Navigations.Contains(typeof(TokenListViewModel)));
+
+            var navigations = app.Navigations.Count;
+            app.Resolve<RegisterOnlineAccountViewModel>().PerformActionCommand.Execute("skip_registration");
+            await AppHarness.WaitUntil(() => app.Navigations.Count > navigations);
+
+            foreach (var link in links)
+            {
+                var add = app.Resolve<AddTokenViewModel>();
+                add.LoadData(false);
+                add.OnResume();
+                add.ShowManualTokenDialogCommand.Execute("show");
+                add.AccountName = string.Empty;
+                add.SerialNumber = string.Empty;
+                add.SecretKey = string.Empty;
+                add.ManualTokenValue = link;
+                navigations = app.Navigations.Count;
+                add.SaveTokenCommand.Execute(null);
+                await AppHarness.WaitUntil(() => app.Navigations.Count > navigations);
+            }
+            app.Navigations.Clear();
+            return app;
+        }
+
+        // The token settings object of a link ("tso"): expiry, backup, multi device, unlock mode, PIN length, PIN rules,
+        // PIN life, retries, lockout, app idle seconds; RC4 with the app's TSO key as UriUtil reads it.
+        public static string Tso(string unlockMode, int pinLifeDays = 0, int retries = 0, int lockoutSeconds = 0, int appIdleSeconds = 0)
+        {
+            var plain = $",1,1,{unlockMode},0,000000,{pinLifeDays},{retries},{lockoutSeconds},{appIdleSeconds}";
+            var crypted = MobileIdUtils.RC4Crypt(MobileIdUtils.ToByteArray("YOUR_TSO_KEY_SEED"), Encoding.UTF8.GetBytes(plain));
+            return Uri.EscapeDataString(Convert.ToBase64String(crypted));
+        }
+
+        // Next run: LoginViewController's page (null PIN: the app has no app lock).
+        public static async Task LoginAsync(AppHarness app, string pin)
+        {
+            var login = app.Resolve<LoginAppViewModel>();
+            login.FocusPinCallback = () => { };
+            await login.Init();
+            if (pin != null)
+            {
+                Assert.True(login.ShowPin);
+                login.Pin = pin;
+                login.LoginCommand.Execute(null);
+            }
+            await AppHarness.WaitUntil(() => app.Navigations.Contains(typeof(TokenListViewModel)));
+        }
+
+        public static async Task<TokenListViewModel> LoadListAsync(AppHarness app)
+        {
+            var list = app.Resolve<TokenListViewModel>();
+            list.LoadData(false);
+            await AppHarness.WaitUntil(() => list.TokenList.Count > 0 && list.SelectedItem != null);
+            return list;
+        }
+
+        // As SettingsViewController resolves and loads it.
+        public static async Task<SettingsHomeViewModel> OpenSettingsAsync(AppHarness app)
+        {
+            var settings = BaseAppNavigation.Resolve<SettingsHomeViewModel>(new NamedParameter("settingsAction", null));
+            var loaded = false;
+            settings.PropertyChanged += (s, e) => loaded |= e.PropertyName == "EditPinMode";
+            settings.LoadData();
+            await AppHarness.WaitUntil(() => loaded && !settings.IsBusy);
+            return settings;
+        }
+
+        public static TokensUIMode? StoredUiStyle(AppHarness app)
+        {
+            var stored = app.Resolve<ILocalDatabaseService>().GetKeyValueAsync("ui_style").Result;
+            return stored?.Value == null ? null : JsonConvert.DeserializeObject<AppUiSettings>(stored.Value).TokenUIStyle;
+        }
+
+        // Shows the token in the code view, asks for a copy as the item's copy command does, and returns what the pasteboard holds.
+        public static string CopyShownCode(CircleProgress view, TokenDisplayItem item, bool paintFirst = true)
+        {
+            if (paintFirst)
+            {
+                view.Frame = new CGRect(0, 0, 320, 64);
+                view.Token = item;
+                view.SetNeedsDisplayInRect(view.Bounds);
+            }
+            NSPasteboard.GeneralPasteboard.ClearContents();
+            item.CopyItemCommand.Execute(null);
+            view.SetNeedsDisplayInRect(view.Bounds);
+            return NSPasteboard.GeneralPasteboard.GetStringForType(NSPasteboard.NSPasteboardTypeString);
+        }
+
+        // The TOTP codes (SHA256, 8 digits, 30 s) of the test secret for this period and the next: a check may cross a boundary.
+        public static string[] CurrentTotps()
+        {
+            var window = DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 30;
+            return new[] { Hotp(RfcKey, window, 8, HashAlgorithmName.SHA256), Hotp(RfcKey, window + 1, 8, HashAlgorithmName.SHA256) };
+        }
+
+        // RFC 4226 written out (HMAC, dynamic truncation), so that the expected codes do not come from the library the app uses;
+        // with counter = Unix time / period it is RFC 6238.
+        public static string Hotp(byte[] key, long counter, int digits, HashAlgorithmName hash)
+        {
+            var message = BitConverter.GetBytes(counter);
+            if (BitConverter.IsLittleEndian)
+            {
+                Array.Reverse(message);
+            }
+            var mac = hash == HashAlgorithmName.SHA256 ? HMACSHA256.HashData(key, message) : HMACSHA1.HashData(key, message);
+            var offset = mac[mac.Length - 1] & 0x0f;
+            var binary = (mac[offset] & 0x7f) << 24 | mac[offset + 1] << 16 | mac[offset + 2] << 8 | mac[offset + 3];
+            return (binary % (int)Math.Pow(10, digits)).ToString().PadLeft(digits, '0');
+        }
+
+        // The AppDelegate's main menu from the storyboard, and the window's title (WindowController).
+        public static AppDelegate LoadMainMenu(AppHarness app)
+        {
+            LoadOutlets(app.AppDelegate);
+            app.Platform.ChangeTitleCallback = title => { };
+            return app.AppDelegate;
+        }
+
+        // A screen as its segue shows it: the storyboard's outlets, then ViewDidLoad.
+        public static T ShowScreen<T>(T controller) where T : NSViewController
+        {
+            LoadOutlets(controller);
+            controller.ViewDidLoad();
+            return controller;
+        }
+
+        public static T ViewModelOf<T>(NSViewController controller)
+        {
+            return (T)controller.GetType().GetField("_viewModel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller);
+        }
+
+        private static void LoadOutlets(object owner)
+        {
+            foreach (var property in owner.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (property.GetCustomAttribute<OutletAttribute>() == null || property.GetValue(owner) != null)
+                {
+                    continue;
+                }
+                object control;
+                if (property.PropertyType == typeof(NSLayoutConstraint))
+                {
+                    control = NSLayoutConstraint.Create(null, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1, 0);
+                }
+                else if (property.PropertyType == typeof(NSMenu))
+                {
+                    control = new NSMenu(property.Name);
+                }
+                else
+                {
+                    control = Activator.CreateInstance(property.PropertyType);
+                }
+                property.SetValue(owner, control);
+            }
+        }
+    }
+}
