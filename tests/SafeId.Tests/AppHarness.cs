@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
+using AppKit;
 using Ralmefen.SafeId.Authenticator.Mc;
 using Ralmefen.SafeId.Authenticator.Mc.Services;
 using Ralmefen.SafeId.Base.Helpers;
@@ -13,7 +14,7 @@ using Xunit;
 
 namespace SafeId.Tests
 {
-    // Starts the program as Main does: a fresh HOME (its own SQLite file and keychain file), the AppDelegate
+    // Starts the program through its Main: a fresh HOME (its own SQLite file and keychain file), the AppDelegate
     // with the container it builds, then the start-up steps of RootViewController.ViewDidLoad. Dialogs are
     // answered the way a user would, through the PlatformService callbacks the Mac screens set.
     public class AppHarness
@@ -40,7 +41,9 @@ namespace SafeId.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
 
-            harness.AppDelegate = new AppDelegate();
+            // the program's Main: the stand-in NSApplication.Main creates the AppDelegate and launches it
+            typeof(AppDelegate).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] });
+            harness.AppDelegate = (AppDelegate)NSApplication.SharedApplication.Delegate;
             harness.Platform = (PlatformService)BaseAppNavigation.Resolve<IPlatformService>();
             harness.Platform.ShowAlertDialogCallback = (title, message, ok) => harness.Alerts.Add(message);
             harness.Platform.ShoYesNoDialogCallback = (title, message, callback, yes, no) =>
@@ -71,6 +74,22 @@ namespace SafeId.Tests
         public T Resolve<T>()
         {
             return BaseAppNavigation.Resolve<T>();
+        }
+
+        // The window's root view as the storyboard loads it, its toolbar items in place; its ViewDidLoad runs the
+        // start-up steps again and leads to the login page.
+        public async Task<RootViewController> LoadRootViewAsync()
+        {
+            Platform.AppInitialized = false;
+            var root = new RootViewController(IntPtr.Zero)
+            {
+                BackButton = new NSToolbarItem { View = new NSView() },
+                HomeButton = new NSToolbarItem { View = new NSView() },
+                SyncButton = new NSToolbarItem { View = new NSView() },
+            };
+            root.ViewDidLoad();
+            await WaitUntil(() => root.PerformedSegues.Contains("LoginViewSegue"));
+            return root;
         }
 
         // Commands run async void, as on the Mac: wait for what they lead to.

@@ -1,7 +1,4 @@
-using System;
 using System.Threading.Tasks;
-using AppKit;
-using Ralmefen.SafeId.Authenticator.Mc;
 using Ralmefen.SafeId.Base.Services;
 using Ralmefen.SafeId.Base.ViewModels;
 using Xunit;
@@ -14,7 +11,6 @@ namespace SafeId.Tests
         public async Task AppStartsAndRootViewLeadsToTheLoginPage()
         {
             var app = await AppHarness.StartAsync();
-            app.Platform.AppInitialized = false;
 
             // the pages RootViewController navigates to come from the container the AppDelegate built
             // (those that take the navigation object are resolved by their own jobs)
@@ -28,15 +24,7 @@ namespace SafeId.Tests
                 app.Resolve<UserDevicesListViewModel>(), app.Resolve<UserIdentitiesViewModel>(), app.Resolve<AppResetViewModel>()
             }, Assert.NotNull);
 
-            var root = new RootViewController(IntPtr.Zero)
-            {
-                BackButton = new NSToolbarItem { View = new NSView() },
-                HomeButton = new NSToolbarItem { View = new NSView() },
-                SyncButton = new NSToolbarItem { View = new NSView() },
-            };
-            root.ViewDidLoad();
-
-            await AppHarness.WaitUntil(() => root.PerformedSegues.Contains("LoginViewSegue"));
+            await app.LoadRootViewAsync();
             Assert.True(app.Platform.AppInitialized);
             Assert.NotNull(app.Platform.ActivePolicy);
             Assert.NotNull(app.Platform.AppUiSettings);

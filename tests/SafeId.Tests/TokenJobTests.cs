@@ -83,15 +83,7 @@ namespace SafeId.Tests
 
             // next run: RootViewController reads the stored style and, after the login, shows the grid
             var next = await app.RestartAsync();
-            next.Platform.AppInitialized = false;
-            var root = new RootViewController(IntPtr.Zero)
-            {
-                BackButton = new NSToolbarItem { View = new NSView() },
-                HomeButton = new NSToolbarItem { View = new NSView() },
-                SyncButton = new NSToolbarItem { View = new NSView() },
-            };
-            root.ViewDidLoad();
-            await AppHarness.WaitUntil(() => root.PerformedSegues.Contains("LoginViewSegue"));
+            var root = await next.LoadRootViewAsync();
             var login = next.Resolve<LoginAppViewModel>();
             login.FocusPinCallback = () => { };
             await login.Init();
