@@ -8,6 +8,7 @@ using Ralmefen.SafeId.Authenticator.Mc.Services;
 using Ralmefen.SafeId.Base.Helpers;
 using Ralmefen.SafeId.Base.Interfaces;
 using Ralmefen.SafeId.Base.Services;
+using Ralmefen.SafeId.Base.ViewModels;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -74,6 +75,19 @@ namespace SafeId.Tests
         public T Resolve<T>()
         {
             return BaseAppNavigation.Resolve<T>();
+        }
+
+        // First run, as RegisterViewControler drives it: "show", then the two PIN fields and the register button.
+        public async Task CreatePinAsync(string pin)
+        {
+            var register = Resolve<RegisterAppViewModel>();
+            register.FocusPinCallback = () => { };
+            register.Init();
+            register.ControlCreatePinCommand.Execute("show");
+            register.Pin.Value = pin;
+            register.ConfirmPin.Value = pin;
+            register.CreatePinCommand.Execute(null);
+            await WaitUntil(() => Navigations.Contains(typeof(TokenListViewModel)));
         }
 
         // The window's root view as the storyboard loads it, its toolbar items in place; its ViewDidLoad runs the

@@ -304,14 +304,7 @@ namespace SafeId.Tests
         private static async Task<AppHarness> StartUnlockedAppAsync(SafeIdServerApp server, params string[] secrets)
         {
             var app = await AppHarness.StartAsync(server.ApiUrl);
-            var register = app.Resolve<RegisterAppViewModel>();
-            register.FocusPinCallback = () => { };
-            register.Init();
-            register.ControlCreatePinCommand.Execute("show");
-            register.Pin.Value = Pin;
-            register.ConfirmPin.Value = Pin;
-            register.CreatePinCommand.Execute(null);
-            await AppHarness.WaitUntil(() => app.Navigations.Contains(typeof(TokenListViewModel)));
+            await app.CreatePinAsync(Pin);
 
             foreach (var secret in secrets)
             {

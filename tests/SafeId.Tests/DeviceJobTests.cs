@@ -40,7 +40,7 @@ namespace SafeId.Tests
             await login.Init();
             await AppHarness.WaitUntil(() => app.Navigations.Contains(typeof(RegisterAppViewModel)));
 
-            await CreatePinAsync(app, Pin);
+            await app.CreatePinAsync(Pin);
 
             var db = app.Resolve<ILocalDatabaseService>();
             var keys = app.Resolve<IEncryptionService>();
@@ -85,7 +85,7 @@ namespace SafeId.Tests
         public async Task PinSetInOneRunUnlocksTheAppInTheNextAndAWrongPinIsRefused()
         {
             var first = await AppHarness.StartAsync();
-            await CreatePinAsync(first, Pin);
+            await first.CreatePinAsync(Pin);
             var firstKeys = first.Resolve<IEncryptionService>();
             var (key1, key2) = (firstKeys.GetKey(), firstKeys.GetKey2());
 
@@ -107,7 +107,7 @@ namespace SafeId.Tests
         public async Task WrongPinsLockTheAppForThePolicysLockoutTime()
         {
             var first = await AppHarness.StartAsync();
-            await CreatePinAsync(first, Pin);
+            await first.CreatePinAsync(Pin);
             await first.Resolve<ILocalDatabaseService>().AddKeyValuePair("app_active_policy_key",
                 JsonConvert.SerializeObject(new Policy { PinLength = 4, MaxPinRetries = 3, PinLockoutTimeSeconds = 2 }));
 
@@ -130,7 +130,7 @@ namespace SafeId.Tests
         public async Task TokensAddedByHandAreStoredEncryptedAndReadBackInTheNextRun()
         {
             var first = await AppHarness.StartAsync();
-            await CreatePinAsync(first, Pin);
+            await first.CreatePinAsync(Pin);
 
             // account and secret fields
             var add = await OpenAddTokenPageAsync(first);
@@ -159,7 +159,7 @@ namespace SafeId.Tests
         public async Task LinksDeliveredByMacOSAddTokensWhetherTheAppIsOpenOrLocked()
         {
             var first = await AppHarness.StartAsync();
-            await CreatePinAsync(first, Pin);
+            await first.CreatePinAsync(Pin);
 
             // app open: the token list screen (TokenListViewController) takes the link to the add page
             var list = first.Resolve<TokenListViewModel>();
@@ -192,7 +192,7 @@ namespace SafeId.Tests
         public async Task QrCodeImagePickedByTheUserAddsTheToken()
         {
             var app = await AppHarness.StartAsync();
-            await CreatePinAsync(app, Pin);
+            await app.CreatePinAsync(Pin);
             var image = WriteQrImage(app, "otpauth://hotp/Example:bob?secret=MFRGGZDFMZTWQ2LK&issuer=Example&counter=3");
 
             var add = await OpenAddTokenPageAsync(app);
@@ -216,7 +216,7 @@ namespace SafeId.Tests
         public async Task TokenDataWithoutASecretOrAQrCodeIsRefused()
         {
             var app = await AppHarness.StartAsync();
-            await CreatePinAsync(app, Pin);
+            await app.CreatePinAsync(Pin);
             var add = await OpenAddTokenPageAsync(app);
 
             add.AccountName = "john@example.com";
@@ -249,19 +249,6 @@ namespace SafeId.Tests
 
             Assert.Empty(await app.Resolve<ILocalDatabaseService>().DnGetTokenList());
             Assert.False(app.Platform.TokenAdded);
-        }
-
-        // RegisterViewControler: "show", then the two PIN fields and the register button.
-        private static async Task CreatePinAsync(AppHarness app, string pin)
-        {
-            var register = app.Resolve<RegisterAppViewModel>();
-            register.FocusPinCallback = () => { };
-            register.Init();
-            register.ControlCreatePinCommand.Execute("show");
-            register.Pin.Value = pin;
-            register.ConfirmPin.Value = pin;
-            register.CreatePinCommand.Execute(null);
-            await AppHarness.WaitUntil(() => app.Navigations.Contains(typeof(TokenListViewModel)));
         }
 
         // LoginViewController.ViewDidLoad.

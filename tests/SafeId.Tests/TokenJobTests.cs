@@ -308,14 +308,7 @@ namespace SafeId.Tests
         {
             var app = await AppHarness.StartAsync();
 
-            var register = app.Resolve<RegisterAppViewModel>();
-            register.FocusPinCallback = () => { };
-            register.Init();
-            register.ControlCreatePinCommand.Execute("show");
-            register.Pin.Value = Pin;
-            register.ConfirmPin.Value = Pin;
-            register.CreatePinCommand.Execute(null);
-            await AppHarness.WaitUntil(() => app.Navigations.Contains(typeof(TokenListViewModel)));
+            await app.CreatePinAsync(Pin);
 
             var navigations = app.Navigations.Count;
             app.Resolve<RegisterOnlineAccountViewModel>().PerformActionCommand.Execute("skip_registration");
