@@ -23,7 +23,6 @@ namespace Ralmefen.SafeId.Base.Services
         private readonly HttpClient _httpClient;
 
         private string _accessToken;
-        private string _refreshToken;
 
         public RestService(ICacheDataService cacheDataService, ILoggerService loggerService)
         {
@@ -35,7 +34,6 @@ namespace Ralmefen.SafeId.Base.Services
         public void SetTokens(string accessToken, string refreshToken)
         {
             _accessToken = accessToken;
-            _refreshToken = refreshToken;
 
             _cacheDataService.SaveKeyValue("ACC_TOKEN_TEMP", accessToken, string.IsNullOrEmpty(accessToken),
                 DateTime.Now.AddDays(AccessTokenCacheDays).Ticks).FireAndForgetSafeAsync();
