@@ -92,6 +92,21 @@ namespace Ralmefen.SafeId.Base.Database
             }
         }
 
+        // Runs an action on the database; when it throws, the error is logged and failed is returned.
+        private async Task<T> RunAsync<T>(Func<SQLiteAsyncConnection, Task<T>> action, T failed = default)
+        {
+            try
+            {
+                var database = await GetDatabase().ConfigureAwait(false);
+                return await action(database).ConfigureAwait(false);
+            }
+            catch (Exception ex)
+            {
+                _loggerService.Error(Tag, ex);
+                return failed;
+            }
+        }
+
         public async Task<bool> DeleteSQLiteDatabase()
         {
             await _databaseLock.WaitAsync().ConfigureAwait(false);
@@ -124,11 +139,10 @@ namespace Ralmefen.SafeId.Base.Database
 
         #region Key value
 
-        public async Task<bool> AddKeyValuePair(string key, string value, long expiryTime = 0, bool isExpire = false)
+        public Task<bool> AddKeyValuePair(string key, string value, long expiryTime = 0, bool isExpire = false)
         {
-            try
+            return RunAsync(async database =>
             {
-                var database = await GetDatabase().ConfigureAwait(false);
                 await database.InsertOrReplaceAsync(new DbKeyValuePair
                 {
                     Key = key,
@@ -139,35 +153,23 @@ namespace Ralmefen.SafeId.Base.Database
                 }).ConfigureAwait(false);
 
                 return true;
-            }
-            catch (Exception ex)
-            {
-                _loggerService.Error(Tag, ex);
-                return false;
-            }
+            });
         }
 
-        public async Task<bool> RemoveKeyValuePair(string key)
+        public Task<bool> RemoveKeyValuePair(string key)
         {
-            try
+            return RunAsync(async database =>
             {
-                var database = await GetDatabase().ConfigureAwait(false);
                 await database.DeleteAsync<DbKeyValuePair>(key).ConfigureAwait(false);
 
                 return true;
-            }
-            catch (Exception ex)
-            {
-                _loggerService.Error(Tag, ex);
-                return false;
-            }
+            });
         }
 
-        public async Task<KeyValue> GetKeyValueAsync(string key)
+        public Task<KeyValue> GetKeyValueAsync(string key)
         {
-            try
+            return RunAsync(async database =>
             {
-                var database = await GetDatabase().ConfigureAwait(false);
                 var item = await database.FindAsync<DbKeyValuePair>(key).ConfigureAwait(false);
 
                 if (item == null)
@@ -189,40 +191,27 @@ namespace Ralmefen.SafeId.Base.Database
                     ExpiryTime = item.ExpiryTime,
                     IsExpire = item.IsExpire
                 };
-            }
-            catch (Exception ex)
-            {
-                _loggerService.Error(Tag, ex);
-                return null;
-            }
+            });
         }
 
         #endregion
 
         #region Tokens
 
-        public async Task<bool> DnAddToken(TokenModel token)
+        public Task<bool> DnAddToken(TokenModel token)
         {
-            try
+            return RunAsync(async database =>
             {
-                var database = await GetDatabase().ConfigureAwait(false);
                 await database.InsertOrReplaceAsync(ToDbTokenModel(token)).ConfigureAwait(false);
 
                 return true;
-            }
-            catch (Exception ex)
-            {
-                _loggerService.Error(Tag, ex);
-                return false;
-            }
+            });
         }
 
-        public async Task<bool> DnDeleteToken(Guid tokenId, bool isLocalDelete, bool removeFromDb = false, bool synced = false)
+        public Task<bool> DnDeleteToken(Guid tokenId, bool isLocalDelete, bool removeFromDb = false, bool synced = false)
         {
-            try
+            return RunAsync(async database =>
             {
-                var database = await GetDatabase().ConfigureAwait(false);
-
                 if (removeFromDb)
                 {
                     await database.DeleteAsync<DbTokenModel>(tokenId).ConfigureAwait(false);
@@ -245,63 +234,40 @@ namespace Ralmefen.SafeId.Base.Database
                 item.Appurl = null;
 
                 return await database.UpdateAsync(item).ConfigureAwait(false) > 0;
-            }
-            catch (Exception ex)
-            {
-                _loggerService.Error(Tag, ex);
-                return false;
-            }
+            });
         }
 
-        public async Task<bool> DnDeleteTokenList()
+        public Task<bool> DnDeleteTokenList()
         {
-            try
+            return RunAsync(async database =>
             {
-                var database = await GetDatabase().ConfigureAwait(false);
                 await database.DeleteAllAsync<DbTokenModel>().ConfigureAwait(false);
 
                 return true;
-            }
-            catch (Exception ex)
-            {
-                _loggerService.Error(Tag, ex);
-                return false;
-            }
+            });
         }
 
-        public async Task<bool> DnDeleteCloudTokenList()
+        public Task<bool> DnDeleteCloudTokenList()
         {
-            try
+            return RunAsync(async database =>
             {
-                var database = await GetDatabase().ConfigureAwait(false);
                 await database.ExecuteAsync("DELETE FROM DbTokenModel WHERE LastBackupTime > 1").ConfigureAwait(false);
 
                 return true;
-            }
-            catch (Exception ex)
-            {
-                _loggerService.Error(Tag, ex);
-                return false;
-            }
+            });
         }
 
-        public async Task<bool> DnCleanRemoteDataOnUnauthorize()
+        public Task<bool> DnCleanRemoteDataOnUnauthorize()
         {
-            try
+            return RunAsync(async database =>
             {
-                var database = await GetDatabase().ConfigureAwait(false);
                 foreach (var key in RemoteDataKeys)
                 {
                     await database.DeleteAsync<DbKeyValuePair>(key).ConfigureAwait(false);
                 }
 
                 return true;
-            }
-            catch (Exception ex)
-            {
-                _loggerService.Error(Tag, ex);
-                return false;
-            }
+            });
         }
 
         public Task<bool> DnEditTokenNameData(TokenModel token)
@@ -325,11 +291,10 @@ namespace Ralmefen.SafeId.Base.Database
             });
         }
 
-        public async Task<long> DnEditTokenRuntimeData(TokenModel token, bool updateCounter)
+        public Task<long> DnEditTokenRuntimeData(TokenModel token, bool updateCounter)
         {
-            try
+            return RunAsync(async database =>
             {
-                var database = await GetDatabase().ConfigureAwait(false);
                 long newCounter = -2;
 
                 await database.RunInTransactionAsync(connection =>
@@ -353,12 +318,7 @@ namespace Ralmefen.SafeId.Base.Database
                 }).ConfigureAwait(false);
 
                 return newCounter;
-            }
-            catch (Exception ex)
-            {
-                _loggerService.Error(Tag, ex);
-                return -2;
-            }
+            }, -2L);
         }
 
         public Task<bool> DnEditTokenRuntimeDataHostCounter(TokenModel token)
@@ -381,20 +341,14 @@ namespace Ralmefen.SafeId.Base.Database
             });
         }
 
-        public async Task<bool> DnPrepareAllTokensForSync()
+        public Task<bool> DnPrepareAllTokensForSync()
         {
-            try
+            return RunAsync(async database =>
             {
-                var database = await GetDatabase().ConfigureAwait(false);
                 await database.ExecuteAsync("UPDATE DbTokenModel SET IsBackuped = 0, LastBackupTime = 0, WaitingForSync = 1 WHERE IsDeleted = 0").ConfigureAwait(false);
 
                 return true;
-            }
-            catch (Exception ex)
-            {
-                _loggerService.Error(Tag, ex);
-                return false;
-            }
+            });
         }
 
         public Task<bool> DnSaveTokenFromRemote(TokenSyncModel item)
@@ -433,29 +387,22 @@ namespace Ralmefen.SafeId.Base.Database
             return UpdateToken(item.Token.Id, SetBackedUp);
         }
 
-        public async Task<List<TokenModel>> DnGetTokenList(bool getDeletes = false)
+        public Task<List<TokenModel>> DnGetTokenList(bool getDeletes = false)
         {
-            try
+            return RunAsync(async database =>
             {
-                var database = await GetDatabase().ConfigureAwait(false);
                 var items = getDeletes
                     ? await database.Table<DbTokenModel>().ToListAsync().ConfigureAwait(false)
                     : await database.Table<DbTokenModel>().Where(i => !i.IsDeleted).ToListAsync().ConfigureAwait(false);
 
                 return items.Select(ToTokenModel).ToList();
-            }
-            catch (Exception ex)
-            {
-                _loggerService.Error(Tag, ex);
-                return null;
-            }
+            });
         }
 
-        private async Task<bool> UpdateToken(Guid tokenId, Action<DbTokenModel> update)
+        private Task<bool> UpdateToken(Guid tokenId, Action<DbTokenModel> update)
         {
-            try
+            return RunAsync(async database =>
             {
-                var database = await GetDatabase().ConfigureAwait(false);
                 var updated = false;
 
                 await database.RunInTransactionAsync(connection =>
@@ -471,12 +418,7 @@ namespace Ralmefen.SafeId.Base.Database
                 }).ConfigureAwait(false);
 
                 return updated;
-            }
-            catch (Exception ex)
-            {
-                _loggerService.Error(Tag, ex);
-                return false;
-            }
+            });
         }
 
         private static void SetGeneralData(DbTokenModel item, TokenModel token)
@@ -602,11 +544,10 @@ namespace Ralmefen.SafeId.Base.Database
 
         #region Preferences
 
-        public async Task<bool> UpdatePreferenceItem(PreferenceItem cacheItem)
+        public Task<bool> UpdatePreferenceItem(PreferenceItem cacheItem)
         {
-            try
+            return RunAsync(async database =>
             {
-                var database = await GetDatabase().ConfigureAwait(false);
                 await database.InsertOrReplaceAsync(new DbPreferenceItem
                 {
                     AccountId = cacheItem.AccountId,
@@ -614,19 +555,13 @@ namespace Ralmefen.SafeId.Base.Database
                 }).ConfigureAwait(false);
 
                 return true;
-            }
-            catch (Exception ex)
-            {
-                _loggerService.Error(Tag, ex);
-                return false;
-            }
+            });
         }
 
-        public async Task<PreferenceItem> GetPreferenceItem(Guid accountId)
+        public Task<PreferenceItem> GetPreferenceItem(Guid accountId)
         {
-            try
+            return RunAsync(async database =>
             {
-                var database = await GetDatabase().ConfigureAwait(false);
                 var item = await database.FindAsync<DbPreferenceItem>(accountId).ConfigureAwait(false);
 
                 if (item == null)
@@ -639,22 +574,15 @@ namespace Ralmefen.SafeId.Base.Database
                     AccountId = item.AccountId,
                     DefaultValues = item.DefaultValues
                 };
-            }
-            catch (Exception ex)
-            {
-                _loggerService.Error(Tag, ex);
-                return null;
-            }
+            });
         }
 
         #endregion
 
-        public async Task DeleteEncryptedData()
+        public Task DeleteEncryptedData()
         {
-            try
+            return RunAsync(async database =>
             {
-                var database = await GetDatabase().ConfigureAwait(false);
-
                 await database.DeleteAllAsync<DbTokenModel>().ConfigureAwait(false);
                 await database.DeleteAllAsync<DbKeyVaultBase>().ConfigureAwait(false);
 
@@ -662,20 +590,17 @@ namespace Ralmefen.SafeId.Base.Database
                 {
                     await database.DeleteAsync<DbKeyValuePair>(key).ConfigureAwait(false);
                 }
-            }
-            catch (Exception ex)
-            {
-                _loggerService.Error(Tag, ex);
-            }
+
+                return true;
+            });
         }
 
         #region Policies
 
-        public async Task<bool> AddOrEditPolicyItem(PolicyItem model)
+        public Task<bool> AddOrEditPolicyItem(PolicyItem model)
         {
-            try
+            return RunAsync(async database =>
             {
-                var database = await GetDatabase().ConfigureAwait(false);
                 await database.InsertOrReplaceAsync(new DbPolicyItem
                 {
                     Id = model.Id,
@@ -687,64 +612,43 @@ namespace Ralmefen.SafeId.Base.Database
                 }).ConfigureAwait(false);
 
                 return true;
-            }
-            catch (Exception ex)
-            {
-                _loggerService.Error(Tag, ex);
-                return false;
-            }
+            });
         }
 
-        public async Task DeletePolicyItem(string id)
+        public Task DeletePolicyItem(string id)
         {
-            try
+            return RunAsync(async database =>
             {
-                var database = await GetDatabase().ConfigureAwait(false);
                 await database.DeleteAsync<DbPolicyItem>(Guid.Parse(id)).ConfigureAwait(false);
-            }
-            catch (Exception ex)
-            {
-                _loggerService.Error(Tag, ex);
-            }
+
+                return true;
+            });
         }
 
-        public async Task<List<PolicyItem>> GetPolicyItems()
+        public Task<List<PolicyItem>> GetPolicyItems()
         {
-            try
+            return RunAsync(async database =>
             {
-                var database = await GetDatabase().ConfigureAwait(false);
                 var items = await database.Table<DbPolicyItem>().ToListAsync().ConfigureAwait(false);
 
                 return items.Select(ToPolicyItem).ToList();
-            }
-            catch (Exception ex)
-            {
-                _loggerService.Error(Tag, ex);
-                return null;
-            }
+            });
         }
 
-        public async Task<PolicyItem> GetPolicyItem(Guid id)
+        public Task<PolicyItem> GetPolicyItem(Guid id)
         {
-            try
+            return RunAsync(async database =>
             {
-                var database = await GetDatabase().ConfigureAwait(false);
                 var item = await database.FindAsync<DbPolicyItem>(id).ConfigureAwait(false);
 
                 return item == null ? null : ToPolicyItem(item);
-            }
-            catch (Exception ex)
-            {
-                _loggerService.Error(Tag, ex);
-                return null;
-            }
+            });
         }
 
-        public async Task<bool> UpdateLocalAndActivePolicies(string activeString, string localString)
+        public Task<bool> UpdateLocalAndActivePolicies(string activeString, string localString)
         {
-            try
+            return RunAsync(async database =>
             {
-                var database = await GetDatabase().ConfigureAwait(false);
                 var now = DateTime.Now.Ticks;
 
                 await database.RunInTransactionAsync(connection =>
@@ -777,12 +681,7 @@ namespace Ralmefen.SafeId.Base.Database
                 }).ConfigureAwait(false);
 
                 return true;
-            }
-            catch (Exception ex)
-            {
-                _loggerService.Error(Tag, ex);
-                return false;
-            }
+            });
         }
 
         private static PolicyItem ToPolicyItem(DbPolicyItem item)
@@ -802,28 +701,20 @@ namespace Ralmefen.SafeId.Base.Database
 
         #region Vault
 
-        public async Task<bool> AddItemToVault(KeyModel keyVaultBase)
+        public Task<bool> AddItemToVault(KeyModel keyVaultBase)
         {
-            try
+            return RunAsync(async database =>
             {
-                var database = await GetDatabase().ConfigureAwait(false);
                 await database.InsertOrReplaceAsync(ToDbKeyVaultBase(keyVaultBase)).ConfigureAwait(false);
 
                 return true;
-            }
-            catch (Exception ex)
-            {
-                _loggerService.Error(Tag, ex);
-                return false;
-            }
+            });
         }
 
-        public async Task<bool> AddAccountToVault(Guid accountId, List<KeyModel> keyModelItems)
+        public Task<bool> AddAccountToVault(Guid accountId, List<KeyModel> keyModelItems)
         {
-            try
+            return RunAsync(async database =>
             {
-                var database = await GetDatabase().ConfigureAwait(false);
-
                 await database.RunInTransactionAsync(connection =>
                 {
                     foreach (var keyModel in keyModelItems)
@@ -834,51 +725,33 @@ namespace Ralmefen.SafeId.Base.Database
                 }).ConfigureAwait(false);
 
                 return true;
-            }
-            catch (Exception ex)
-            {
-                _loggerService.Error(Tag, ex);
-                return false;
-            }
+            });
         }
 
-        public async Task<bool> DeleteFromVault(Guid id)
+        public Task<bool> DeleteFromVault(Guid id)
         {
-            try
+            return RunAsync(async database =>
             {
-                var database = await GetDatabase().ConfigureAwait(false);
                 await database.DeleteAsync<DbKeyVaultBase>(id).ConfigureAwait(false);
 
                 return true;
-            }
-            catch (Exception ex)
-            {
-                _loggerService.Error(Tag, ex);
-                return false;
-            }
+            });
         }
 
-        public async Task<bool> DeleteAccountFromVault(Guid accountId)
+        public Task<bool> DeleteAccountFromVault(Guid accountId)
         {
-            try
+            return RunAsync(async database =>
             {
-                var database = await GetDatabase().ConfigureAwait(false);
                 await database.Table<DbKeyVaultBase>().DeleteAsync(i => i.AccountId == accountId).ConfigureAwait(false);
 
                 return true;
-            }
-            catch (Exception ex)
-            {
-                _loggerService.Error(Tag, ex);
-                return false;
-            }
+            });
         }
 
-        public async Task<List<KeyModel>> GetAccountFromVault(Guid accountId)
+        public Task<List<KeyModel>> GetAccountFromVault(Guid accountId)
         {
-            try
+            return RunAsync(async database =>
             {
-                var database = await GetDatabase().ConfigureAwait(false);
                 var items = await database.Table<DbKeyVaultBase>().Where(i => i.AccountId == accountId).ToListAsync().ConfigureAwait(false);
 
                 return items.Select(i => new KeyModel
@@ -889,12 +762,7 @@ namespace Ralmefen.SafeId.Base.Database
                     Value = i.Value,
                     AuthenticationMethod = i.AuthenticationMethod
                 }).ToList();
-            }
-            catch (Exception ex)
-            {
-                _loggerService.Error(Tag, ex);
-                return null;
-            }
+            });
         }
 
         private static DbKeyVaultBase ToDbKeyVaultBase(KeyModel keyModel)
