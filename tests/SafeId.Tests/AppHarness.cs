@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using AppKit;
+using CoreFoundation;
 using Ralmefen.SafeId.Authenticator.Mc;
 using Ralmefen.SafeId.Authenticator.Mc.Services;
 using Ralmefen.SafeId.Base.Helpers;
@@ -115,6 +116,25 @@ namespace SafeId.Tests
                 Assert.True(DateTime.UtcNow < until, "timed out waiting");
                 await Task.Delay(20);
             }
+        }
+
+        // Runs an action on the main queue, where the views' events and timers run, and waits for it.
+        public static Task OnMainQueueAsync(Action action)
+        {
+            var done = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+            DispatchQueue.MainQueue.DispatchAsync(() =>
+            {
+                try
+                {
+                    action();
+                    done.SetResult();
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            });
+            return done.Task;
         }
 
         // Points the settings file's SafeIdApi at a test server; every other file comes from the app's Content.

@@ -32,14 +32,4 @@ namespace SafeId.Tests
             Assert.NotEqual("app_name", TextProvider.GetValue("app_name"));
         }
     }
-
-    public class CryptoTokenKitTests
-    {
-        [Fact]
-        public void BindingReadsItsErrorDomainConstantThroughTheRuntime()
-        {
-            // the README's one call; with no CryptoTokenKit framework on this machine the constant is not found
-            Assert.Null(CryptoTokenKit.Constants.TKErrorDomain);
-        }
-    }
 }

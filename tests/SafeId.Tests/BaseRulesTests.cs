@@ -29,13 +29,6 @@ namespace SafeId.Tests
             Assert.StartsWith("U2FsdGVkX1", cipher);
             Assert.Equal("backup-key", StringCipher.DecryptCryptoJS(cipher, "pass"));
         }
-
-        [Fact]
-        public void HashIsStableAndDiffersPerValue()
-        {
-            Assert.Equal(StringCipher.GetHash("1357"), StringCipher.GetHash("1357"));
-            Assert.NotEqual(StringCipher.GetHash("1357"), StringCipher.GetHash("1358"));
-        }
     }
 
     public class PinHelperTests

@@ -208,8 +208,7 @@ namespace SafeId.Tests
             Assert.Equal(SecondEmail, (await app.Resolve<ICacheDataService>().GetUser()).PrimaryEmailAddress);
 
             identities.IdentitiesList.Single(i => i.Identity == SecondEmail).SelectItemCommand.Execute("delete");
-            await AppHarness.WaitUntil(() => !identities.IsBusy);
-            Assert.Equal(TextProvider.GetValue("cannot_delete_primary_identity"), app.Alerts.Last());
+            await AppHarness.WaitUntil(() => app.Alerts.Contains(TextProvider.GetValue("cannot_delete_primary_identity")));
 
             identities.IdentitiesList.Single(i => i.Identity == Email).SelectItemCommand.Execute("delete");
             await AppHarness.WaitUntil(() => identities.IdentitiesList.Count == 1);

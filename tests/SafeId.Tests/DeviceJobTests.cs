@@ -109,19 +109,21 @@ namespace SafeId.Tests
             var first = await AppHarness.StartAsync();
             await first.CreatePinAsync(Pin);
             await first.Resolve<ILocalDatabaseService>().AddKeyValuePair("app_active_policy_key",
-                JsonConvert.SerializeObject(new Policy { PinLength = 4, MaxPinRetries = 3, PinLockoutTimeSeconds = 2 }));
+                JsonConvert.SerializeObject(new Policy { PinLength = 4, MaxPinRetries = 3, PinLockoutTimeSeconds = 3 }));
 
             var app = await first.RestartAsync();
             var login = await OpenLoginPageAsync(app);
 
             Assert.Equal("Wrong PIN. 2 tries left.", await LoginFailsAsync(login, "2468"));
             Assert.Equal("Wrong PIN. 1 tries left.", await LoginFailsAsync(login, "2468"));
-            Assert.Equal("Too many wrong PINs. Try again in 2 seconds.", await LoginFailsAsync(login, "2468"));
-            // while locked even the right PIN is refused
+            Assert.Equal("Too many wrong PINs. Try again in 3 seconds.", await LoginFailsAsync(login, "2468"));
+            // while locked, also in the next run, even the right PIN is refused
+            app = await app.RestartAsync();
+            login = await OpenLoginPageAsync(app);
             Assert.StartsWith("Too many wrong PINs.", await LoginFailsAsync(login, Pin));
             Assert.True(string.IsNullOrEmpty(app.Resolve<IEncryptionService>().GetKey()));
 
-            await Task.Delay(2100);
+            await Task.Delay(3100);
             await UnlockAsync(app, login);
             Assert.Null(await app.Resolve<ILocalDatabaseService>().GetKeyValueAsync(DbConstants.LoginTriesKey));
         }
@@ -134,7 +136,7 @@ namespace SafeId.Tests
 
             // account and secret fields
             var add = await OpenAddTokenPageAsync(first);
-            await SaveByHandAsync(first, add, "john@example.com", "JBSWY3DPEHPK3PXP", string.Empty);
+            await SaveByHandAsync(first, add, "carol+work@example.com", "JBSWY3DPEHPK3PXP", string.Empty);
             // the full-URL field, given without its otpauth:// prefix
             add = await OpenAddTokenPageAsync(first);
             await SaveByHandAsync(first, add, string.Empty, string.Empty,
@@ -145,7 +147,7 @@ namespace SafeId.Tests
 
             Assert.Equal(2, tokens.Count);
             var totp = tokens.Single(i => i.Type == OtpType.Totp);
-            Assert.Equal(("john@example.com", "JBSWY3DPEHPK3PXP", 6, 30, OtpHash.Sha1),
+            Assert.Equal(("carol+work@example.com", "JBSWY3DPEHPK3PXP", 6, 30, OtpHash.Sha1),
                 (totp.AccountName, totp.Secret, totp.Digits, totp.Period, totp.Algorithm));
             var hotp = tokens.Single(i => i.Type == OtpType.Hotp);
             Assert.Equal(("ACME", "jane", "GEZDGNBVGY3TQOJQ", 8, OtpHash.Sha256, 5L),
@@ -182,6 +184,10 @@ namespace SafeId.Tests
             var otpauth = tokens.Single(i => i.Issuer == "ACME Co");
             Assert.Equal(("john@example.com", "JBSWY3DPEHPK3PXP", OtpType.Totp, 8, 60, OtpHash.Sha512),
                 (otpauth.AccountName, otpauth.Secret, otpauth.Type, otpauth.Digits, otpauth.Period, otpauth.Algorithm));
+            // the link is taken once: the add page shown again adds nothing
+            app.Resolve<AddTokenViewModel>().OnResume();
+            await Task.Delay(200);
+            Assert.Equal(2, (await app.Resolve<ICacheDataService>().GetTokenList()).Count);
             var mobileId = tokens.Single(i => i.TkSn == "12345678");
             var secret = OtpNet.Base32Encoding.ToString(SHA1.HashData(Encoding.UTF8.GetBytes("1234567890")));
             Assert.Equal(("jane", secret, OtpType.Totp, 8, 60, 1),
@@ -198,6 +204,11 @@ namespace SafeId.Tests
             var add = await OpenAddTokenPageAsync(app);
             try
             {
+                // the picker cancelled: nothing to read
+                NSOpenPanel.UserPicks = panel => null;
+                add.ScanQRCommand.Execute(null);
+                await AppHarness.WaitUntil(() => app.Alerts.Contains("The QR code could not be read."));
+
                 NSOpenPanel.UserPicks = panel => new[] { NSUrl.FromFilename(image) };
                 add.ScanQRCommand.Execute(null);
                 await AppHarness.WaitUntil(() => app.Platform.TokenAdded);

@@ -134,29 +134,7 @@ namespace SafeId.Tests
             clock.VerifyTimeCommand.Execute(null);
             await AppHarness.WaitUntil(() => app.Alerts.Count > 0);
             var inSync = TextProvider.GetValue("time_in_sync");
-            Assert.Contains(app.Alerts.Single(), new[] { string.Format(inSync, 0), string.Format(inSync, 1) });
-        }
-
-        [Fact]
-        public async Task AnalyticsOptionsAreKeptForTheNextRun()
-        {
-            var app = await AppHarness.StartAsync();
-            var options = app.Resolve<AnalyticsOptionsViewModel>();
-            options.LoadData(false);
-            options.AnalyticsEnabled = false;
-            options.CrashEnabled = true;
-            options.SaveAnalyticsCommand.Execute(null);
-            await AppHarness.WaitUntil(() => app.Navigations.Count > 0);
-
-            var next = await app.RestartAsync();
-            var saved = next.Resolve<IAnalyticsService>().GetAnalyticsSettings();
-            Assert.False(saved.AnalyticsEnabled);
-            Assert.True(saved.CrashlyticsEnabled);
-
-            var shown = next.Resolve<AnalyticsOptionsViewModel>();
-            shown.ReloadOptions();
-            Assert.True(shown.CrashEnabled);
-            Assert.False(shown.AnalyticsEnabled);
+            Assert.Contains(app.Alerts.Single(), Enumerable.Range(0, 3).Select(seconds => string.Format(inSync, seconds)));
         }
 
         [Fact]

@@ -19,6 +19,7 @@ using Ralmefen.SafeId.Base.ItemViewModels;
 using Ralmefen.SafeId.Base.Models;
 using Ralmefen.SafeId.Base.Services;
 using Ralmefen.SafeId.Base.ViewModels;
+using SkiaSharp;
 using Xunit;
 
 namespace SafeId.Tests
@@ -28,42 +29,54 @@ namespace SafeId.Tests
         [Fact]
         public async Task ListShowsRfcCodesCopiesThemAndTheNextHotpCodeIsStored()
         {
-            var app = await TokenJobSetup.StartWithTokensAsync(TokenJobSetup.TotpLink, TokenJobSetup.HotpLink);
-            var list = app.Resolve<TokenListViewModel>();
-            list.LoadData(false);
-            await AppHarness.WaitUntil(() => list.TokenList.Count == 2 && list.SelectedItem != null);
+            // west of UTC, where a time kept in UTC but read as local time lies hours ahead
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "America/New_York");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                var app = await TokenJobSetup.StartWithTokensAsync(TokenJobSetup.TotpLink, TokenJobSetup.HotpLink + "&period=1");
+                var list = await TokenJobSetup.LoadListAsync(app);
 
-            // each row of TokenListViewTableDelegate is a CircleProgressWithText that draws the code; copy copies what it shows
-            var totp = list.TokenList.Single(i => i.Token.Type == OtpType.Totp);
-            var before = TokenJobSetup.CurrentTotps();
-            var totpCode = TokenJobSetup.CopyShownCode(new CircleProgressWithText(true), totp);
-            Assert.Contains(totpCode, before.Concat(TokenJobSetup.CurrentTotps()));
-            Assert.Equal(TextProvider.GetValue("otp_copied"), list.DialogMessage);
+                // each row of TokenListViewTableDelegate is a CircleProgressWithText that draws the code; a click on its copy icon copies it
+                var before = TokenJobSetup.CurrentTotps();
+                var totpView = await TokenJobSetup.ShowCodeViewAsync(new CircleProgressWithText(true), list.TokenList.Single(i => i.Token.Type == OtpType.Totp));
+                Assert.Contains(await TokenJobSetup.CopyByClickAsync(totpView), before.Concat(TokenJobSetup.CurrentTotps()));
+                Assert.Equal(TextProvider.GetValue("otp_copied"), list.DialogMessage);
+                await TokenJobSetup.CloseCodeViewAsync(totpView);
 
-            var hotp = list.TokenList.Single(i => i.Token.Type == OtpType.Hotp);
-            var hotpView = new CircleProgressWithText(true);
-            Assert.Equal("755224", TokenJobSetup.CopyShownCode(hotpView, hotp));
+                // a double click on an HOTP token's circle gives its next code, no sooner than its period (1 s here) after the last
+                var hotp = list.TokenList.Single(i => i.Token.Type == OtpType.Hotp);
+                var hotpView = await TokenJobSetup.ShowCodeViewAsync(new CircleProgressWithText(true), hotp);
+                Assert.Equal("755224", await TokenJobSetup.CopyByClickAsync(hotpView));
+                await TokenJobSetup.ClickAsync(hotpView, "TimerDimentions", 2);
+                await AppHarness.WaitUntil(() => hotp.Token.Counter == 1);
+                Assert.Equal("287082", await TokenJobSetup.CopyByClickAsync(hotpView));
+                await TokenJobSetup.CloseCodeViewAsync(hotpView);
+                await Task.Delay(1100);
 
-            // next HOTP code: the double click on the timer circle (ClickHandle runs from an NSTimer, which never fires here)
-            typeof(CircleProgress).GetMethod("GenerateNewHOTP", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(hotpView, null);
-            await AppHarness.WaitUntil(() => hotp.Token.Counter == 1);
-            Assert.Equal("287082", TokenJobSetup.CopyShownCode(hotpView, hotp, paintFirst: false));
-
-            var next = await app.RestartAsync();
-            var stored = await next.Resolve<ILocalDatabaseService>().DnGetTokenList();
-            Assert.Equal(1, stored.Single(t => t.Type == OtpType.Hotp).Counter);
+                // next run: the stored counter's code, then the next one
+                var next = await app.RestartAsync();
+                await TokenJobSetup.LoginAsync(next, TokenJobSetup.Pin);
+                var stored = (await TokenJobSetup.LoadListAsync(next)).TokenList.Single(i => i.Token.Type == OtpType.Hotp);
+                var storedView = await TokenJobSetup.ShowCodeViewAsync(new CircleProgressWithText(true), stored);
+                Assert.Equal("287082", await TokenJobSetup.CopyByClickAsync(storedView));
+                await TokenJobSetup.ClickAsync(storedView, "TimerDimentions", 2);
+                await AppHarness.WaitUntil(() => stored.Token.Counter == 2);
+                Assert.Equal("359152", await TokenJobSetup.CopyByClickAsync(storedView));
+                await TokenJobSetup.CloseCodeViewAsync(storedView);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         [Fact]
-        public async Task GridModeIsStoredAndTheGridShowsTheSelectedTokensCode()
+        public async Task GridShowsTheSelectedTokensCodeAndOpensAgainInTheNextRun()
         {
             var app = await TokenJobSetup.StartWithTokensAsync(TokenJobSetup.TotpLink);
-            var list = app.Resolve<TokenListViewModel>();
-
-            list.ToolbarItemCommand.Execute("gridmode");
-            await AppHarness.WaitUntil(() => TokenJobSetup.StoredUiStyle(app) == TokensUIMode.Hero);
-            Assert.Equal(TokensUIMode.Hero, app.Platform.AppUiSettings.TokenUIStyle);
-            Assert.Equal(typeof(TokenListViewModel), app.Navigations.LastOrDefault());
 
             // GridTokenListViewController: grid mode, the width of its view, the hero card shows the selected token
             var grid = app.Resolve<TokenHeroListViewModel>();
@@ -78,10 +91,13 @@ namespace SafeId.Tests
             Assert.Equal(4, grid.TokenList.Count(i => i.IsDummy));
 
             var before = TokenJobSetup.CurrentTotps();
-            var code = TokenJobSetup.CopyShownCode(new CircleProgressHero(), grid.SelectedItem);
-            Assert.Contains(code, before.Concat(TokenJobSetup.CurrentTotps()));
+            var card = await TokenJobSetup.ShowCodeViewAsync(new CircleProgressHero(), grid.SelectedItem, 600, 300);
+            Assert.Contains(await TokenJobSetup.CopyByClickAsync(card), before.Concat(TokenJobSetup.CurrentTotps()));
+            await TokenJobSetup.CloseCodeViewAsync(card);
 
-            // next run: RootViewController reads the stored style and, after the login, shows the grid
+            // grid mode kept: the next run's RootViewController reads the stored style and, after the login, shows the grid
+            app.Resolve<TokenListViewModel>().ToolbarItemCommand.Execute("gridmode");
+            await AppHarness.WaitUntil(() => TokenJobSetup.StoredUiStyle(app) == TokensUIMode.Hero);
             var next = await app.RestartAsync();
             var root = await next.LoadRootViewAsync();
             var login = next.Resolve<LoginAppViewModel>();
@@ -106,21 +122,20 @@ namespace SafeId.Tests
             list.ToolbarItemCommand.Execute("view");
             await AppHarness.WaitUntil(() => app.Navigations.LastOrDefault() == typeof(ViewTokenViewModel));
 
-            // as ViewTokenViewController resolves it
-            var view = BaseAppNavigation.Resolve<ViewTokenViewModel>(new NamedParameter("tokenModel", app.Platform.LastNavigationObject));
-            view.LoadData();
-            await AppHarness.WaitUntil(() => view.TokenExpireTime != null);
+            var screen = TokenJobSetup.ShowScreen(new ViewTokenViewController(IntPtr.Zero));
+            var shown = TokenJobSetup.ShownValues(screen, "MainContainer");
+            await AppHarness.WaitUntil(() => shown("status") != "-");
 
-            Assert.Equal("ACME", view.TokenModel.Issuer);
-            Assert.Equal("alice", view.TokenModel.AccountName);
-            Assert.Equal("SN-42", view.TokenModel.TkSn);
-            Assert.Equal(8, view.TokenModel.Digits);
-            Assert.Equal(60, view.TokenModel.Period);
-            Assert.Equal(TextProvider.GetValue("secret_present_valid"), view.SecretStatus);
-            Assert.Equal(TextProvider.GetValue("na"), view.LastBackupTime);
-            Assert.Equal(TextProvider.GetValue("na"), view.TokenExpireTime);
-            Assert.Equal(TextProvider.GetValue("yes"), view.AllowBackup);
-            Assert.Equal(TextProvider.GetValue("no_restricion_min_number"), view.PinNumbersValidationRule);
+            Assert.Equal("ACME", shown("issuer"));
+            Assert.Equal("alice", shown("account_name"));
+            Assert.Equal("SN-42", shown("serial"));
+            Assert.Equal("8", shown("otpdigits"));
+            Assert.Equal("60", shown("otpinterval"));
+            Assert.Equal(TextProvider.GetValue("secret_present_valid"), shown("status"));
+            Assert.Equal(TextProvider.GetValue("na"), shown("last_backup_time"));
+            Assert.Equal(TextProvider.GetValue("na"), shown("expiry_time"));
+            Assert.Equal(TextProvider.GetValue("yes"), shown("allow_backup"));
+            Assert.Equal(TextProvider.GetValue("no_restricion_min_number"), TokenJobSetup.ViewModelOf<ViewTokenViewModel>(screen).PinNumbersValidationRule);
         }
 
         [Fact]
@@ -203,8 +218,8 @@ namespace SafeId.Tests
             verify.VerifyCommand.Execute(null);
             await AppHarness.WaitUntil(() => !verify.VisiblePopup);
             var before = TokenJobSetup.CurrentTotps();
-            var code = TokenJobSetup.CopyShownCode(view, item, paintFirst: false);
-            Assert.Contains(code, before.Concat(TokenJobSetup.CurrentTotps()));
+            Assert.Contains(await TokenJobSetup.CopyByClickAsync(view), before.Concat(TokenJobSetup.CurrentTotps()));
+            await TokenJobSetup.CloseCodeViewAsync(view);
         }
     }
 
@@ -228,8 +243,13 @@ namespace SafeId.Tests
             await TokenJobSetup.LoginAsync(app, TokenJobSetup.Pin);
             Assert.False(string.IsNullOrEmpty(encryption.GetKey()));
 
-            // the login started the idle timer of the policy the token brought: idle longer than that, the app locks
-            app.Platform.LastEventTimeCallback = () => 5;
+            // the login started the idle timer of the policy the token brought: idle less than that, the app stays open;
+            // idle that long, it locks
+            app.Platform.LastEventTimeCallback = () => 0;
+            await Task.Delay(1500);
+            Assert.Equal(typeof(TokenListViewModel), app.Navigations.LastOrDefault());
+            Assert.False(string.IsNullOrEmpty(encryption.GetKey()));
+            app.Platform.LastEventTimeCallback = () => 1;
             await AppHarness.WaitUntil(() => app.Navigations.LastOrDefault() == typeof(LoginAppViewModel), 5000);
             Assert.True(string.IsNullOrEmpty(encryption.GetKey()));
         }
@@ -381,19 +401,49 @@ namespace SafeId.Tests
             return stored?.Value == null ? null : JsonConvert.DeserializeObject<AppUiSettings>(stored.Value).TokenUIStyle;
         }
 
-        // Shows the token in the code view, asks for a copy as the item's copy command does, and returns what the pasteboard holds.
-        public static string CopyShownCode(CircleProgress view, TokenDisplayItem item, bool paintFirst = true)
+        // A token row's code view (TokenListViewTableDelegate) or the grid's hero card as AppKit shows it: framed, given its token, drawn.
+        public static async Task<T> ShowCodeViewAsync<T>(T view, TokenDisplayItem item, int width = 320, int height = 64) where T : CircleProgress
         {
-            if (paintFirst)
+            await AppHarness.OnMainQueueAsync(() =>
             {
-                view.Frame = new CGRect(0, 0, 320, 64);
+                view.Frame = new CGRect(0, 0, width, height);
                 view.Token = item;
                 view.SetNeedsDisplayInRect(view.Bounds);
-            }
+            });
+            return view;
+        }
+
+        // Mouse downs as AppKit hands them to the view, in the middle of an area it drew (CopyButtonRect, TimerDimentions);
+        // CircleProgress tells one click from two with an NSTimer.
+        public static async Task ClickAsync(CircleProgress view, string area, int clicks = 1)
+        {
+            var property = typeof(CircleProgress).GetProperty(area, BindingFlags.Instance | BindingFlags.NonPublic);
+            await AppHarness.WaitUntil(() => !((SKRect)property.GetValue(view)).IsEmpty);
+            var rect = (SKRect)property.GetValue(view);
+            var click = new NSEvent { LocationInWindow = new CGPoint(rect.MidX, view.Frame.Height - rect.MidY) };
+            await AppHarness.OnMainQueueAsync(() =>
+            {
+                for (var i = 0; i < clicks; i++)
+                {
+                    view.MouseDown(click);
+                }
+            });
+        }
+
+        // A click on the copy icon: what the pasteboard then holds.
+        public static async Task<string> CopyByClickAsync(CircleProgress view)
+        {
             NSPasteboard.GeneralPasteboard.ClearContents();
-            item.CopyItemCommand.Execute(null);
-            view.SetNeedsDisplayInRect(view.Bounds);
-            return NSPasteboard.GeneralPasteboard.GetStringForType(NSPasteboard.NSPasteboardTypeString);
+            await ClickAsync(view, "CopyButtonRect");
+            string copied = null;
+            await AppHarness.WaitUntil(() => (copied = NSPasteboard.GeneralPasteboard.GetStringForType(NSPasteboard.NSPasteboardTypeString)) != null);
+            return copied;
+        }
+
+        // The view let go: its Token set to null stops its timers.
+        public static Task CloseCodeViewAsync(CircleProgress view)
+        {
+            return AppHarness.OnMainQueueAsync(() => view.Token = null);
         }
 
         // The TOTP codes (SHA256, 8 digits, 30 s) of the test secret for this period and the next: a check may cross a boundary.
@@ -432,6 +482,18 @@ namespace SafeId.Tests
             LoadOutlets(controller);
             controller.ViewDidLoad();
             return controller;
+        }
+
+        // What a screen shows: the value label placed below the label with the given title, in the outlet's view.
+        public static Func<string, string> ShownValues(NSViewController controller, string outlet)
+        {
+            var container = (NSView)controller.GetType().GetProperty(outlet, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller);
+            return title =>
+            {
+                var views = container.Subviews;
+                var index = Array.FindIndex(views, view => (view as NSTextField)?.StringValue == TextProvider.GetValue(title));
+                return ((NSTextField)views[index + 1]).StringValue;
+            };
         }
 
         public static T ViewModelOf<T>(NSViewController controller)

@@ -282,11 +282,11 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
         private async void GenerateNewHOTP()
         {
             int seconds = Token.Token.Period < 1 ? 30 : Token.Token.Period;
-            if ((DateTime.Now - _lastHOTPGeneratedTime).TotalSeconds < seconds)
+            if ((DateTime.UtcNow - _lastHOTPGeneratedTime).TotalSeconds < seconds)
             {
                 return;//After each increment, the black circle has to empty fully to unload the animation. So we prevent the clicks in the meantime
             }
-            _lastHOTPGeneratedTime = DateTime.Now;
+            _lastHOTPGeneratedTime = DateTime.UtcNow;
             var newCounter = await Token.IncrementCounterCallback?.Invoke(Token.Token);//Internally calls MainApplicationViewModel.DataStore.UpdateCounter(id, counter) the counter = value + 1 will get returned and updated to datastore
             if (newCounter > 0)
             {
@@ -317,7 +317,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
             _refreshIconPaths = null;
             _shouldDisplayOtp = model.ShouldDisplayOtp && model.Token.OtpDsp == 0;
             _lastHotpCounter = model.Token.Counter;
-            _lastHOTPGeneratedTime = new DateTime(model.Token.LastRuntimeDataUpdatedTime, DateTimeKind.Local);
+            _lastHOTPGeneratedTime = new DateTime(model.Token.LastRuntimeDataUpdatedTime, DateTimeKind.Utc);
             _otpText = null;
             _displayTimeValidTill = -1;
             _messuredTextHeight = -1;
@@ -397,7 +397,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
             float sweepAngle;
             if (Token.Token.Type == OtpType.Hotp)
             {
-                var secondsPast = (DateTime.Now - _lastHOTPGeneratedTime).TotalSeconds;
+                var secondsPast = (DateTime.UtcNow - _lastHOTPGeneratedTime).TotalSeconds;
                 if (secondsPast > seconds)
                 {
                     animate = false;

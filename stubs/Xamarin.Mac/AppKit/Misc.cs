@@ -125,8 +125,6 @@ namespace AppKit
 
     public class NSAlert : NSObject
     {
-        private readonly List<NSButton> _buttons = new List<NSButton>();
-
         public NSAlert()
         {
         }
@@ -137,13 +135,9 @@ namespace AppKit
 
         public string InformativeText { get; set; }
 
-        public NSButton[] Buttons => _buttons.ToArray();
-
         public NSButton AddButton(string title)
         {
-            var button = new NSButton { Title = title };
-            _buttons.Add(button);
-            return button;
+            return new NSButton { Title = title };
         }
 
         // No sheet is shown here and no one answers it.
@@ -213,7 +207,7 @@ namespace AppKit
             }
             lock (_objects)
             {
-                return _objects.OfType<NSString>().FirstOrDefault()?.ToString();
+                return _objects.OfType<NSString>().FirstOrDefault();
             }
         }
     }

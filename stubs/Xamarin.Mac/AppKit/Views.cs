@@ -93,8 +93,6 @@ namespace AppKit
 
         public string Identifier { get; set; }
 
-        public string AccessibilityLabel { get; set; }
-
         public bool AutoresizesSubviews { get; set; }
 
         public NSViewResizingMask AutoresizingMask { get; set; }

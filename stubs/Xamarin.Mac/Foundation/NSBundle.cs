@@ -38,13 +38,6 @@ namespace Foundation
             }
         }
 
-        public string PathForResource(string name, string ofType)
-        {
-            var fileName = string.IsNullOrEmpty(ofType) ? name : name + "." + ofType;
-            var path = System.IO.Path.Combine(_path, fileName);
-            return File.Exists(path) ? path : null;
-        }
-
         // A <dict> of the property list: <string>, <integer>, <real> and <date> values are kept as their text,
         // <true/> and <false/> as "true" and "false", nested <dict>s as dictionaries; <array>s are left out.
         private static NSDictionary ReadDictionary(XElement dict)

@@ -27,11 +27,6 @@ namespace Foundation
             return value?._value;
         }
 
-        public override string ToString()
-        {
-            return _value;
-        }
-
         public override bool Equals(object obj)
         {
             return obj is NSString other && other._value == _value;

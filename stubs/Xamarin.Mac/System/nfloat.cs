@@ -61,11 +61,6 @@ namespace System
         {
             return left._value > right._value;
         }
-
-        public override string ToString()
-        {
-            return _value.ToString();
-        }
     }
 #pragma warning restore CS8981
 }

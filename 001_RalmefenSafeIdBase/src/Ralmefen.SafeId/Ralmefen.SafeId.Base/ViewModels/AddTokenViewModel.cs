@@ -110,7 +110,8 @@ namespace Ralmefen.SafeId.Base.ViewModels
                     else
                     {
                         //Fallback to allow a 2FA token url in the data entry fields even though this option has not been made available on the user interface
-                        value = $"otpauth://totp/{AccountName}?tksn={SerialNumber}&secret={SecretKey}";
+                        //UriUtil reads the account name back through Uri.LocalPath and then RemoveUrlEncode, so it is escaped for both
+                        value = $"otpauth://totp/{Uri.EscapeDataString(System.Web.HttpUtility.UrlEncode(AccountName))}?tksn={SerialNumber}&secret={SecretKey}";
                     }
                 }
                 

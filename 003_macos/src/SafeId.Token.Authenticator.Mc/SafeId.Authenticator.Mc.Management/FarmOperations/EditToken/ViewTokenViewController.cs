@@ -25,6 +25,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
         private AppKit.NSTextField _lblSpecialValidation;
         private AppKit.NSTextField _lblSequentialValidation;
         private AppKit.NSTextField _lblPairsValidation;
+        private AppKit.NSTextField _lblLastBackupTime;
+        private AppKit.NSTextField _lblTokenExpireTime;
+        private AppKit.NSTextField _lblSecretStatus;
 
         private readonly PlatformService _platformService;
 
@@ -55,11 +58,11 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             yPos += height;
             (item1, height) = AddTextField(item1, NormalMarginLeft, TextProvider.GetValue("serial"), _viewModel.TokenModel.TkSn, isMainView: false);
             yPos += height;
-            (item1, height) = AddTextField(item1, NormalMarginLeft, TextProvider.GetValue("last_backup_time"), _viewModel.LastBackupTime, isMainView: false);
+            (_lblLastBackupTime, height) = AddTextField(item1, NormalMarginLeft, TextProvider.GetValue("last_backup_time"), _viewModel.LastBackupTime, isMainView: false);
             yPos += height;
-            (item1, height) = AddTextField(item1, NormalMarginLeft, TextProvider.GetValue("expiry_time"), _viewModel.TokenExpireTime, isMainView: false);
+            (_lblTokenExpireTime, height) = AddTextField(_lblLastBackupTime, NormalMarginLeft, TextProvider.GetValue("expiry_time"), _viewModel.TokenExpireTime, isMainView: false);
             yPos += height;
-            (item1, height) = AddTextField(item1, NormalMarginLeft, TextProvider.GetValue("otptype"), _viewModel.TokenModel.Type.ToString(), isMainView: false);
+            (item1, height) = AddTextField(_lblTokenExpireTime, NormalMarginLeft, TextProvider.GetValue("otptype"), _viewModel.TokenModel.Type.ToString(), isMainView: false);
             yPos += height;
             (item1, height) = AddTextField(item1, NormalMarginLeft, TextProvider.GetValue("otpalgorithm"), _viewModel.TokenModel.Algorithm.ToString(), isMainView: false);
             yPos += height;
@@ -103,7 +106,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             yPos += height;
             (item1, height) = AddTextField(item1, NormalMarginLeft, TextProvider.GetValue("allow_multipledevices"), _viewModel.AllowMultipleDevices, isMainView: false);
             yPos += height;
-            (item1, height) = AddTextField(item1, NormalMarginLeft, TextProvider.GetValue("status"), _viewModel.SecretStatus, isMainView: false);
+            (_lblSecretStatus, height) = AddTextField(item1, NormalMarginLeft, TextProvider.GetValue("status"), _viewModel.SecretStatus, isMainView: false);
             yPos += height;
 
             MainContainer.SetFrameSize(new CGSize(MainContainer.Bounds.Width, yPos - ScrollView.ContentView.Bounds.Height));
@@ -190,6 +193,15 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                     break;
                 case nameof(_viewModel.PinPairsValidationRule):
                     _lblPairsValidation.StringValue = _viewModel.PinPairsValidationRule ?? string.Empty;
+                    break;
+                case nameof(_viewModel.LastBackupTime):
+                    _lblLastBackupTime.StringValue = string.IsNullOrEmpty(_viewModel.LastBackupTime) ? "-" : _viewModel.LastBackupTime;
+                    break;
+                case nameof(_viewModel.TokenExpireTime):
+                    _lblTokenExpireTime.StringValue = string.IsNullOrEmpty(_viewModel.TokenExpireTime) ? "-" : _viewModel.TokenExpireTime;
+                    break;
+                case nameof(_viewModel.SecretStatus):
+                    _lblSecretStatus.StringValue = string.IsNullOrEmpty(_viewModel.SecretStatus) ? "-" : _viewModel.SecretStatus;
                     break;
             }
         }
