@@ -20,7 +20,7 @@ namespace SafeId.Tests
     // Jobs 13-18: the cloud account, run against the server replacement on a free loopback port.
     public class CloudJobTests
     {
-        private const string Pin = "1357";
+        private const string Pin = TokenJobSetup.Pin;
         private const string Email = "ada@example.com";
         private const string SecondEmail = "ada.work@example.com";
         private const string SecretA = "JBSWY3DPEHPK3PXP";

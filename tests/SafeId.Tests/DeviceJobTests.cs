@@ -27,7 +27,7 @@ namespace SafeId.Tests
     // each driven as its Mac screen drives the view model.
     public class DeviceJobTests
     {
-        private const string Pin = "1357";
+        private const string Pin = TokenJobSetup.Pin;
 
         [Fact]
         public async Task FirstRunLeadsToPinSetupAndStoresThePinHashAndWrappedKeys()
@@ -35,9 +35,7 @@ namespace SafeId.Tests
             var app = await AppHarness.StartAsync();
 
             // LoginViewController.ViewDidLoad: nothing set up yet, so on to the register page
-            var login = app.Resolve<LoginAppViewModel>();
-            login.FocusPinCallback = () => { };
-            await login.Init();
+            await TokenJobSetup.OpenLoginPageAsync(app);
             await AppHarness.WaitUntil(() => app.Navigations.Contains(typeof(RegisterAppViewModel)));
 
             await app.CreatePinAsync(Pin);
@@ -90,7 +88,7 @@ namespace SafeId.Tests
             var (key1, key2) = (firstKeys.GetKey(), firstKeys.GetKey2());
 
             var app = await first.RestartAsync();
-            var login = await OpenLoginPageAsync(app);
+            var login = await TokenJobSetup.OpenLoginPageAsync(app);
             var keys = app.Resolve<IEncryptionService>();
             Assert.True(login.ShowPin);
             Assert.True(string.IsNullOrEmpty(keys.GetKey()));
@@ -112,14 +110,14 @@ namespace SafeId.Tests
                 JsonConvert.SerializeObject(new Policy { PinLength = 4, MaxPinRetries = 3, PinLockoutTimeSeconds = 3 }));
 
             var app = await first.RestartAsync();
-            var login = await OpenLoginPageAsync(app);
+            var login = await TokenJobSetup.OpenLoginPageAsync(app);
 
             Assert.Equal("Wrong PIN. 2 tries left.", await LoginFailsAsync(login, "2468"));
             Assert.Equal("Wrong PIN. 1 tries left.", await LoginFailsAsync(login, "2468"));
             Assert.Equal("Too many wrong PINs. Try again in 3 seconds.", await LoginFailsAsync(login, "2468"));
             // while locked, also in the next run, even the right PIN is refused
             app = await app.RestartAsync();
-            login = await OpenLoginPageAsync(app);
+            login = await TokenJobSetup.OpenLoginPageAsync(app);
             Assert.StartsWith("Too many wrong PINs.", await LoginFailsAsync(login, Pin));
             Assert.True(string.IsNullOrEmpty(app.Resolve<IEncryptionService>().GetKey()));
 
@@ -142,7 +140,8 @@ namespace SafeId.Tests
             await SaveByHandAsync(first, add, string.Empty, string.Empty,
                 "hotp/ACME:jane?secret=GEZDGNBVGY3TQOJQ&issuer=ACME&digits=8&algorithm=SHA256&counter=5");
 
-            var app = await UnlockNextRunAsync(first);
+            var app = await first.RestartAsync();
+            await TokenJobSetup.LoginAsync(app, Pin);
             var tokens = await app.Resolve<ICacheDataService>().GetTokenList();
 
             Assert.Equal(2, tokens.Count);
@@ -175,8 +174,7 @@ namespace SafeId.Tests
             var app = await first.RestartAsync();
             OpenUrl(app, "mobileid://www.vendor.example/mobileid/install?sn=12345678&seed=120009712345678905&accountname=jane");
             Assert.Contains(typeof(LoginAppViewModel), app.Navigations);
-            var login = await OpenLoginPageAsync(app);
-            await UnlockAsync(app, login);
+            await TokenJobSetup.LoginAsync(app, Pin);
             app.Resolve<TokenListViewModel>().LoadData(false);
             await AddFromLinkAsync(app);
 
@@ -262,15 +260,6 @@ namespace SafeId.Tests
             Assert.False(app.Platform.TokenAdded);
         }
 
-        // LoginViewController.ViewDidLoad.
-        private static async Task<LoginAppViewModel> OpenLoginPageAsync(AppHarness app)
-        {
-            var login = app.Resolve<LoginAppViewModel>();
-            login.FocusPinCallback = () => { };
-            await login.Init();
-            return login;
-        }
-
         private static async Task<string> LoginFailsAsync(LoginAppViewModel login, string pin)
         {
             login.Pin = pin;
@@ -284,13 +273,6 @@ namespace SafeId.Tests
             login.Pin = Pin;
             login.LoginCommand.Execute(null);
             await AppHarness.WaitUntil(() => app.Navigations.Contains(typeof(TokenListViewModel)));
-        }
-
-        private static async Task<AppHarness> UnlockNextRunAsync(AppHarness first)
-        {
-            var app = await first.RestartAsync();
-            await UnlockAsync(app, await OpenLoginPageAsync(app));
-            return app;
         }
 
         // AddTokenViewController: ViewDidLoad loads the data, ViewDidAppear resumes.

@@ -35,9 +35,7 @@ namespace SafeId.Tests
             await AppHarness.WaitUntil(() => !settings.ChangePinCardVisible);
 
             var next = await app.RestartAsync();
-            var login = next.Resolve<LoginAppViewModel>();
-            login.FocusPinCallback = () => { };
-            await login.Init();
+            var login = await TokenJobSetup.OpenLoginPageAsync(next);
             login.Pin = TokenJobSetup.Pin;
             login.LoginCommand.Execute(null);
             await AppHarness.WaitUntil(() => !string.IsNullOrEmpty(login.ErrorMessage));
@@ -179,9 +177,7 @@ namespace SafeId.Tests
             var next = await app.RestartAsync();
             Assert.Empty(await next.Resolve<ILocalDatabaseService>().DnGetTokenList(true));
             Assert.Null(await next.Resolve<ICacheDataService>().GetAppHashedPin());
-            var login = next.Resolve<LoginAppViewModel>();
-            login.FocusPinCallback = () => { };
-            await login.Init();
+            var login = await TokenJobSetup.OpenLoginPageAsync(next);
             Assert.Equal(typeof(RegisterAppViewModel), next.Navigations.Single());
         }
     }

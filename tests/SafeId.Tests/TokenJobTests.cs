@@ -100,9 +100,7 @@ namespace SafeId.Tests
             await AppHarness.WaitUntil(() => TokenJobSetup.StoredUiStyle(app) == TokensUIMode.Hero);
             var next = await app.RestartAsync();
             var root = await next.LoadRootViewAsync();
-            var login = next.Resolve<LoginAppViewModel>();
-            login.FocusPinCallback = () => { };
-            await login.Init();
+            var login = await TokenJobSetup.OpenLoginPageAsync(next);
             login.Pin = TokenJobSetup.Pin;
             login.LoginCommand.Execute(null);
             await AppHarness.WaitUntil(() => root.PerformedSegues.Contains("GridTokenSegue"));
@@ -361,12 +359,19 @@ namespace SafeId.Tests
             return Uri.EscapeDataString(Convert.ToBase64String(crypted));
         }
 
-        // Next run: LoginViewController's page (null PIN: the app has no app lock).
-        public static async Task LoginAsync(AppHarness app, string pin)
+        // LoginViewController.ViewDidLoad.
+        public static async Task<LoginAppViewModel> OpenLoginPageAsync(AppHarness app)
         {
             var login = app.Resolve<LoginAppViewModel>();
             login.FocusPinCallback = () => { };
             await login.Init();
+            return login;
+        }
+
+        // Next run: LoginViewController's page (null PIN: the app has no app lock).
+        public static async Task LoginAsync(AppHarness app, string pin)
+        {
+            var login = await OpenLoginPageAsync(app);
             if (pin != null)
             {
                 Assert.True(login.ShowPin);
