@@ -171,6 +171,14 @@ namespace SafeId.Tests
             await AppHarness.WaitUntil(() => current.Device.IsPrimary);
             Assert.True(other.IsDeletable);
 
+            // the list opened again comes from its cache and shows the new primary
+            var reopened = second.Resolve<UserDevicesListViewModel>();
+            reopened.AddToolbarItemsCallback = visible => { };
+            reopened.LoadData();
+            await AppHarness.WaitUntil(() => reopened.UserDevicesList.Count == 2);
+            Assert.True(reopened.UserDevicesList.Single(i => i.IsCurrentDevice).Device.IsPrimary);
+            Assert.Equal(current.Id, (await second.Resolve<ICacheDataService>().GetUser()).PrimaryDeviceId);
+
             other.SelectItemCommand.Execute("delete");
             await AppHarness.WaitUntil(() => devices.UserDevicesList.Count == 1);
             Assert.Equal(TextProvider.GetValue("device_delete_msg"), second.Questions.Last());
@@ -183,7 +191,7 @@ namespace SafeId.Tests
         [Fact]
         public async Task IdentitiesAreAddedVerifiedMadePrimaryAndDeletedButNotThePrimary()
         {
-            using var server = SafeIdServerApp.Start();
+            var server = SafeIdServerApp.Start();
             var app = await StartUnlockedAppAsync(server);
             await SignInAsync(app, server, Email, true);
 
@@ -215,6 +223,11 @@ namespace SafeId.Tests
             var left = Assert.Single(server.Store.GetIdentities(await ServerSessionAsync(app, server)));
             Assert.Equal(SecondEmail, left.Identity);
             Assert.True(left.IsPrimary);
+
+            // offline, a refresh keeps the list it has
+            server.Dispose();
+            await ((IAsyncCommand)identities.LoadFromRemoteCommand).ExecuteAsync();
+            Assert.Equal(SecondEmail, Assert.Single(identities.IdentitiesList).Identity);
         }
 
         [Fact]

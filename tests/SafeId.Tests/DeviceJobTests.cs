@@ -250,6 +250,12 @@ namespace SafeId.Tests
                 NSOpenPanel.UserPicks = panel => new[] { NSUrl.FromFilename(blank) };
                 add.ScanQRCommand.Execute(null);
                 await AppHarness.WaitUntil(() => app.Alerts.Contains("The QR code could not be read."));
+
+                // a Mobile ID link whose address is malformed
+                var malformed = WriteQrImage(app, "mobileid://vendor example/mobileid/install?sn=12345678&seed=120009712345678905");
+                NSOpenPanel.UserPicks = panel => new[] { NSUrl.FromFilename(malformed) };
+                add.ScanQRCommand.Execute(null);
+                await AppHarness.WaitUntil(() => app.Alerts.Contains("The QR code is not valid."));
             }
             finally
             {

@@ -258,8 +258,10 @@ namespace SafeId.Tests
             var app = await TokenJobSetup.StartWithTokensAsync(TokenJobSetup.TotpLink);
             app.AnswerYes = false;
             var menu = TokenJobSetup.LoadMainMenu(app);
+            var title = TokenJobSetup.LoadWindow(app);
 
             var listScreen = TokenJobSetup.ShowScreen(new TokenListViewController(IntPtr.Zero));
+            Assert.Equal(TextProvider.GetValue("safeid"), title.StringValue);
             await AppHarness.WaitUntil(() => TokenJobSetup.ViewModelOf<TokenListViewModel>(listScreen).SelectedItem != null);
             menu.GridModeClick(null);
             await AppHarness.WaitUntil(() => TokenJobSetup.StoredUiStyle(app) == TokensUIMode.Hero);
@@ -479,6 +481,17 @@ namespace SafeId.Tests
             LoadOutlets(app.AppDelegate);
             app.Platform.ChangeTitleCallback = title => { };
             return app.AppDelegate;
+        }
+
+        // The window (WindowController) with the text field its toolbar shows the title in; the test's dialog answers stay.
+        public static NSTextField LoadWindow(AppHarness app)
+        {
+            var (alert, question) = (app.Platform.ShowAlertDialogCallback, app.Platform.ShoYesNoDialogCallback);
+            var window = new WindowController(IntPtr.Zero);
+            (app.Platform.ShowAlertDialogCallback, app.Platform.ShoYesNoDialogCallback) = (alert, question);
+            var title = new NSTextField();
+            typeof(WindowController).GetProperty("LblTitle", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(window, new NSToolbarItem { View = title });
+            return title;
         }
 
         // A screen as its segue shows it: the storyboard's outlets, then ViewDidLoad.

@@ -237,7 +237,13 @@ namespace Ralmefen.SafeId.Base.Util
 
         private static DecodeTokenModel DecodeMobileIdToken(string qrCodeData, string decryptCode)
         {
-            var uri = new Uri(qrCodeData);
+            if (!Uri.TryCreate(qrCodeData, UriKind.Absolute, out var uri))
+            {
+                return new DecodeTokenModel
+                {
+                    ErrorMessage = "invalid_qr_code"
+                };
+            }
             var path = uri.LocalPath.Trim('/');
             var nameValues = HttpUtility.ParseQueryString(uri.Query);
             

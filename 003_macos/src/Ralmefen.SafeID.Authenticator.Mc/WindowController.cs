@@ -14,7 +14,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             _platformService = (Services.PlatformService)BaseAppNavigation.Resolve<Base.Interfaces.IPlatformService>();
             _platformService.ShowAlertDialogCallback = DisplayAlert;
             _platformService.ShoYesNoDialogCallback = DisplayYesOrNo;
-            _platformService.ChangeTitleCallback = (title) => { this.LblTitle.Title = title; };
+            _platformService.ChangeTitleCallback = (title) => { this.LblTitle.Title = title; ((NSTextField)this.LblTitle.View).StringValue = title; };
         }
 
         public override void WindowDidLoad()

@@ -218,7 +218,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 await _localDatabaseService.AddKeyValuePair("remote_identities", JsonConvert.SerializeObject(new RemoteCacheItem<UserIdentity>() { SyncedTime = DateTimeOffset.Now, Data = requestResponse.Data }));
                 LastSyncTime = StringHelper.GetFormattedSyncTime(DateTimeOffset.Now);
             }
-            else
+            else if (requestResponse.Data != null)
             {
                 _identities.Clear();
             }

@@ -339,6 +339,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                     {
                         return _deviceIdentity;
                     }
+                    _deviceIdentity = null;
                     ErrorMessage = TextProvider.GetValue("identity_save_failed");
                     return null;
                 }
@@ -377,6 +378,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                         var resDevice = await _localDatabaseService.AddKeyValuePair("device_login_code", encryptDeviceCode).ConfigureAwait(true);
                         if (!resDevice)
                         {
+                            _deviceLogonCode = null;
                             ErrorMessage = TextProvider.GetValue("identity_save_failed");
                             return;
                         }

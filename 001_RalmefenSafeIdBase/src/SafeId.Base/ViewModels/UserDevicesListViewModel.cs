@@ -395,6 +395,16 @@ namespace Ralmefen.SafeId.Base.ViewModels
 
             _selectedDevice.Device.IsPrimary = true;
 
+            // update cache
+            await _localDatabaseService.AddKeyValuePair("remote_devices", JsonConvert.SerializeObject(new RemoteCacheItem<UserDevice>
+            {
+                SyncedTime = DateTimeOffset.Now,
+                Data = _userDevices.Select(i => i.Device).ToList()
+            }));
+            var userAccount = await _cacheDataService.GetUser();
+            userAccount.PrimaryDeviceId = _selectedDevice.Id;
+            await _cacheDataService.SaveKeyValue("server_user", JsonConvert.SerializeObject(userAccount), false, 0L).ConfigureAwait(true);
+
             OnPropertyChanged(nameof(UserDevices));
             DeviceManageVisible = false;
             _selectedDevice = null;

@@ -270,7 +270,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
 
         public override void KeyUp(NSEvent theEvent)
         {
-            base.KeyDown(theEvent);
+            base.KeyUp(theEvent);
             var keyCode = theEvent.KeyCode;
             if (keyCode == 76 || keyCode == 36)
             {
@@ -289,7 +289,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
 
         public override void KeyUp(NSEvent theEvent)
         {
-            base.KeyDown(theEvent);
+            base.KeyUp(theEvent);
             var keyCode = theEvent.KeyCode;
             if (keyCode == 76 || keyCode == 36)
             {

@@ -94,6 +94,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.DataSource
             label.Bordered = false;
             label.StringValue = _dataSource[(int)row].Identity;
             label.TranslatesAutoresizingMaskIntoConstraints = false;
+            parentBox.AddSubview(label);
             parentBox.AddConstraint(NSLayoutConstraint.Create(label, NSLayoutAttribute.Left, NSLayoutRelation.Equal, parentBox, NSLayoutAttribute.Left, 1.0f, 65));
             parentBox.AddConstraint(NSLayoutConstraint.Create(label, NSLayoutAttribute.Top, NSLayoutRelation.Equal, parentBox, NSLayoutAttribute.Top, 1.0f, 0));
 
@@ -106,7 +107,6 @@ namespace Ralmefen.SafeId.Authenticator.Mc.DataSource
                 parentBox.AddConstraint(NSLayoutConstraint.Create(label, NSLayoutAttribute.Right, NSLayoutRelation.Equal, rightView, NSLayoutAttribute.Left, 1.0f, 5));
             }
             parentBox.AddConstraint(NSLayoutConstraint.Create(label, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1.0f, 18));
-            parentBox.AddSubview(label);
 
             NSImageView verifiedImageView = new NSImageView();
             verifiedImageView.SetBoundsSize(new CGSize(35, 35));

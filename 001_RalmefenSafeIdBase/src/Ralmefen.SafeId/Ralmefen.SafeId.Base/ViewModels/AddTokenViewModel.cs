@@ -330,6 +330,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
             }
             catch (Exception )
             {
+                PlatformService.ShowInformationMessage(TextProvider.GetValue("action_failed"), TextProvider.GetValue("save_token_failed"));
             }
             finally
             {

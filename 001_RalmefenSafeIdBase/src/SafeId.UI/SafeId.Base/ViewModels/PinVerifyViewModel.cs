@@ -388,11 +388,14 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 }
 
                 _encryptionService.SetKey(_encryptionService.GetKey(), masterKey);
-                _currentTokenModel.Secret = _encryptionService.DecryptString(_currentTokenModel.Secret, true);
-
-                if (!string.IsNullOrEmpty(_currentTokenModel.Hostsecret))
+                if (!_currentTokenModel.Decrypted)
                 {
-                    _currentTokenModel.Hostsecret = _encryptionService.DecryptString(_currentTokenModel.Hostsecret, true);
+                    _currentTokenModel.Secret = _encryptionService.DecryptString(_currentTokenModel.Secret, true);
+
+                    if (!string.IsNullOrEmpty(_currentTokenModel.Hostsecret))
+                    {
+                        _currentTokenModel.Hostsecret = _encryptionService.DecryptString(_currentTokenModel.Hostsecret, true);
+                    }
                 }
 
                 _currentTokenModel.Decrypted = true;

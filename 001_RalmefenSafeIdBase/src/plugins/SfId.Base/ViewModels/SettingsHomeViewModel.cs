@@ -698,6 +698,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                         {
                             ErrorMessage = string.Format(TextProvider.GetValue("unlock_with_bio_failed"), _bioLoginType);
                         });
+                        return;
                     }
 
                     _encryptionService.SetKey(_encryptionService.GetKey(), key2);

@@ -79,6 +79,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc
 
         private async void Exit()
         {
+            _viewModel.PropertyChanged -= ViewModel_PropertyChanged;
             DismissController(this);
             await _platformService.NavigateFromAsync();
         }

@@ -51,6 +51,8 @@ namespace Ralmefen.SafeId.Authenticator.Mc
         #region Events
         partial void BtnContinueClick(Foundation.NSObject sender)
         {
+            _viewModel.CrashEnabled = SwitchEnableCrash.State == 1;
+            _viewModel.AnalyticsEnabled = SwitchEnableAnalytics.State == 1;
             _viewModel.SaveAnalyticsCommand.Execute(null);
         }
 
