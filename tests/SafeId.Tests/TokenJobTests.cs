@@ -229,7 +229,7 @@ namespace SafeId.Tests
             var app = await TokenJobSetup.StartWithTokensAsync(TokenJobSetup.TotpLink + "&tso=" + TokenJobSetup.Tso("pin", appIdleSeconds: 1));
             Assert.Equal(1, app.Platform.ActivePolicy.AppIdleLockTimeSeconds);
             var encryption = app.Resolve<IEncryptionService>();
-            var menu = TokenJobSetup.LoadMainMenu(app);
+            var (menu, _) = TokenJobSetup.LoadMainMenu(app);
             var screen = TokenJobSetup.ShowScreen(new TokenListViewController(IntPtr.Zero));
             await AppHarness.WaitUntil(() => TokenJobSetup.ViewModelOf<TokenListViewModel>(screen).SelectedItem != null);
 
@@ -257,8 +257,7 @@ namespace SafeId.Tests
         {
             var app = await TokenJobSetup.StartWithTokensAsync(TokenJobSetup.TotpLink);
             app.AnswerYes = false;
-            var menu = TokenJobSetup.LoadMainMenu(app);
-            var title = TokenJobSetup.LoadWindow(app);
+            var (menu, title) = TokenJobSetup.LoadMainMenu(app);
 
             var listScreen = TokenJobSetup.ShowScreen(new TokenListViewController(IntPtr.Zero));
             Assert.Equal(TextProvider.GetValue("safeid"), title.StringValue);
@@ -475,23 +474,17 @@ namespace SafeId.Tests
             return (binary % (int)Math.Pow(10, digits)).ToString().PadLeft(digits, '0');
         }
 
-        // The AppDelegate's main menu from the storyboard, and the window's title (WindowController).
-        public static AppDelegate LoadMainMenu(AppHarness app)
+        // The AppDelegate's main menu from the storyboard, and the window (WindowController) with the text field its
+        // toolbar shows the title in; the test's dialog answers stay.
+        public static (AppDelegate, NSTextField) LoadMainMenu(AppHarness app)
         {
             LoadOutlets(app.AppDelegate);
-            app.Platform.ChangeTitleCallback = title => { };
-            return app.AppDelegate;
-        }
-
-        // The window (WindowController) with the text field its toolbar shows the title in; the test's dialog answers stay.
-        public static NSTextField LoadWindow(AppHarness app)
-        {
             var (alert, question) = (app.Platform.ShowAlertDialogCallback, app.Platform.ShoYesNoDialogCallback);
             var window = new WindowController(IntPtr.Zero);
             (app.Platform.ShowAlertDialogCallback, app.Platform.ShoYesNoDialogCallback) = (alert, question);
             var title = new NSTextField();
             typeof(WindowController).GetProperty("LblTitle", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(window, new NSToolbarItem { View = title });
-            return title;
+            return (app.AppDelegate, title);
         }
 
         // A screen as its segue shows it: the storyboard's outlets, then ViewDidLoad.
