@@ -2,7 +2,6 @@ using Ralmefen.SafeId.Base.Extensions;
 using Ralmefen.SafeId.Base.Interfaces;
 using Ralmefen.SafeId.Base.ItemViewModels;
 using Ralmefen.SafeId.Base.Services;
-using Ralmefen.SafeId.Base.Utilities;
 using Ralmefen.SafeId.Base.ViewModels;
 using Ralmefen.SafeId.Authenticator.Mc.DataSource;
 using Ralmefen.SafeId.Authenticator.Mc.Services;

@@ -1,4 +1,3 @@
-using Ralmefen.SafeId.Base.Exceptions;
 using Ralmefen.SafeId.Base.Interfaces;
 using Ralmefen.SafeId.Base.Utils;
 using System.Windows.Input;

@@ -3,7 +3,6 @@ using Ralmefen.SafeId.Base.Services;
 using Ralmefen.SafeId.Base.Utils;
 using Newtonsoft.Json;
 using System;
-using Ralmefen.SafeId.Base.Exceptions;
 using Ralmefen.SafeId.Base.Models;
 using System.Threading;
 using System.Threading.Tasks;

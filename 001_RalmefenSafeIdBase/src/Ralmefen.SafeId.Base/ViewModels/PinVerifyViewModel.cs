@@ -6,7 +6,6 @@ using Ralmefen.SafeId.Base.Utils;
 using System.Windows.Input;
 using Ralmefen.SafeId.Base.Services;
 using System.Threading.Tasks;
-using Ralmefen.SafeId.Base.Exceptions;
 
 namespace Ralmefen.SafeId.Base.ViewModels
 {

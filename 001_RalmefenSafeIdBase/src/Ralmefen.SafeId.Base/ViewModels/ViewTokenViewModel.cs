@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Ralmefen.SafeId.Base.Interfaces;
 using Ralmefen.SafeId.Base.Models;
-using Ralmefen.SafeId.Base.Resources;
 using Ralmefen.SafeId.Base.Services;
 using Ralmefen.SafeId.Base.Utils;
 using Newtonsoft.Json;
-using Ralmefen.SafeId.Base.Events;
 using Ralmefen.SafeId.Base.Helpers;
-using Ralmefen.SafeId.Base.Resources.Styles;
 using Ralmefen.SafeId.Base.Validation;
 
 namespace Ralmefen.SafeId.Base.ViewModels

@@ -7,7 +7,6 @@ using OtpNet;
 using System.Collections.Generic;
 using SkiaSharp;
 using SkiaSharp.Views.Mac;
-using Decorators;
 using Ralmefen.SafeId.Authenticator.Mc.Helpers;
 using Ralmefen.SafeId.Base.ItemViewModels;
 using Ralmefen.SafeId.Base.Services;

@@ -1,7 +1,6 @@
 using Ralmefen.SafeId.Authenticator.Mc.Helpers;
 using Ralmefen.SafeId.Base.Helpers;
 using Ralmefen.SafeId.Base.Models;
-using Ralmefen.SafeId.Common.Models.DTO;
 using SkiaSharp;
 using SkiaSharp.Views.Mac;
 
