@@ -12,7 +12,7 @@ namespace Ralmefen.SafeID.Common.Models
 
         public const string DeviceDelete = "device_delete";
 
-        public const string ManadatoryUpdate = "mandatory_update";
+        public const string MandatoryUpdate = "mandatory_update";
 
         public const string TokenId = "token_id";
     }
