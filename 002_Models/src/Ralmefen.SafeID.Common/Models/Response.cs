@@ -1,5 +1,3 @@
-using System.Net.Http;
-
 namespace Ralmefen.SafeID.Common.Models
 {
     public class Response<T>
