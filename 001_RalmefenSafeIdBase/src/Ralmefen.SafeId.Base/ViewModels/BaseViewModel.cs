@@ -1,3 +1,4 @@
+using Ralmefen.SafeId.Base.Helpers;
 using Ralmefen.SafeId.Base.Interfaces;
 using Ralmefen.SafeId.Base.Models;
 using Ralmefen.SafeId.Base.Services;
@@ -111,7 +112,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 if (!string.IsNullOrEmpty(value))
                 {
                     IsErrorMessageVisible = true;
-                    MessageColor = "#445522";
+                    MessageColor = AppStyles.AppErrorTextColor;
                 }
 
                 else
@@ -221,7 +222,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
         protected void DisplayMessage(string message, bool isSucess = false)
         {
             _errorMessage = message;
-            _messageColor = isSucess ? "#0000FF" : "#222222";
+            _messageColor = isSucess ? AppStyles.AppSuccessTextColor : AppStyles.AppTextColor;
             OnPropertyChanged(nameof(ErrorMessage));
             OnPropertyChanged(nameof(MessageColor));
         }
