@@ -63,7 +63,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
             ScanQRCommand = new ActionCommand(QRCodeScan);
             ShowManualTokenDialogCommand = new ActionParamCommand(param =>
             {
-                if (param is string && param is string actionType)
+                if (param is string actionType)
                 {
                     switch (actionType)
                     {

@@ -275,7 +275,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                     try
                     {
                         var totp = new OtpNet.Totp(OtpNet.Base32Encoding.ToBytes(_currentTokenModel.Hostsecret.ToUpper()),
-                           (int)_currentTokenModel.Period,
+                           _currentTokenModel.Period,
                            GetOtpHashMode(_currentTokenModel.Algorithm), _currentTokenModel.Digits);
                         var computedCode = totp.ComputeTotp(DateTime.UtcNow);
                         if (computedCode != serverProvidedOtp)

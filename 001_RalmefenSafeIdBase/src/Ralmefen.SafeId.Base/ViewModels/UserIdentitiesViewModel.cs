@@ -46,7 +46,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
             _deviceService = deviceService;
             _cacheDataService = cacheDataService;
 
-            ShowAddIdentityCommand = new ActionCommand(new Action(() =>
+            ShowAddIdentityCommand = new ActionCommand(() =>
             {
                 Identity = string.Empty;
                 ConfirmIdentity = string.Empty;
@@ -54,25 +54,25 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 ErrorMessage = string.Empty;
                 IdentityAddDisplay = true;
                 IdentityVisible = true;
-            }));
+            });
 
-            CancelAddIdentityCommand = new ActionCommand(new Action(() =>
+            CancelAddIdentityCommand = new ActionCommand(() =>
             {
                 ErrorMessage = string.Empty;
                 IdentityAddDisplay = false;
-            }));
+            });
 
-            SubmitIdentityCommand = new ActionCommand(new Action(() => SubmitIdentity()));
+            SubmitIdentityCommand = new ActionCommand(() => SubmitIdentity());
 
-            SubmitLoginCodeCommand = new ActionCommand(new Action(() => SubmitCode()));
-            ResendCodeCommand = new ActionCommand(new Action(() => ResendCode()));
-            VerifyItemCommand = new ActionCommand(new Action(() => VerifyIdentity()));
-            DeleteItemCommand = new ActionCommand(new Action(() => DeleteItem()));
-            CloseIdentityManageCommand = new ActionCommand(new Action(() => 
+            SubmitLoginCodeCommand = new ActionCommand(() => SubmitCode());
+            ResendCodeCommand = new ActionCommand(() => ResendCode());
+            VerifyItemCommand = new ActionCommand(() => VerifyIdentity());
+            DeleteItemCommand = new ActionCommand(() => DeleteItem());
+            CloseIdentityManageCommand = new ActionCommand(() => 
             {
                 SelectedIdentity = null;
                 IsIdentityManageVisible = false;
-            }));
+            });
 
             LoadFromRemoteCommand = new AsyncCommand(LoadRemoteData);
         }
@@ -154,18 +154,18 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 var accountSkipped = await _cacheDataService.GetOnlineAccountSkip().ConfigureAwait(true);
                 if (!accountSkipped)
                 {
-                    PlatformService.BeginInvokeOnMainThread(new Action(() =>
+                    PlatformService.BeginInvokeOnMainThread(() =>
                     {
                         AddToolbarItemsCallback(false);
-                    }));
+                    });
                     PlatformService.NavigateToOnUI(typeof(RegisterOnlineAccountViewModel));
                     return true;
                 }
 
-                PlatformService.BeginInvokeOnMainThread(new Action(() =>
+                PlatformService.BeginInvokeOnMainThread(() =>
                 {
                     AddToolbarItemsCallback(false);
-                }));
+                });
                 PlatformService.DisplayYesNoOnUI(TextProvider.GetValue("online_account_need_title"), TextProvider.GetValue("online_account_need_message"), (result) => 
                 {
                     if (result)
@@ -176,10 +176,10 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 return true;                
             }
 
-            PlatformService.BeginInvokeOnMainThread(new Action(() =>
+            PlatformService.BeginInvokeOnMainThread(() =>
             {
                 AddToolbarItemsCallback(true);
-            }));
+            });
 
             var data = await _localDatabaseService.GetKeyValueAsync("remote_identities");
             if (!string.IsNullOrEmpty(data?.Value))
@@ -189,11 +189,11 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 _identities = response.Data.Select(i => new IdentityItemViewModel(i, SelectItem)).ToList();
                 LastSyncTime = StringHelper.GetFormattedSyncTime(response.SyncedTime);
 
-                PlatformService.BeginInvokeOnMainThread(new Action(() =>
+                PlatformService.BeginInvokeOnMainThread(() =>
                 {
                     OnPropertyChanged(nameof(LastSyncTime));
                     OnPropertyChanged(nameof(Identities));
-                }));
+                });
 
                 return true;
             }
@@ -204,10 +204,10 @@ namespace Ralmefen.SafeId.Base.ViewModels
 
         async Task LoadRemoteData()
         {
-            PlatformService.BeginInvokeOnMainThread(new Action(() => 
+            PlatformService.BeginInvokeOnMainThread(() => 
             {
                 IsBusy = true;
-            }));
+            });
                      
             var tokenSource = new CancellationTokenSource();
             var requestResponse = await _restService.Get<List<UserIdentity>>(SettingsProvider.SafeIdApi, "useridentities", tokenSource.Token, true);
@@ -223,12 +223,12 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 _identities.Clear();
             }
 
-            PlatformService.BeginInvokeOnMainThread(new Action(() =>
+            PlatformService.BeginInvokeOnMainThread(() =>
             {
                 OnPropertyChanged(nameof(LastSyncTime));
                 OnPropertyChanged(nameof(Identities));
                 IsBusy = false;
-            }));
+            });
         }
 
         void SelectItem(IdentityItemViewModel obj, object param)
@@ -342,7 +342,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 }
                 else if (requestResponse.Data.ErrorCode != 0)
                 {
-                    if(requestResponse.Data.ErrorCode == (int)ErrorCodes.AlreadyAdded)
+                    if(requestResponse.Data.ErrorCode == ErrorCodes.AlreadyAdded)
                         ErrorMessage = TextProvider.GetValue("identity_already_exists_add_id");
                     else
                         ErrorMessage = string.Format(TextProvider.GetValue("add_identity_failed"), ErrorCodeHelper.GetErrorMessage(requestResponse.Data.ErrorCode));
@@ -472,9 +472,9 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 }
                 else if (requestResponse.Data.ErrorCode != 0)
                 {
-                    if (requestResponse.Data.ErrorCode == (int)ErrorCodes.InvalidCode)
+                    if (requestResponse.Data.ErrorCode == ErrorCodes.InvalidCode)
                         ErrorMessage = TextProvider.GetValue("invalid_verification_code");
-                    else if (requestResponse.Data.ErrorCode == (int)ErrorCodes.InvalidDevice)
+                    else if (requestResponse.Data.ErrorCode == ErrorCodes.InvalidDevice)
                         ErrorMessage = TextProvider.GetValue("invalid_device");
                     else
                         ErrorMessage = string.Format(TextProvider.GetValue("add_identity_failed"), ErrorCodeHelper.GetErrorMessage(requestResponse.Data.ErrorCode));
@@ -513,7 +513,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 }
                 else if (requestResponse.Data.ErrorCode != 0)
                 {
-                    if (requestResponse.Data.ErrorCode == (int)ErrorCodes.CannotDeletePrimaryIdentity)
+                    if (requestResponse.Data.ErrorCode == ErrorCodes.CannotDeletePrimaryIdentity)
                         await PlatformService.DisplayAlert(TextProvider.GetValue("action_failed"), TextProvider.GetValue("cannot_delete_primary_identity"));
                     else
                         await PlatformService.DisplayAlert(TextProvider.GetValue("action_failed"), string.Format(TextProvider.GetValue("delete_identity_failed"), ErrorCodeHelper.GetErrorMessage(requestResponse.Data.ErrorCode)));
