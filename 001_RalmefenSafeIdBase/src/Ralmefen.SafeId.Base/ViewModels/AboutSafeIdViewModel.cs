@@ -37,11 +37,9 @@ namespace Ralmefen.SafeId.Base.ViewModels
 
         protected override async Task<bool> LoadDataAsync(bool force = false)
         {
-            var about = await _fileReaderService
+            var aboutText = await _fileReaderService
                 .GetTextFromFile("about_safeid." + PlatformService.CurrentLanguage + ".txt")
                 .ConfigureAwait(false);
-
-            var aboutText = about;
 
             PlatformService.BeginInvokeOnMainThread(() =>
             {

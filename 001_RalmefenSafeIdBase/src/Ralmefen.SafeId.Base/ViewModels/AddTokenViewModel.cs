@@ -235,9 +235,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 await SaveTokenInDbWithBusyControl(PlatformService.TokenWaitingForPinUpdate);
                 return;
             }
-            var navigationData = PlatformService.GetNavigationData();
-            var stamp = navigationData.Item1;
-            var deepUrl = navigationData.Item2;
+            var (stamp, deepUrl) = PlatformService.GetNavigationData();
             if (!string.IsNullOrEmpty(deepUrl) && stamp != _navigationStamp)
             {
                 _navigationStamp = stamp;

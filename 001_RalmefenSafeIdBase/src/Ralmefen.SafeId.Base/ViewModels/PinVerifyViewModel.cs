@@ -130,8 +130,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
             _currentTokenModel = token;
 
             _tokenSupportsBio = token?.IsBioAuthSupported ?? false;
-            var bothUnlockAvailable = await _cacheDataService.GetBiometricAuthSetup().ConfigureAwait(true);
-            _bothUnlockAvailable = bothUnlockAvailable;
+            _bothUnlockAvailable = await _cacheDataService.GetBiometricAuthSetup().ConfigureAwait(true);
 
             DisplayPin = pinRequired;
             DisplayServerOtp = serverOtpRequired;

@@ -88,7 +88,6 @@ namespace Ralmefen.SafeId.Base.ViewModels
                             ) : base(loggerService, platformService, "SettingsVM")
         {
             _localDatabaseService = localDatabaseService;
-            _localDatabaseService = localDatabaseService;
             _encryptionService = encryptionService;
             _encryptionKeyService = encryptionKeyService;
             _localAuthenticationService = localAuthenticateService;
@@ -349,22 +348,17 @@ namespace Ralmefen.SafeId.Base.ViewModels
 
         protected override async Task<bool> LoadDataAsync(bool force = false)
         {
-            var value = await _cacheDataService.GetAppLoginType().ConfigureAwait(false);
-            _appLoginType = value;
+            _appLoginType = await _cacheDataService.GetAppLoginType().ConfigureAwait(false);
 
             AppBiometicEnabled = await _cacheDataService.GetBiometricAuthSetup();
 
-            value = await _cacheDataService.GetAppMasterKey2();
-            _encryptedKeyValue2 = value;
+            _encryptedKeyValue2 = await _cacheDataService.GetAppMasterKey2();
 
-            value = await _cacheDataService.GetAppLoginEncryptCheckKey1().ConfigureAwait(false);
-            _encryptedCheckValue1 = value;
+            _encryptedCheckValue1 = await _cacheDataService.GetAppLoginEncryptCheckKey1().ConfigureAwait(false);
 
-            value = await _cacheDataService.GetAppLoginEncryptCheckKey2().ConfigureAwait(false);
-            _encryptedCheckValue2 = value;
+            _encryptedCheckValue2 = await _cacheDataService.GetAppLoginEncryptCheckKey2().ConfigureAwait(false);
 
-            value = await _cacheDataService.GetAppHashedPin().ConfigureAwait(false);
-            _hashedPinValue = value;
+            _hashedPinValue = await _cacheDataService.GetAppHashedPin().ConfigureAwait(false);
 
             var ownerTokens = await _cacheDataService.GetTokenList(false).ConfigureAwait(false);
             if (ownerTokens == null)

@@ -629,7 +629,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
     {
       try
       {
-        var result = await _localDatabaseService.AddKeyValuePair("ui_style", JsonConvert.SerializeObject(PlatformService.AppUiSettings), 0, false).ConfigureAwait(true);
+        await _localDatabaseService.AddKeyValuePair("ui_style", JsonConvert.SerializeObject(PlatformService.AppUiSettings), 0, false).ConfigureAwait(true);
       }
       catch (Exception)
       {
