@@ -193,7 +193,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                     $"Accounts/{userAccount.Id}", cancellationTokenSource.Token, true);
             if (serverBackupKeyResult.Data?.Data == null)
             {
-                if (serverBackupKeyResult.Code == 401 || serverBackupKeyResult.Data?.ErrorCode == 40001)
+                if (serverBackupKeyResult.Code == Constants.Unauthorize || serverBackupKeyResult.Data?.ErrorCode == ErrorCodes.NotFound)
                 {
                     // Not authorized.
                     await _cacheDataService.CleanRemoteDataOnUnauthorize();
@@ -306,7 +306,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
             {
                 KeyHash = backupCodeHash
             }, "Accounts/UpdateBackupKey", cancellationTokenSource.Token, true);
-            if (backupResponseServer.Code != 0)
+            if (backupResponseServer.Code != Constants.SuccessCode)
             {
                 PlatformService.BeginInvokeOnMainThread(() =>
                 {

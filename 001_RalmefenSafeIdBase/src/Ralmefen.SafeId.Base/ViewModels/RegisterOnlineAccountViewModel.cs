@@ -223,7 +223,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
 
                 if (registrationResponse.Data.ErrorCode != 0)
                 {
-                    if (registrationResponse.Data.ErrorCode == 40001)
+                    if (registrationResponse.Data.ErrorCode == ErrorCodes.NotFound)
                     {
                         ErrorMessage = TextProvider.GetValue("identity_not_found_for_signin");
                         return;
@@ -299,7 +299,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
 
                 if (registrationResponse.Data.ErrorCode != 0)
                 {
-                    if (registrationResponse.Data.ErrorCode == 30019)
+                    if (registrationResponse.Data.ErrorCode == ErrorCodes.AlreadyAdded)
                     {
                         ErrorMessage = TextProvider.GetValue("identity_already_exists");
                         return;
@@ -418,12 +418,12 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 }
                 if (identityVerificationResult.Data.ErrorCode != 0)
                 {
-                    if (identityVerificationResult.Data.ErrorCode == 30018)
+                    if (identityVerificationResult.Data.ErrorCode == ErrorCodes.InvalidCode)
                     {
                         ErrorMessage = TextProvider.GetValue("invalid_verification_code");
                         return;
                     }
-                    else if (identityVerificationResult.Data.ErrorCode == 30021)
+                    else if (identityVerificationResult.Data.ErrorCode == ErrorCodes.InvalidDevice)
                     {
                         ErrorMessage = TextProvider.GetValue("invalid_device");
                         return;

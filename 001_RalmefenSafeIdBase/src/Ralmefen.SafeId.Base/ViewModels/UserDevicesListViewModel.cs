@@ -193,7 +193,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
 
                 if (userResult.Data == null || userResult.Data.ErrorCode != 0)
                 {
-                    if (userResult.Code == 401)
+                    if (userResult.Code == Constants.Unauthorize)
                     {
                         PlatformService.DisplayAlertOnUI(TextProvider.GetValue("warning"), TextProvider.GetValue("device_not_recognize"));
                         await _cacheDataService.CleanRemoteDataOnUnauthorize();
@@ -225,7 +225,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
 
                 if (deviceResult.Data == null)
                 {
-                    if (deviceResult.Code == 401)
+                    if (deviceResult.Code == Constants.Unauthorize)
                     {
                         PlatformService.DisplayAlertOnUI(TextProvider.GetValue("warning"), TextProvider.GetValue("device_not_recognize"));
                     }
