@@ -367,7 +367,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
             }
             else
             {
-                _anyTokenRequiesThePin = ownerTokens.Any(i => i.TkAuth != 0);
+                _anyTokenRequiesThePin = ownerTokens.Any(i => i.TkAuth != UnlockMode.None);
             }
 
             _bioLoginType = _cacheDataService.GetBioLoginType();

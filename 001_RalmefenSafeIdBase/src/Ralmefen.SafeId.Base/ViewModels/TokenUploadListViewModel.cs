@@ -502,7 +502,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
 
             if (!_selectedToken.TokenModel.Decrypted)
             {
-                if (_selectedToken.TokenModel.TkAuth == 0)
+                if (_selectedToken.TokenModel.TkAuth == UnlockMode.None)
                 {
                     if (!string.IsNullOrEmpty(_selectedToken.TokenModel.Hostsecret))
                         _selectedToken.TokenModel.Hostsecret = _encryptionService.DecryptString(_selectedToken.TokenModel.Hostsecret);
