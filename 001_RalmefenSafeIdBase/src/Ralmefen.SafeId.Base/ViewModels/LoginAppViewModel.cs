@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Ralmefen.SafeId.Base.Database;
 using Ralmefen.SafeId.Base.Helpers;
 using Ralmefen.SafeId.Base.Interfaces;
 using Ralmefen.SafeId.Base.Models;
@@ -237,8 +238,8 @@ namespace Ralmefen.SafeId.Base.ViewModels
 
             var encryptMainKey = _encryptionKeyService.EncryptMainKeyRegisterModeOnly(mainKey, pin);
             var encryptedMainKey2 = _encryptionKeyService.EncryptMainKeyRegisterModeOnly(mainKey2, pin, true);
-            await _cacheDataService.SaveKeyValue("app_key_1", encryptMainKey, false, 0);
-            await _cacheDataService.SaveKeyValue("app_key_2", encryptedMainKey2, false, 0);
+            await _cacheDataService.SaveKeyValue(DbConstants.DnAppMasterKey1, encryptMainKey, false, 0);
+            await _cacheDataService.SaveKeyValue(DbConstants.DnAppMasterKey2, encryptedMainKey2, false, 0);
 
             return (mainKey, mainKey2);
         }
@@ -285,22 +286,22 @@ namespace Ralmefen.SafeId.Base.ViewModels
             _backupEncryptedKeyValue2 = await _cacheDataService.GetAppBackupMasterKey2();
 
             if (string.IsNullOrEmpty(_encryptedKeyValue1) || string.IsNullOrEmpty(_encryptedCheckValue1) || 
-                ((loginType.Equals("LOGIN_BOTH") || loginType.Equals("LOGIN_PIN")) && string.IsNullOrEmpty(_hashedPinValue))) // if PIN encrypt the key and PIN not found
+                ((loginType.Equals(DbConstants.LoginTypeBoth) || loginType.Equals(DbConstants.LoginTypePin)) && string.IsNullOrEmpty(_hashedPinValue))) // if PIN encrypt the key and PIN not found
             {
-                await _cacheDataService.SaveKeyValue("app_login_type_key", null, true);
-                await _cacheDataService.SaveKeyValue("app_key_1", null, true);
-                await _cacheDataService.SaveKeyValue("app_key_2", null, true);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppLoginTypeKey, null, true);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppMasterKey1, null, true);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppMasterKey2, null, true);
 
-                await _cacheDataService.SaveKeyValue("app_login_encryptcheck_key1", null, true);
-                await _cacheDataService.SaveKeyValue("app_login_encryptcheck_key2", null, true);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppLoginEncryptCheckKey1, null, true);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppLoginEncryptCheckKey2, null, true);
 
-                await _cacheDataService.SaveKeyValue("app_login_encrypted_pin_key", null, true);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppHashedPinKey, null, true);
                 PlatformService.NavigateToOnUI(typeof(RegisterAppViewModel), null);
                 PlatformService.BeginInvokeOnMainThread(() => UpdateBusyStatus(false));
                 return;
             }
             
-            if (loginType.Equals("LOGIN_None"))
+            if (loginType.Equals(DbConstants.LoginTypeNone))
             {
                 PlatformService.AppLockEnabled = false;
                 var mainKey = await _encryptionKeyService.DecryptMainKey(_encryptedKeyValue1, null, _encryptedCheckValue1, true);
@@ -332,7 +333,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
             }
 
             PlatformService.AppLockEnabled = true;
-            if (loginType.Equals("LOGIN_BOTH"))
+            if (loginType.Equals(DbConstants.LoginTypeBoth))
             {
                 BothLoginAvailable = true;
                 _bioLoginType = _cacheDataService.GetBioLoginType();
@@ -448,8 +449,8 @@ namespace Ralmefen.SafeId.Base.ViewModels
 
             var encryptCheckValue = _encryptionService.EncryptString("SAFEIDCLIENT");
  
-            await _cacheDataService.SaveKeyValue("app_key_1", encryptMainKey);
-            await _cacheDataService.SaveKeyValue("app_login_encryptcheck_key1", encryptCheckValue);
+            await _cacheDataService.SaveKeyValue(DbConstants.DnAppMasterKey1, encryptMainKey);
+            await _cacheDataService.SaveKeyValue(DbConstants.DnAppLoginEncryptCheckKey1, encryptCheckValue);
 
             return true;
         }

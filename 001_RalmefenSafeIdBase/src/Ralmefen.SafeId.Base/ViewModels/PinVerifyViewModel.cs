@@ -1,3 +1,4 @@
+using Ralmefen.SafeId.Base.Database;
 using Ralmefen.SafeId.Base.Models;
 using System;
 using Ralmefen.SafeId.Base.Interfaces;
@@ -215,7 +216,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                     //re-encrypt  the main key with pin
                     var k = _encryptionKeyService.EncryptMainKeyRegisterModeOnly(masterKey, Pin, true);
                     _encryptionService.SetKey(_encryptionService.GetKey(), masterKey);
-                    await _cacheDataService.SaveKeyValue("app_key_2", k).ConfigureAwait(true);
+                    await _cacheDataService.SaveKeyValue(DbConstants.DnAppMasterKey2, k).ConfigureAwait(true);
                 }
                 else
                 {

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Windows.Input;
+using Ralmefen.SafeId.Base.Database;
 using Ralmefen.SafeId.Base.Helpers;
 using Ralmefen.SafeId.Base.Interfaces;
 using Ralmefen.SafeId.Base.Services;
@@ -184,8 +185,8 @@ namespace Ralmefen.SafeId.Base.ViewModels
             {
                 if (result)
                 {
-                    await _cacheDataService.SaveKeyValue("app_login_type_key", "LOGIN_BOTH").ConfigureAwait(true);
-                    await _cacheDataService.SaveKeyValue("biometric_auth_setup", "BIO_ENABLED").ConfigureAwait(true);
+                    await _cacheDataService.SaveKeyValue(DbConstants.DnAppLoginTypeKey, DbConstants.LoginTypeBoth).ConfigureAwait(true);
+                    await _cacheDataService.SaveKeyValue(DbConstants.DnBiometricAuthSetup, DbConstants.BiometricEnabled).ConfigureAwait(true);
                     NavigateToMaster();
                 }
                 else
@@ -229,8 +230,8 @@ namespace Ralmefen.SafeId.Base.ViewModels
 
             _encriptionService.SetKey(mainKeyToBeEncrypt);
             var encryptCheckValue = _encriptionService.EncryptString("SAFEIDCLIENT");
-            await _cacheDataService.SaveKeyValue("app_key_1", encodedMainKey);
-            await _cacheDataService.SaveKeyValue("app_login_encryptcheck_key1", encryptCheckValue);
+            await _cacheDataService.SaveKeyValue(DbConstants.DnAppMasterKey1, encodedMainKey);
+            await _cacheDataService.SaveKeyValue(DbConstants.DnAppLoginEncryptCheckKey1, encryptCheckValue);
             if (!string.IsNullOrEmpty(pin))
             {
                 var encryptedMainKey = _encriptionKeyService.EncryptBackupKeyWithPIN(mainKeyToBeEncrypt, pin);
@@ -241,7 +242,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                     return;
                 }
 
-                await _cacheDataService.SaveKeyValue("app_bk_key_1", encryptedMainKey);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppBackupMasterKey1, encryptedMainKey);
 
                 var guid1 = Guid.NewGuid().ToString();
                 var mainKeyToBeEncrypt1 = Convert.ToBase64String(Encoding.UTF8.GetBytes(guid1));
@@ -253,7 +254,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                     return;
                 }
 
-                await _cacheDataService.SaveKeyValue("app_key_2", encodedMainKey1);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppMasterKey2, encodedMainKey1);
 
                 var encryptedMainKey1 = _encriptionKeyService.EncryptBackupKeyWithPIN(mainKeyToBeEncrypt1, pin);
                 if (string.IsNullOrEmpty(encryptedMainKey1))
@@ -263,17 +264,17 @@ namespace Ralmefen.SafeId.Base.ViewModels
                     return;
                 }
 
-                await _cacheDataService.SaveKeyValue("app_bk_key_2", encryptedMainKey1);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppBackupMasterKey2, encryptedMainKey1);
 
                 _encriptionService.SetKey(mainKeyToBeEncrypt, mainKeyToBeEncrypt1);
                 var encryptCheckValue1 = _encriptionService.EncryptString("SAFEIDCLIENT", true);
-                await _cacheDataService.SaveKeyValue("app_login_encryptcheck_key2", encryptCheckValue1);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppLoginEncryptCheckKey2, encryptCheckValue1);
 
                 var pinHash = StringCipher.GetHash(pin);
-                await _cacheDataService.SaveKeyValue("app_login_encrypted_pin_key", pinHash);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppHashedPinKey, pinHash);
                 await _localDatabaseService.AddKeyValuePair("pin_created_date", DateTime.Now.Date.ToString());
 
-                await _cacheDataService.SaveKeyValue("app_login_type_key", "LOGIN_PIN");
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppLoginTypeKey, DbConstants.LoginTypePin);
 
                 PlatformService.AppLockEnabled = true;
 
@@ -297,7 +298,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
             }
             else
             {
-                await _cacheDataService.SaveKeyValue("app_login_type_key", "LOGIN_None");
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppLoginTypeKey, DbConstants.LoginTypeNone);
                 PlatformService.AppLockEnabled = false;
             }
 

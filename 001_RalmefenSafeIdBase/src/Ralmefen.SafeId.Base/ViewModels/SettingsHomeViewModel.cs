@@ -1,4 +1,5 @@
 using System;
+using Ralmefen.SafeId.Base.Database;
 using Ralmefen.SafeId.Base.Helpers;
 using Ralmefen.SafeId.Base.Interfaces;
 using Ralmefen.SafeId.Base.Models;
@@ -395,12 +396,12 @@ namespace Ralmefen.SafeId.Base.ViewModels
    
         private void UpdateUIMode()
         {
-            if (_appLoginType == "LOGIN_BOTH")
+            if (_appLoginType == DbConstants.LoginTypeBoth)
             {
                 _appPinLockEnabled = true;
                 _appBioLockEnabled = true;
             }
-            else if (_appLoginType == "LOGIN_PIN")
+            else if (_appLoginType == DbConstants.LoginTypePin)
             {
                 _appPinLockEnabled = true;
                 _appBioLockEnabled = false;
@@ -534,8 +535,8 @@ namespace Ralmefen.SafeId.Base.ViewModels
         {
             _appPinLockRequestedStatus = _appPinLockEnabled;
             _appBioLockRequestedStatus = _appBioLockEnabled;
-            bool turnOffPin = (_appLoginType != "LOGIN_None" && !_appPinLockEnabled) || (_appLoginType == "LOGIN_None" && _appPinLockEnabled);
-            bool bioChange = (_appLoginType == "LOGIN_BOTH" && !_appBioLockEnabled) || (_appLoginType != "LOGIN_BOTH" && _appBioLockEnabled);
+            bool turnOffPin = (_appLoginType != DbConstants.LoginTypeNone && !_appPinLockEnabled) || (_appLoginType == DbConstants.LoginTypeNone && _appPinLockEnabled);
+            bool bioChange = (_appLoginType == DbConstants.LoginTypeBoth && !_appBioLockEnabled) || (_appLoginType != DbConstants.LoginTypeBoth && _appBioLockEnabled);
 
             if (turnOffPin)
             {
@@ -622,7 +623,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                             {
                                 _encryptionService.SetKey(_encryptionService.GetKey(), key2);
                             }
-                            await _localDatabaseService.AddKeyValuePair("app_active_policy_key", JsonConvert.SerializeObject(_settingsAction.Policy)).ConfigureAwait(true);
+                            await _localDatabaseService.AddKeyValuePair(DbConstants.ActivePolicyKey, JsonConvert.SerializeObject(_settingsAction.Policy)).ConfigureAwait(true);
                             PlatformService.ActivePolicy = _settingsAction.Policy;
                             PlatformService.SetAppInteractionEventAndTimer();
                             await PlatformService.NavigateFromAsync();
@@ -645,8 +646,8 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 if (_settingsAction != null)
                 {
                     //this is he case where we need to enable bio after complete the steps required
-                    await _cacheDataService.SaveKeyValue("biometric_auth_setup", "BIO_ENABLED").ConfigureAwait(false);
-                    await _localDatabaseService.AddKeyValuePair("app_active_policy_key", JsonConvert.SerializeObject(_settingsAction.Policy)).ConfigureAwait(false);
+                    await _cacheDataService.SaveKeyValue(DbConstants.DnBiometricAuthSetup, DbConstants.BiometricEnabled).ConfigureAwait(false);
+                    await _localDatabaseService.AddKeyValuePair(DbConstants.ActivePolicyKey, JsonConvert.SerializeObject(_settingsAction.Policy)).ConfigureAwait(false);
                     PlatformService.ActivePolicy = _settingsAction.Policy;
                     PlatformService.SetAppInteractionEventAndTimer();
 
@@ -657,9 +658,9 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 }
                 else
                 {
-                    await _cacheDataService.SaveKeyValue("biometric_auth_setup", "BIO_ENABLED").ConfigureAwait(false);
-                    _appLoginType = "LOGIN_BOTH";
-                    await _cacheDataService.SaveKeyValue("app_login_type_key", _appLoginType).ConfigureAwait(false);
+                    await _cacheDataService.SaveKeyValue(DbConstants.DnBiometricAuthSetup, DbConstants.BiometricEnabled).ConfigureAwait(false);
+                    _appLoginType = DbConstants.LoginTypeBoth;
+                    await _cacheDataService.SaveKeyValue(DbConstants.DnAppLoginTypeKey, _appLoginType).ConfigureAwait(false);
                     _appBioLockEnabled = true;
                 }
 
@@ -667,12 +668,12 @@ namespace Ralmefen.SafeId.Base.ViewModels
             }
             else if (_bioVerifyRequest == BioVerifyRequest.ForDisable)
             {
-                _appLoginType = _appPinLockEnabled ? "LOGIN_PIN" : "LOGIN_None";
-                await _cacheDataService.SaveKeyValue("app_login_type_key", _appLoginType).ConfigureAwait(false);
+                _appLoginType = _appPinLockEnabled ? DbConstants.LoginTypePin : DbConstants.LoginTypeNone;
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppLoginTypeKey, _appLoginType).ConfigureAwait(false);
                 if (!_anyTokenRequiesThePin)
                 {
                     //app level login is not required. No one use the useType
-                    await _cacheDataService.SaveKeyValue("biometric_auth_setup", null, true).ConfigureAwait(false);
+                    await _cacheDataService.SaveKeyValue(DbConstants.DnBiometricAuthSetup, null, true).ConfigureAwait(false);
                 }
                 else
                 {
@@ -716,8 +717,8 @@ namespace Ralmefen.SafeId.Base.ViewModels
 
         private async Task SaveChangesToLockSettings(string pin)
         {
-            bool pinChange = (_appLoginType != "LOGIN_None" && !_appPinLockRequestedStatus) || (_appLoginType == "LOGIN_None" && _appPinLockRequestedStatus);
-            bool bioChange = (_appLoginType == "LOGIN_BOTH" && !_appBioLockRequestedStatus) || (_appLoginType != "LOGIN_BOTH" && _appBioLockRequestedStatus);
+            bool pinChange = (_appLoginType != DbConstants.LoginTypeNone && !_appPinLockRequestedStatus) || (_appLoginType == DbConstants.LoginTypeNone && _appPinLockRequestedStatus);
+            bool bioChange = (_appLoginType == DbConstants.LoginTypeBoth && !_appBioLockRequestedStatus) || (_appLoginType != DbConstants.LoginTypeBoth && _appBioLockRequestedStatus);
 
             if (pinChange)
             {
@@ -740,12 +741,12 @@ namespace Ralmefen.SafeId.Base.ViewModels
                     }
 
                     //update app login type
-                    await _cacheDataService.SaveKeyValue("app_key_1", base64EncryptedMainkey1WithPin).ConfigureAwait(false);
-                    _appLoginType = "LOGIN_PIN";
-                    await _cacheDataService.SaveKeyValue("app_login_type_key", _appLoginType).ConfigureAwait(false);
+                    await _cacheDataService.SaveKeyValue(DbConstants.DnAppMasterKey1, base64EncryptedMainkey1WithPin).ConfigureAwait(false);
+                    _appLoginType = DbConstants.LoginTypePin;
+                    await _cacheDataService.SaveKeyValue(DbConstants.DnAppLoginTypeKey, _appLoginType).ConfigureAwait(false);
 
                     var base64EncryptedMainkey1 = _encryptionKeyService.EncryptBackupKeyWithPIN(mainKeyToBeEncrypt1, pin);
-                    await _cacheDataService.SaveKeyValue("app_bk_key_1", base64EncryptedMainkey1).ConfigureAwait(false);
+                    await _cacheDataService.SaveKeyValue(DbConstants.DnAppBackupMasterKey1, base64EncryptedMainkey1).ConfigureAwait(false);
                 }
                 else
                 {
@@ -763,10 +764,10 @@ namespace Ralmefen.SafeId.Base.ViewModels
                         }
 
                         //update app login type
-                        await _cacheDataService.SaveKeyValue("app_key_1", base64EncryptedMainkey1WithPin).ConfigureAwait(false);
-                        _appLoginType = "LOGIN_None";
-                        await _cacheDataService.SaveKeyValue("app_login_type_key", _appLoginType).ConfigureAwait(false);
-                        await _cacheDataService.SaveKeyValue("app_bk_key_1", null, true).ConfigureAwait(false);
+                        await _cacheDataService.SaveKeyValue(DbConstants.DnAppMasterKey1, base64EncryptedMainkey1WithPin).ConfigureAwait(false);
+                        _appLoginType = DbConstants.LoginTypeNone;
+                        await _cacheDataService.SaveKeyValue(DbConstants.DnAppLoginTypeKey, _appLoginType).ConfigureAwait(false);
+                        await _cacheDataService.SaveKeyValue(DbConstants.DnAppBackupMasterKey1, null, true).ConfigureAwait(false);
                     }
                 }
                 _appPinLockEnabled = _appPinLockRequestedStatus;
@@ -829,17 +830,17 @@ namespace Ralmefen.SafeId.Base.ViewModels
                     return;
                 }
 
-                await _cacheDataService.SaveKeyValue("app_key_1", base64EncryptedMainkey1WithPin).ConfigureAwait(false);
-                await _cacheDataService.SaveKeyValue("app_bk_key_1", null, true).ConfigureAwait(false);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppMasterKey1, base64EncryptedMainkey1WithPin).ConfigureAwait(false);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppBackupMasterKey1, null, true).ConfigureAwait(false);
 
                 //prepare to disable the PIN
                 _hashedPinValue = null;
-                await _cacheDataService.SaveKeyValue("app_login_encrypted_pin_key", null, true).ConfigureAwait(false);
-                await _cacheDataService.SaveKeyValue("app_key_2", null, true).ConfigureAwait(false);
-                await _cacheDataService.SaveKeyValue("app_bk_key_2", null, true).ConfigureAwait(false);
-                await _cacheDataService.SaveKeyValue("app_login_encryptcheck_key2", null, true).ConfigureAwait(false);
-                _appLoginType = "LOGIN_None";
-                await _cacheDataService.SaveKeyValue("app_login_type_key", _appLoginType).ConfigureAwait(false);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppHashedPinKey, null, true).ConfigureAwait(false);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppMasterKey2, null, true).ConfigureAwait(false);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppBackupMasterKey2, null, true).ConfigureAwait(false);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppLoginEncryptCheckKey2, null, true).ConfigureAwait(false);
+                _appLoginType = DbConstants.LoginTypeNone;
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppLoginTypeKey, _appLoginType).ConfigureAwait(false);
                 _encryptionService.SetKey(mainKeyToBeEncrypt1, null);
             }
             else
@@ -874,26 +875,26 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 }
 
                 string mainKeyEncryptionKey = pin;
-                if (_appLoginType == "LOGIN_None")
+                if (_appLoginType == DbConstants.LoginTypeNone)
                 {
                     //if this is a fresh login, registration mode only + pin enco in done, once login done the backup key 2 is created
                     if (_settingsAction != null)
                     {
                         mainKeyEncryptionKey = null;
-                        await _cacheDataService.SaveKeyValue("app_bk_key_1", null, true).ConfigureAwait(false);
+                        await _cacheDataService.SaveKeyValue(DbConstants.DnAppBackupMasterKey1, null, true).ConfigureAwait(false);
                     }
                     else
                     {
-                        _appLoginType = "LOGIN_PIN";
+                        _appLoginType = DbConstants.LoginTypePin;
                         _appPinLockEnabled = true;
-                        await _cacheDataService.SaveKeyValue("app_login_type_key", _appLoginType).ConfigureAwait(false);
+                        await _cacheDataService.SaveKeyValue(DbConstants.DnAppLoginTypeKey, _appLoginType).ConfigureAwait(false);
                         var base64EncryptedMainkey1 = _encryptionKeyService.EncryptBackupKeyWithPIN(mainKeyToBeEncrypt1, pin);
                         if (string.IsNullOrEmpty(base64EncryptedMainkey1))
                         {
                             ErrorMessage = TextProvider.GetValue("main_key_encryption_failed") + " (BackupPin-1)";
                             return;
                         }
-                        await _cacheDataService.SaveKeyValue("app_bk_key_1", base64EncryptedMainkey1).ConfigureAwait(false);
+                        await _cacheDataService.SaveKeyValue(DbConstants.DnAppBackupMasterKey1, base64EncryptedMainkey1).ConfigureAwait(false);
                     }
                 }
                 else
@@ -904,7 +905,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                         ErrorMessage = TextProvider.GetValue("main_key_encryption_failed") + " (BackupPin-2)";
                         return;
                     }
-                    await _cacheDataService.SaveKeyValue("app_bk_key_1", base64EncryptedMainkey1).ConfigureAwait(false);
+                    await _cacheDataService.SaveKeyValue(DbConstants.DnAppBackupMasterKey1, base64EncryptedMainkey1).ConfigureAwait(false);
                 }
 
                 _encryptionService.SetKey(mainKeyToBeEncrypt1, mainKeyToBeEncrypt2);
@@ -925,14 +926,14 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 _encryptedCheckValue1 = _encryptionService.EncryptString("SAFEIDCLIENT", false);
                 _encryptedCheckValue2 = _encryptionService.EncryptString("SAFEIDCLIENT", true);
 
-                await _cacheDataService.SaveKeyValue("app_key_1", base64EncryptedMainkey1WithPin1).ConfigureAwait(false);
-                await _cacheDataService.SaveKeyValue("app_key_2", encryptedMainKey2).ConfigureAwait(false);
-                await _cacheDataService.SaveKeyValue("app_bk_key_2", backupMainKeyEncrypted2).ConfigureAwait(false);
-                await _cacheDataService.SaveKeyValue("app_login_encryptcheck_key1", _encryptedCheckValue1).ConfigureAwait(false);
-                await _cacheDataService.SaveKeyValue("app_login_encryptcheck_key2", _encryptedCheckValue2).ConfigureAwait(false);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppMasterKey1, base64EncryptedMainkey1WithPin1).ConfigureAwait(false);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppMasterKey2, encryptedMainKey2).ConfigureAwait(false);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppBackupMasterKey2, backupMainKeyEncrypted2).ConfigureAwait(false);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppLoginEncryptCheckKey1, _encryptedCheckValue1).ConfigureAwait(false);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppLoginEncryptCheckKey2, _encryptedCheckValue2).ConfigureAwait(false);
 
                 _hashedPinValue = StringCipher.GetHash(Pin.Value);
-                await _cacheDataService.SaveKeyValue("app_login_encrypted_pin_key", _hashedPinValue).ConfigureAwait(false);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppHashedPinKey, _hashedPinValue).ConfigureAwait(false);
                 await _localDatabaseService.AddKeyValuePair("pin_created_date", DateTime.Now.Date.ToString());
 
                 PlatformService.IsPinExpired = false;
@@ -960,7 +961,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 else
                 {
                     //in this case just update policy
-                    await _localDatabaseService.AddKeyValuePair("app_active_policy_key", JsonConvert.SerializeObject(_settingsAction.Policy)).ConfigureAwait(false);
+                    await _localDatabaseService.AddKeyValuePair(DbConstants.ActivePolicyKey, JsonConvert.SerializeObject(_settingsAction.Policy)).ConfigureAwait(false);
                     PlatformService.ActivePolicy = _settingsAction.Policy;
                     PlatformService.SetAppInteractionEventAndTimer();
                     PlatformService.BeginInvokeOnMainThread(async () =>
@@ -1131,7 +1132,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
             PlatformService.AppUiSettings = _appUiSettings;
             try
             {
-                await _localDatabaseService.AddKeyValuePair("ui_style", JsonConvert.SerializeObject(_appUiSettings)).ConfigureAwait(true);
+                await _localDatabaseService.AddKeyValuePair(DbConstants.UIStyleKey, JsonConvert.SerializeObject(_appUiSettings)).ConfigureAwait(true);
             }
             catch (Exception)
             {
