@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Input;
+using Ralmefen.SafeId.Base.Database;
 using Ralmefen.SafeId.Base.Helpers;
 using Ralmefen.SafeId.Base.Interfaces;
 using Ralmefen.SafeId.Base.Models;
@@ -73,9 +74,9 @@ namespace Ralmefen.SafeId.Base.ViewModels
                         {
                             return;
                         }
-                        await _localDatabaseService.RemoveKeyValuePair("cloud_enc_key").ConfigureAwait(true);
+                        await _localDatabaseService.RemoveKeyValuePair(DbConstants.CloudEncryptionKey).ConfigureAwait(true);
                         _encryptionService.SetServerBackupKey(null);
-                        await _cacheDataService.SaveKeyValue("backup_key_cancel", "true", false);
+                        await _cacheDataService.SaveKeyValue(DbConstants.BackupKeyCancel, "true", false);
                         PlatformService.OnlineLoginCheckForHomeDone = true;
                         await PlatformService.NavigateToAsync(typeof(TokenListViewModel));
                     });
@@ -197,8 +198,8 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 {
                     // Not authorized.
                     await _cacheDataService.CleanRemoteDataOnUnauthorize();
-                    await _cacheDataService.SaveKeyValue("server_user", null);
-                    await _cacheDataService.SaveKeyValue("remote_tokens", null);
+                    await _cacheDataService.SaveKeyValue(DbConstants.DnServerUserKey, null);
+                    await _cacheDataService.SaveKeyValue(DbConstants.DnRemoteTokensListKey, null);
                     PlatformService.OnlineLoginCheckForHomeDone = false;
                     PlatformService.NavigateToOnUI(typeof(TokenListViewModel));
                     return true;
@@ -231,7 +232,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
             _backupHash = serverBackupKeyResult.Data.Data.BackupKeyHash;
             _backupRevision = serverBackupKeyResult.Data.Data.BackupKeyRevision;
             var message = TextProvider.GetValue("enter_server_backupkey_msg");
-            var cloudEncyrptionKey = await _localDatabaseService.GetKeyValueAsync("cloud_enc_key");
+            var cloudEncyrptionKey = await _localDatabaseService.GetKeyValueAsync(DbConstants.CloudEncryptionKey);
             if (!string.IsNullOrEmpty(cloudEncyrptionKey?.Value))
             {
                 var decrypted = _encryptionService.DecryptString(cloudEncyrptionKey.Value, false);
@@ -244,7 +245,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                         userAccount.BackupKeyRevision = _backupRevision;
                         _generatedBackupKey = decrypted;
                         _encryptionService.SetServerBackupKey(decrypted);
-                        await _cacheDataService.SaveKeyValue("server_user", JsonConvert.SerializeObject(userAccount), false);
+                        await _cacheDataService.SaveKeyValue(DbConstants.DnServerUserKey, JsonConvert.SerializeObject(userAccount), false);
                         PlatformService.OnlineLoginCheckForHomeDone = false;
                         PlatformService.NavigateToOnUI(typeof(TokenUploadListViewModel));
                         return true;
@@ -282,7 +283,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
             });
             if (!createNew)
             {
-                var cloudEncyrptionKey = await _localDatabaseService.GetKeyValueAsync("cloud_enc_key");
+                var cloudEncyrptionKey = await _localDatabaseService.GetKeyValueAsync(DbConstants.CloudEncryptionKey);
                 if (!string.IsNullOrEmpty(cloudEncyrptionKey?.Value))
                 {
                     var decrypted = _encryptionService.DecryptString(cloudEncyrptionKey.Value, false);
@@ -315,7 +316,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 return true;
             }
 
-            var addCloudKeyResult = await _localDatabaseService.AddKeyValuePair("cloud_enc_key", encryptedCode);
+            var addCloudKeyResult = await _localDatabaseService.AddKeyValuePair(DbConstants.CloudEncryptionKey, encryptedCode);
             if (!addCloudKeyResult)
             {
                 PlatformService.BeginInvokeOnMainThread(() =>
@@ -328,7 +329,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
             userAccount.BackupKeyHash = backupCodeHash;
             userAccount.BackupKeyRevision = backupResponseServer.Data.Data;
             _encryptionService.SetServerBackupKey(_generatedBackupKey);
-            await _cacheDataService.SaveKeyValue("server_user", JsonConvert.SerializeObject(userAccount), false);
+            await _cacheDataService.SaveKeyValue(DbConstants.DnServerUserKey, JsonConvert.SerializeObject(userAccount), false);
             PlatformService.BeginInvokeOnMainThread(() =>
             {
                 Message = TextProvider.GetValue("send_email_with_backupkey_or_copy");
@@ -377,7 +378,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
 
             _generatedBackupKey = _backupKey;
             var encRes = _encryptionService.EncryptString(_generatedBackupKey, false);
-            var addCloudKeyResult = await _localDatabaseService.AddKeyValuePair("cloud_enc_key", encRes).ConfigureAwait(true);
+            var addCloudKeyResult = await _localDatabaseService.AddKeyValuePair(DbConstants.CloudEncryptionKey, encRes).ConfigureAwait(true);
             if (!addCloudKeyResult)
             {
                 Message = TextProvider.GetValue("save_failed_try_again_backup_key");
@@ -387,7 +388,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
             userAccount.BackupKeyHash = _backupHash;
             userAccount.BackupKeyRevision = _backupRevision;
             _encryptionService.SetServerBackupKey(_generatedBackupKey);
-            await _cacheDataService.SaveKeyValue("server_user", JsonConvert.SerializeObject(userAccount), false).ConfigureAwait(true);
+            await _cacheDataService.SaveKeyValue(DbConstants.DnServerUserKey, JsonConvert.SerializeObject(userAccount), false).ConfigureAwait(true);
             PlatformService.OnlineLoginCheckForHomeDone = false;
             await PlatformService.NavigateToAsync(typeof(TokenUploadListViewModel));
         }

@@ -1,3 +1,4 @@
+using Ralmefen.SafeId.Base.Database;
 using Ralmefen.SafeId.Base.Interfaces;
 using Ralmefen.SafeId.Base.Services;
 using Ralmefen.SafeId.Base.Utils;
@@ -110,7 +111,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
 
                 PrimaryIdentity = userAccount.PrimaryEmailAddress;
 
-                await _cacheDataService.SaveKeyValue("server_user", JsonConvert.SerializeObject(userAccount)).ConfigureAwait(true);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnServerUserKey, JsonConvert.SerializeObject(userAccount)).ConfigureAwait(true);
             }
 
             PlatformService.BeginInvokeOnMainThread(() =>
@@ -126,7 +127,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
             SendEmailVisible = false;
             OnPropertyChanged("BackupKey");
             OnPropertyChanged("SendEmailVisible");
-            var encryptedBackupKey = await _localDatabaseService.GetKeyValueAsync("cloud_enc_key").ConfigureAwait(true);
+            var encryptedBackupKey = await _localDatabaseService.GetKeyValueAsync(DbConstants.CloudEncryptionKey).ConfigureAwait(true);
             if (!string.IsNullOrEmpty(encryptedBackupKey?.Value))
             {
                 var key = _encryptionService.DecryptString(encryptedBackupKey.Value, false);
@@ -169,7 +170,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                     }
 
                     //remove all tokens in first
-                    await _cacheDataService.SaveKeyValue("remote_tokens", null, true).ConfigureAwait(true);
+                    await _cacheDataService.SaveKeyValue(DbConstants.DnRemoteTokensListKey, null, true).ConfigureAwait(true);
                     await _cacheDataService.PrepareAllTokensForSync().ConfigureAwait(true);
                     _cacheDataService.SetIsPendingTimelySync(true);
                     await PlatformService.NavigateToAsync(typeof(CloudBackupKeyViewModel), 

@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Ralmefen.SafeID.Common.Models;
+using Ralmefen.SafeId.Base.Database;
 using Ralmefen.SafeId.Base.Helpers;
 using Ralmefen.SafeId.Base.Interfaces;
 using Ralmefen.SafeId.Base.Models;
@@ -330,11 +331,11 @@ namespace Ralmefen.SafeId.Base.ViewModels
             ErrorMessage = string.Empty;
             if (string.IsNullOrEmpty(_deviceIdentity))
             {
-                var deviceIdKeyValue = await _localDatabaseService.GetKeyValueAsync("device_id");
+                var deviceIdKeyValue = await _localDatabaseService.GetKeyValueAsync(DbConstants.DeviceIdKey);
                 if (string.IsNullOrEmpty(deviceIdKeyValue?.Value))
                 {
                     _deviceIdentity = Guid.NewGuid().ToString();
-                    var resDevice = await _localDatabaseService.AddKeyValuePair("device_id", _deviceIdentity);
+                    var resDevice = await _localDatabaseService.AddKeyValuePair(DbConstants.DeviceIdKey, _deviceIdentity);
                     if (resDevice)
                     {
                         return _deviceIdentity;
@@ -369,13 +370,13 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 }
                 if (string.IsNullOrEmpty(_deviceLogonCode))
                 {
-                    var deviceRegCheck = await _localDatabaseService.GetKeyValueAsync("device_login_code").ConfigureAwait(true);
+                    var deviceRegCheck = await _localDatabaseService.GetKeyValueAsync(DbConstants.DeviceLoginCodeKey).ConfigureAwait(true);
                     if (string.IsNullOrEmpty(deviceRegCheck?.Value))
                     {
                         _deviceLogonCode = Guid.NewGuid().ToString();
                         var encryptDeviceCode = _encryptionService.EncryptString(_deviceLogonCode, false);
 
-                        var resDevice = await _localDatabaseService.AddKeyValuePair("device_login_code", encryptDeviceCode).ConfigureAwait(true);
+                        var resDevice = await _localDatabaseService.AddKeyValuePair(DbConstants.DeviceLoginCodeKey, encryptDeviceCode).ConfigureAwait(true);
                         if (!resDevice)
                         {
                             _deviceLogonCode = null;
@@ -399,7 +400,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 var identityVerificationRequest = new AccountVerificationRequest { Code = LoginCode, DeviceLoginCodeHash = deviceLoginHash, DeviceName = _deviceService.GetDeviceDescription(), Identity = Identity, DeviceUUID = deviceId };
 
                 PushNotificationData pushData = null;
-                var fireBaseToken = await _localDatabaseService.GetKeyValueAsync("push_key").ConfigureAwait(true);
+                var fireBaseToken = await _localDatabaseService.GetKeyValueAsync(DbConstants.PushNotificationKey).ConfigureAwait(true);
                 if (!string.IsNullOrEmpty(fireBaseToken?.Value))
                 {
                     pushData = JsonConvert.DeserializeObject<PushNotificationData>(fireBaseToken.Value);
@@ -434,12 +435,12 @@ namespace Ralmefen.SafeId.Base.ViewModels
 
                 if (pushData != null)
                 {
-                    await _localDatabaseService.AddKeyValuePair("push_key", JsonConvert.SerializeObject(new PushNotificationData { DeviceType = pushData.DeviceType, PushId = pushData.PushId, PushType = pushData.PushType, SubmitedPushId = pushData.PushId }));
+                    await _localDatabaseService.AddKeyValuePair(DbConstants.PushNotificationKey, JsonConvert.SerializeObject(new PushNotificationData { DeviceType = pushData.DeviceType, PushId = pushData.PushId, PushType = pushData.PushType, SubmitedPushId = pushData.PushId }));
                 }
                 _restService.SetTokens(identityVerificationResult.Data.Data.AccessToken, identityVerificationResult.Data.Data.RefreshToken);
                 identityVerificationResult.Data.Data.AccessToken = null;
                 identityVerificationResult.Data.Data.RefreshToken = null;
-                var resAccount = await _cacheDataService.SaveKeyValue("server_user", JsonConvert.SerializeObject(identityVerificationResult.Data.Data)).ConfigureAwait(true);
+                var resAccount = await _cacheDataService.SaveKeyValue(DbConstants.DnServerUserKey, JsonConvert.SerializeObject(identityVerificationResult.Data.Data)).ConfigureAwait(true);
                 if (!resAccount)
                 {
                     ErrorMessage = string.Format(TextProvider.GetValue("register_failed"), "LOCAL_DATA");
@@ -461,7 +462,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
 
         private async void SkipRegistration()
         {
-            var skip = await _cacheDataService.SaveKeyValue("safeid_cloud_skip", "SKIP", false).ConfigureAwait(true);
+            var skip = await _cacheDataService.SaveKeyValue(DbConstants.DnOnlineAccountSkip, DbConstants.OnlineAccountSkipValue, false).ConfigureAwait(true);
             if (!skip)
             {
                 ErrorMessage = TextProvider.GetValue("unknown_error");

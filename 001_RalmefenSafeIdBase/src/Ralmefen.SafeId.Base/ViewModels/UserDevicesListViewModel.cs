@@ -6,6 +6,7 @@ using System.Threading;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Ralmefen.SafeId.Base.Database;
 using Ralmefen.SafeId.Base.Helpers;
 using Ralmefen.SafeId.Base.Interfaces;
 using Ralmefen.SafeId.Base.ItemViewModels;
@@ -150,7 +151,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
             });
 
             // load device list
-            var deviceListRecord = await _localDatabaseService.GetKeyValueAsync("remote_devices");
+            var deviceListRecord = await _localDatabaseService.GetKeyValueAsync(DbConstants.RemoteDeviceListKey);
             if (string.IsNullOrEmpty(deviceListRecord?.Value))
             {
                 await LoadFromRemote();
@@ -199,8 +200,8 @@ namespace Ralmefen.SafeId.Base.ViewModels
                         await _cacheDataService.CleanRemoteDataOnUnauthorize();
 
                         // clear all account data
-                        await _cacheDataService.SaveKeyValue("server_user", null, true, 0L);
-                        await _cacheDataService.SaveKeyValue("remote_tokens", null, true, 0L);
+                        await _cacheDataService.SaveKeyValue(DbConstants.DnServerUserKey, null, true, 0L);
+                        await _cacheDataService.SaveKeyValue(DbConstants.DnRemoteTokensListKey, null, true, 0L);
                     }
 
                     // stop busy activity
@@ -214,7 +215,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 if (userAccount.PrimaryDeviceId != userResult.Data.Data)
                 {
                     userAccount.PrimaryDeviceId = userResult.Data.Data;
-                    await _cacheDataService.SaveKeyValue("server_user", JsonConvert.SerializeObject(userAccount), false, 0L).ConfigureAwait(true);
+                    await _cacheDataService.SaveKeyValue(DbConstants.DnServerUserKey, JsonConvert.SerializeObject(userAccount), false, 0L).ConfigureAwait(true);
                 }
             }
 
@@ -238,7 +239,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                     return;
                 }
 
-                await _localDatabaseService.AddKeyValuePair("remote_devices", JsonConvert.SerializeObject(new RemoteCacheItem<UserDevice>
+                await _localDatabaseService.AddKeyValuePair(DbConstants.RemoteDeviceListKey, JsonConvert.SerializeObject(new RemoteCacheItem<UserDevice>
                 {
                     SyncedTime = DateTimeOffset.Now,
                     Data = deviceResult.Data
@@ -329,7 +330,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                     _userDevices.Remove(_selectedDevice);
 
                     // update cache
-                    await _localDatabaseService.AddKeyValuePair("remote_devices", JsonConvert.SerializeObject(new RemoteCacheItem<UserDevice>
+                    await _localDatabaseService.AddKeyValuePair(DbConstants.RemoteDeviceListKey, JsonConvert.SerializeObject(new RemoteCacheItem<UserDevice>
                     {
                         SyncedTime = DateTimeOffset.Now,
                         Data = _userDevices.Select(i => i.Device).ToList()
@@ -396,14 +397,14 @@ namespace Ralmefen.SafeId.Base.ViewModels
             _selectedDevice.Device.IsPrimary = true;
 
             // update cache
-            await _localDatabaseService.AddKeyValuePair("remote_devices", JsonConvert.SerializeObject(new RemoteCacheItem<UserDevice>
+            await _localDatabaseService.AddKeyValuePair(DbConstants.RemoteDeviceListKey, JsonConvert.SerializeObject(new RemoteCacheItem<UserDevice>
             {
                 SyncedTime = DateTimeOffset.Now,
                 Data = _userDevices.Select(i => i.Device).ToList()
             }));
             var userAccount = await _cacheDataService.GetUser();
             userAccount.PrimaryDeviceId = _selectedDevice.Id;
-            await _cacheDataService.SaveKeyValue("server_user", JsonConvert.SerializeObject(userAccount), false, 0L).ConfigureAwait(true);
+            await _cacheDataService.SaveKeyValue(DbConstants.DnServerUserKey, JsonConvert.SerializeObject(userAccount), false, 0L).ConfigureAwait(true);
 
             OnPropertyChanged(nameof(UserDevices));
             DeviceManageVisible = false;

@@ -1,3 +1,4 @@
+using Ralmefen.SafeId.Base.Database;
 using Ralmefen.SafeId.Base.Interfaces;
 using Ralmefen.SafeId.Base.Helpers;
 using Ralmefen.SafeId.Base.ItemViewModels;
@@ -181,7 +182,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 AddToolbarItemsCallback(true);
             });
 
-            var data = await _localDatabaseService.GetKeyValueAsync("remote_identities");
+            var data = await _localDatabaseService.GetKeyValueAsync(DbConstants.RemoteIdentitiesListKey);
             if (!string.IsNullOrEmpty(data?.Value))
             {
                 var response = JsonConvert.DeserializeObject<RemoteCacheItem<UserIdentity>>(data.Value);
@@ -215,7 +216,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
             {
                 _identities = requestResponse.Data.Select(i => new IdentityItemViewModel(i, SelectItem)).ToList();
 
-                await _localDatabaseService.AddKeyValuePair("remote_identities", JsonConvert.SerializeObject(new RemoteCacheItem<UserIdentity>() { SyncedTime = DateTimeOffset.Now, Data = requestResponse.Data }));
+                await _localDatabaseService.AddKeyValuePair(DbConstants.RemoteIdentitiesListKey, JsonConvert.SerializeObject(new RemoteCacheItem<UserIdentity>() { SyncedTime = DateTimeOffset.Now, Data = requestResponse.Data }));
                 LastSyncTime = StringHelper.GetFormattedSyncTime(DateTimeOffset.Now);
             }
             else if (requestResponse.Data != null)
@@ -565,7 +566,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                     if (userAccount != null)
                     {
                         userAccount.PrimaryEmailAddress = SelectedIdentity.Identity;
-                        await _cacheDataService.SaveKeyValue("server_user", JsonConvert.SerializeObject(userAccount)).ConfigureAwait(true); 
+                        await _cacheDataService.SaveKeyValue(DbConstants.DnServerUserKey, JsonConvert.SerializeObject(userAccount)).ConfigureAwait(true); 
                     }
                     IsIdentityManageVisible = false;
                     await LoadRemoteData();
@@ -586,11 +587,11 @@ namespace Ralmefen.SafeId.Base.ViewModels
         {
             if (string.IsNullOrEmpty(_deviceIdentity))
             {
-                var deviceId = await _localDatabaseService.GetKeyValueAsync("device_id");
+                var deviceId = await _localDatabaseService.GetKeyValueAsync(DbConstants.DeviceIdKey);
                 if (string.IsNullOrEmpty(deviceId?.Value))
                 {
                     _deviceIdentity = Guid.NewGuid().ToString();
-                    if (!await _localDatabaseService.AddKeyValuePair("device_id", _deviceIdentity))
+                    if (!await _localDatabaseService.AddKeyValuePair(DbConstants.DeviceIdKey, _deviceIdentity))
                     {
                         ErrorMessage = TextProvider.GetValue("identity_save_failed");
                         return null;
