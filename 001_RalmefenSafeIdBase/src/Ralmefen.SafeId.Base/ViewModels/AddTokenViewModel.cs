@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Ralmefen.SafeID.Common.Models;
+using Ralmefen.SafeId.Base.Database;
 using Ralmefen.SafeId.Base.Helpers;
 using Ralmefen.SafeId.Base.Interfaces;
 using Ralmefen.SafeId.Base.Models;
@@ -441,7 +442,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 if (policyChanged)
                 {
                     await _localDatabaseService
-                        .AddKeyValuePair("app_active_policy_key", JsonConvert.SerializeObject(mergedPolicy))
+                        .AddKeyValuePair(DbConstants.ActivePolicyKey, JsonConvert.SerializeObject(mergedPolicy))
                         .ConfigureAwait(true);
 
                     PlatformService.ActivePolicy = mergedPolicy;

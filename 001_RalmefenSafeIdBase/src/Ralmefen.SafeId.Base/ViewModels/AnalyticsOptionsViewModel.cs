@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Ralmefen.SafeId.Base.Database;
 using Ralmefen.SafeId.Base.Interfaces;
 using Ralmefen.SafeId.Base.Models;
 using Ralmefen.SafeId.Base.Services;
@@ -77,7 +78,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 CrashlyticsEnabled = _crashEnabled
             };
 
-            await _cacheDataService.SaveKeyValue("analytics_settings", JsonConvert.SerializeObject(analyticsSettings))
+            await _cacheDataService.SaveKeyValue(DbConstants.AnalyticsSettings, JsonConvert.SerializeObject(analyticsSettings))
                 .ConfigureAwait(true);
 
             _analyticsService.SetAnalyticsSettings(analyticsSettings);

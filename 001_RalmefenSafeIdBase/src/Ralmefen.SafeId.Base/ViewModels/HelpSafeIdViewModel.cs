@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Windows.Input;
+using Ralmefen.SafeId.Base.Database;
 using Ralmefen.SafeId.Base.Helpers;
 using Ralmefen.SafeId.Base.Interfaces;
 using Ralmefen.SafeId.Base.Models;
@@ -23,7 +24,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
             OpenLoginPageCommand = new ActionCommand(async () =>
             {
                 // Set completed firsttime flag
-                await localDatabaseService.AddKeyValuePair("tutorials_completed", "true");
+                await localDatabaseService.AddKeyValuePair(DbConstants.TutorialsCompleted, "true");
                 platformService.NavigateToOnUI(typeof(LoginAppViewModel));
             });
             NextCommand = new ActionCommand(() =>

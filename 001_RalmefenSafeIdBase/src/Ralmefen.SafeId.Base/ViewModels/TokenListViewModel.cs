@@ -1,3 +1,4 @@
+using Ralmefen.SafeId.Base.Database;
 using Ralmefen.SafeId.Base.Helpers;
 using Ralmefen.SafeId.Base.Interfaces;
 using Ralmefen.SafeId.Base.ItemViewModels;
@@ -575,7 +576,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
     private async Task<bool> DoesPinRemoveRequired(TokenDisplayItem obj)
     {
       var mergedPolicy = PinHelper.DnGetMergePolicy(obj == null ? TokenList.Where(i => i.Token != null).Select(i => i.Token).ToList() : TokenList.Where(i => i.Token != null && i.Token.Id != obj.Token.Id).Select(i => i.Token).ToList());
-      await _localDatabaseService.AddKeyValuePair("app_active_policy_key", JsonConvert.SerializeObject(mergedPolicy), 0, false).ConfigureAwait(false);
+      await _localDatabaseService.AddKeyValuePair(DbConstants.ActivePolicyKey, JsonConvert.SerializeObject(mergedPolicy), 0, false).ConfigureAwait(false);
       PlatformService.ActivePolicy = mergedPolicy;
       PlatformService.SetAppInteractionEventAndTimer();
       bool removePin = false;
@@ -583,7 +584,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
         (obj != null && TokenList.Any(i => i.Token != null && i.Token.Id != obj.Token.Id && i.Token.TkAuth > 0))))
       {
         var pinValue = await _cacheDataService.GetAppHashedPin().ConfigureAwait(false);
-        if (await _cacheDataService.GetAppLoginType().ConfigureAwait(false) == "LOGIN_None" && !string.IsNullOrEmpty(pinValue))
+        if (await _cacheDataService.GetAppLoginType().ConfigureAwait(false) == DbConstants.LoginTypeNone && !string.IsNullOrEmpty(pinValue))
         {
           removePin = true;
         }
@@ -629,7 +630,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
     {
       try
       {
-        await _localDatabaseService.AddKeyValuePair("ui_style", JsonConvert.SerializeObject(PlatformService.AppUiSettings), 0, false).ConfigureAwait(true);
+        await _localDatabaseService.AddKeyValuePair(DbConstants.UIStyleKey, JsonConvert.SerializeObject(PlatformService.AppUiSettings), 0, false).ConfigureAwait(true);
       }
       catch (Exception)
       {

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Ralmefen.SafeId.Base.Database;
 using Ralmefen.SafeId.Base.Extensions;
 using Ralmefen.SafeId.Base.Helpers;
 using Ralmefen.SafeId.Base.Interfaces;
@@ -326,7 +327,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                         {
                             if (nevershow)
                             {
-                                await _cacheDataService.SaveKeyValue("show_manual_download_dialog", "NOT_SHOW", false);
+                                await _cacheDataService.SaveKeyValue(DbConstants.ShowDeletedTokenManualDownload, "NOT_SHOW", false);
                             }
                         }, TextProvider.GetValue("dont_show_again"), TextProvider.GetValue("ok"));
                 }
