@@ -506,19 +506,19 @@ namespace Ralmefen.SafeId.Base.ViewModels
             token.Appicon = UriUtil.CheckForKnownPlatformImages(PlatformService, token, token.Appicon, true);
             token.Applogo = UriUtil.CheckForKnownPlatformImages(PlatformService, token, token.Applogo, false);
 
-            WellKnownCompany imageUrl = null;
+            WellKnownCompany knownCompany = null;
             if (string.IsNullOrEmpty(token.Appicon) || string.IsNullOrEmpty(token.Applogo))
             {
-                imageUrl = await GetImageUrls(token.Issuer, token.OrganisationName);
-                if (imageUrl != null)
+                knownCompany = await GetImageUrls(token.Issuer, token.OrganisationName);
+                if (knownCompany != null)
                 {
                     if (string.IsNullOrEmpty(token.Appicon))
                     {
-                        token.Appicon = imageUrl.IconUrl;
+                        token.Appicon = knownCompany.IconUrl;
                     }
                     if (string.IsNullOrEmpty(token.Applogo))
                     {
-                        token.Applogo = imageUrl.LogoUrl;
+                        token.Applogo = knownCompany.LogoUrl;
                     }
                 }
             }
