@@ -206,17 +206,17 @@ namespace Ralmefen.SafeId.Base.ViewModels
                         return;
                     }
                     //validate recheck entrypyed text.
-                    var recheckstatus = StringCipher.Decrypt(_encryptedCheckValue2, masterKey, PlatformService.EncryptionKeySize, PlatformService.EncryptionByteLength);
-                    if (recheckstatus != "SAFEIDCLIENT")
+                    var decryptedCheckValue = StringCipher.Decrypt(_encryptedCheckValue2, masterKey, PlatformService.EncryptionKeySize, PlatformService.EncryptionByteLength);
+                    if (decryptedCheckValue != "SAFEIDCLIENT")
                     {
                         ErrorMessage = TextProvider.GetValue("cant_decrypt_token_data_backup_failed_too");
                         return;
                     }
 
                     //re-encrypt  the main key with pin
-                    var k = _encryptionKeyService.EncryptMainKeyRegisterModeOnly(masterKey, Pin, true);
+                    var encryptedMasterKey = _encryptionKeyService.EncryptMainKeyRegisterModeOnly(masterKey, Pin, true);
                     _encryptionService.SetKey(_encryptionService.GetKey(), masterKey);
-                    await _cacheDataService.SaveKeyValue(DbConstants.DnAppMasterKey2, k).ConfigureAwait(true);
+                    await _cacheDataService.SaveKeyValue(DbConstants.DnAppMasterKey2, encryptedMasterKey).ConfigureAwait(true);
                 }
                 else
                 {
