@@ -230,18 +230,18 @@ namespace Ralmefen.SafeId.Base.ViewModels
         }
       }
 
-      bool doesLoginDone = !PlatformService.OnlineLoginCheckForHomeDone;
-      if (doesLoginDone)
+      bool onlineLoginCheckRequired = !PlatformService.OnlineLoginCheckForHomeDone;
+      if (onlineLoginCheckRequired)
       {
         bool encrptionKeySetup = _encryptionService.IsServerBackupKeySetup();
         if (!encrptionKeySetup)
         {
           encrptionKeySetup = !await _cacheDataService.IsBackupKeyCancelled();
         }
-        doesLoginDone = encrptionKeySetup;
+        onlineLoginCheckRequired = encrptionKeySetup;
       }
 
-      if (doesLoginDone)
+      if (onlineLoginCheckRequired)
       {
         PlatformService.OnlineLoginCheckForHomeDone = true;
         var user = await _cacheDataService.GetUser();
