@@ -438,10 +438,10 @@ namespace Ralmefen.SafeId.Base.ViewModels
                         var selectedToken = SelectedToken?.TokenModel;
                         if (selectedToken != null)
                         {
-                            var t = _cacheDataService.GetTokenById(obj.TokenModel.Id);
-                            if (t != null)
+                            var storedToken = _cacheDataService.GetTokenById(obj.TokenModel.Id);
+                            if (storedToken != null)
                             {
-                                SelectedToken.TokenModel = t;
+                                SelectedToken.TokenModel = storedToken;
                                 await PlatformService.NavigateToAsync(typeof(ViewTokenViewModel), SelectedToken.TokenModel);
                             }
                         }
