@@ -189,12 +189,12 @@ namespace Ralmefen.SafeId.Base.ViewModels
             // verify primary device
             using (CancellationTokenSource timeOutToken = new CancellationTokenSource())
             {
-                var userResult = await _restService
+                var primaryDeviceResult = await _restService
                     .Get<Response<int>>(SettingsProvider.SafeIdApi, "UserDevices/PrimaryDevice", timeOutToken.Token);
 
-                if (userResult.Data == null || userResult.Data.ErrorCode != 0)
+                if (primaryDeviceResult.Data == null || primaryDeviceResult.Data.ErrorCode != 0)
                 {
-                    if (userResult.Code == Constants.Unauthorize)
+                    if (primaryDeviceResult.Code == Constants.Unauthorize)
                     {
                         PlatformService.DisplayAlertOnUI(TextProvider.GetValue("warning"), TextProvider.GetValue("device_not_recognize"));
                         await _cacheDataService.CleanRemoteDataOnUnauthorize();
@@ -212,9 +212,9 @@ namespace Ralmefen.SafeId.Base.ViewModels
                     return;
                 }
 
-                if (userAccount.PrimaryDeviceId != userResult.Data.Data)
+                if (userAccount.PrimaryDeviceId != primaryDeviceResult.Data.Data)
                 {
-                    userAccount.PrimaryDeviceId = userResult.Data.Data;
+                    userAccount.PrimaryDeviceId = primaryDeviceResult.Data.Data;
                     await _cacheDataService.SaveKeyValue(DbConstants.DnServerUserKey, JsonConvert.SerializeObject(userAccount), false, 0L).ConfigureAwait(true);
                 }
             }
