@@ -182,13 +182,13 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 AddToolbarItemsCallback(true);
             });
 
-            var data = await _localDatabaseService.GetKeyValueAsync(DbConstants.RemoteIdentitiesListKey);
-            if (!string.IsNullOrEmpty(data?.Value))
+            var identityListRecord = await _localDatabaseService.GetKeyValueAsync(DbConstants.RemoteIdentitiesListKey);
+            if (!string.IsNullOrEmpty(identityListRecord?.Value))
             {
-                var response = JsonConvert.DeserializeObject<RemoteCacheItem<UserIdentity>>(data.Value);
+                var cachedIdentities = JsonConvert.DeserializeObject<RemoteCacheItem<UserIdentity>>(identityListRecord.Value);
 
-                _identities = response.Data.Select(i => new IdentityItemViewModel(i, SelectItem)).ToList();
-                LastSyncTime = StringHelper.GetFormattedSyncTime(response.SyncedTime);
+                _identities = cachedIdentities.Data.Select(i => new IdentityItemViewModel(i, SelectItem)).ToList();
+                LastSyncTime = StringHelper.GetFormattedSyncTime(cachedIdentities.SyncedTime);
 
                 PlatformService.BeginInvokeOnMainThread(() =>
                 {
