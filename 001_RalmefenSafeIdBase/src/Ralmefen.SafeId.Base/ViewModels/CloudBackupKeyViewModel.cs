@@ -377,8 +377,8 @@ namespace Ralmefen.SafeId.Base.ViewModels
             }
 
             _generatedBackupKey = _backupKey;
-            var encRes = _encryptionService.EncryptString(_generatedBackupKey, false);
-            var addCloudKeyResult = await _localDatabaseService.AddKeyValuePair(DbConstants.CloudEncryptionKey, encRes).ConfigureAwait(true);
+            var encryptedBackupKey = _encryptionService.EncryptString(_generatedBackupKey, false);
+            var addCloudKeyResult = await _localDatabaseService.AddKeyValuePair(DbConstants.CloudEncryptionKey, encryptedBackupKey).ConfigureAwait(true);
             if (!addCloudKeyResult)
             {
                 Message = TextProvider.GetValue("save_failed_try_again_backup_key");
