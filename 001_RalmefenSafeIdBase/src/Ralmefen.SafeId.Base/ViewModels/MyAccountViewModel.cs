@@ -100,9 +100,9 @@ namespace Ralmefen.SafeId.Base.ViewModels
         {
             IsBusy = true;
             Account userAccount = await _cacheDataService.GetUser();
-            var tokenSource2 = new CancellationTokenSource();
+            var cancellationTokenSource = new CancellationTokenSource();
             ApiResponse<Response<Account>> remoteUser = await _restService.Get<Response<Account>>(SettingsProvider.SafeIdApi,
-                $"Accounts/{userAccount.Id}", tokenSource2.Token);
+                $"Accounts/{userAccount.Id}", cancellationTokenSource.Token);
 
             if (remoteUser.Data?.Data != null)
             {

@@ -213,8 +213,8 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 loginRequest.DeviceUUID = deviceId;
                 loginRequest.DeviceName = _deviceService.GetDeviceDescription();
 
-                var token = new System.Threading.CancellationTokenSource();
-                var registrationResponse = await _restService.Post<Response<int>>(SettingsProvider.SafeIdApi, loginRequest, "Accounts/Signin", token.Token).ConfigureAwait(true);
+                var cancellationTokenSource = new System.Threading.CancellationTokenSource();
+                var registrationResponse = await _restService.Post<Response<int>>(SettingsProvider.SafeIdApi, loginRequest, "Accounts/Signin", cancellationTokenSource.Token).ConfigureAwait(true);
 
                 if (registrationResponse.Data == null)
                 {
@@ -289,8 +289,8 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 }
                 loginRequest.DeviceUUID = deviceId;
 
-                var token = new System.Threading.CancellationTokenSource();
-                var registrationResponse = await _restService.Post<Response<int>>(SettingsProvider.SafeIdApi, loginRequest, "Accounts/Register", token.Token).ConfigureAwait(true);
+                var cancellationTokenSource = new System.Threading.CancellationTokenSource();
+                var registrationResponse = await _restService.Post<Response<int>>(SettingsProvider.SafeIdApi, loginRequest, "Accounts/Register", cancellationTokenSource.Token).ConfigureAwait(true);
 
                 if (registrationResponse.Data == null)
                 {
@@ -409,9 +409,9 @@ namespace Ralmefen.SafeId.Base.ViewModels
                     identityVerificationRequest.DeviceType = pushData.DeviceType;
                 }
 
-                var token = new System.Threading.CancellationTokenSource();
+                var cancellationTokenSource = new System.Threading.CancellationTokenSource();
 
-                var identityVerificationResult = await _restService.Post<Response<Account>>(SettingsProvider.SafeIdApi, identityVerificationRequest, "Accounts/Verify", token.Token).ConfigureAwait(true);
+                var identityVerificationResult = await _restService.Post<Response<Account>>(SettingsProvider.SafeIdApi, identityVerificationRequest, "Accounts/Verify", cancellationTokenSource.Token).ConfigureAwait(true);
                 if (identityVerificationResult.Data == null)
                 {
                     ErrorMessage = string.Format(TextProvider.GetValue("register_failed"), identityVerificationResult.Code);
@@ -491,8 +491,8 @@ namespace Ralmefen.SafeId.Base.ViewModels
             }
             request.DeviceUUID = deviceId;
 
-            var token = new System.Threading.CancellationTokenSource();
-            var result = await _restService.Post<Response<bool>>(SettingsProvider.SafeIdApi, request, "UserIdentities/SendVerifyMessage", token.Token, true).ConfigureAwait(true);
+            var cancellationTokenSource = new System.Threading.CancellationTokenSource();
+            var result = await _restService.Post<Response<bool>>(SettingsProvider.SafeIdApi, request, "UserIdentities/SendVerifyMessage", cancellationTokenSource.Token, true).ConfigureAwait(true);
 
             if (result.Data == null)
             {
