@@ -244,31 +244,31 @@ namespace Ralmefen.SafeId.Base.ViewModels
 
                 await _cacheDataService.SaveKeyValue(DbConstants.DnAppBackupMasterKey1, encryptedMainKey);
 
-                var guid1 = Guid.NewGuid().ToString();
-                var mainKeyToBeEncrypt1 = Convert.ToBase64String(Encoding.UTF8.GetBytes(guid1));
-                var encodedMainKey1 = _encriptionKeyService.EncryptMainKeyRegisterModeOnly(mainKeyToBeEncrypt1, pin, true);
-                if (string.IsNullOrEmpty(encodedMainKey1))
+                var guid2 = Guid.NewGuid().ToString();
+                var mainKeyToBeEncrypt2 = Convert.ToBase64String(Encoding.UTF8.GetBytes(guid2));
+                var encodedMainKey2 = _encriptionKeyService.EncryptMainKeyRegisterModeOnly(mainKeyToBeEncrypt2, pin, true);
+                if (string.IsNullOrEmpty(encodedMainKey2))
                 {
                     ErrorMessage = TextProvider.GetValue("main_key_encryption_failed");
                     IsBusy = false;
                     return;
                 }
 
-                await _cacheDataService.SaveKeyValue(DbConstants.DnAppMasterKey2, encodedMainKey1);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppMasterKey2, encodedMainKey2);
 
-                var encryptedMainKey1 = _encriptionKeyService.EncryptBackupKeyWithPIN(mainKeyToBeEncrypt1, pin);
-                if (string.IsNullOrEmpty(encryptedMainKey1))
+                var encryptedMainKey2 = _encriptionKeyService.EncryptBackupKeyWithPIN(mainKeyToBeEncrypt2, pin);
+                if (string.IsNullOrEmpty(encryptedMainKey2))
                 {
                     ErrorMessage = TextProvider.GetValue("main_key_encryption_failed");
                     IsBusy = false;
                     return;
                 }
 
-                await _cacheDataService.SaveKeyValue(DbConstants.DnAppBackupMasterKey2, encryptedMainKey1);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppBackupMasterKey2, encryptedMainKey2);
 
-                _encriptionService.SetKey(mainKeyToBeEncrypt, mainKeyToBeEncrypt1);
-                var encryptCheckValue1 = _encriptionService.EncryptString("SAFEIDCLIENT", true);
-                await _cacheDataService.SaveKeyValue(DbConstants.DnAppLoginEncryptCheckKey2, encryptCheckValue1);
+                _encriptionService.SetKey(mainKeyToBeEncrypt, mainKeyToBeEncrypt2);
+                var encryptCheckValue2 = _encriptionService.EncryptString("SAFEIDCLIENT", true);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppLoginEncryptCheckKey2, encryptCheckValue2);
 
                 var pinHash = StringCipher.GetHash(pin);
                 await _cacheDataService.SaveKeyValue(DbConstants.DnAppHashedPinKey, pinHash);
