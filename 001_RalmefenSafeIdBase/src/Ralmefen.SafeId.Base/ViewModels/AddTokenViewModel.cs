@@ -539,13 +539,13 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 }
             }
 
-            var orgSecret = token.Secret;
-            var orgHostSecret = token.Hostsecret;
+            var decryptedSecret = token.Secret;
+            var decryptedHostSecret = token.Hostsecret;
             //Encrypted secrets
             token.Secret = secret;
             token.Hostsecret = hostSecret;
 
-            if (await _cacheDataService.AddToken(token, orgSecret, orgHostSecret).ConfigureAwait(true))
+            if (await _cacheDataService.AddToken(token, decryptedSecret, decryptedHostSecret).ConfigureAwait(true))
             {
                 var message = TextProvider.GetValue("token_added");
                 if (token.TkExp > 0)
