@@ -851,20 +851,20 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 {
                     if (_anyTokenRequiesThePin)
                     {
-                        var key2 = await _cacheDataService.GetAppMasterKey2();
-                        if (string.IsNullOrEmpty(key2))
+                        var encryptedKey2 = await _cacheDataService.GetAppMasterKey2();
+                        if (string.IsNullOrEmpty(encryptedKey2))
                         {
                             PlatformService.DisplayAlertOnUI("Error", "Something is wrong. Please unlock any token in token home screen which requires a PIN before proceed with PIN change");
                             return;
                         }
 
-                        var keyFormated = await _encryptionKeyService.DecryptMainKey(key2, CurrentPin, _encryptedCheckValue2).ConfigureAwait(true);
-                        if (keyFormated == null || keyFormated == "key-na")
+                        var decryptedKey2 = await _encryptionKeyService.DecryptMainKey(encryptedKey2, CurrentPin, _encryptedCheckValue2).ConfigureAwait(true);
+                        if (decryptedKey2 == null || decryptedKey2 == "key-na")
                         {
                             PlatformService.DisplayAlertOnUI("Error", "Something is wrong. Please unlock any token in token home screen which requires a PIN before proceed with PIN change");
                             return;
                         }
-                        mainKeyToBeEncrypt2 = keyFormated;
+                        mainKeyToBeEncrypt2 = decryptedKey2;
                     }
                     else
                     {
