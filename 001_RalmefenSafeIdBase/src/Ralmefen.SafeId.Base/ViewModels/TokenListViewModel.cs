@@ -573,15 +573,15 @@ namespace Ralmefen.SafeId.Base.ViewModels
       }
     }
 
-    private async Task<bool> DoesPinRemoveRequired(TokenDisplayItem obj)
+    private async Task<bool> DoesPinRemoveRequired(TokenDisplayItem itemToDelete)
     {
-      var mergedPolicy = PinHelper.DnGetMergePolicy(obj == null ? TokenList.Where(i => i.Token != null).Select(i => i.Token).ToList() : TokenList.Where(i => i.Token != null && i.Token.Id != obj.Token.Id).Select(i => i.Token).ToList());
+      var mergedPolicy = PinHelper.DnGetMergePolicy(itemToDelete == null ? TokenList.Where(i => i.Token != null).Select(i => i.Token).ToList() : TokenList.Where(i => i.Token != null && i.Token.Id != itemToDelete.Token.Id).Select(i => i.Token).ToList());
       await _localDatabaseService.AddKeyValuePair(DbConstants.ActivePolicyKey, JsonConvert.SerializeObject(mergedPolicy), 0, false).ConfigureAwait(false);
       PlatformService.ActivePolicy = mergedPolicy;
       PlatformService.SetAppInteractionEventAndTimer();
       bool removePin = false;
-      if (!((obj == null && TokenList.Any(i => i.Token != null && i.Token.TkAuth > 0)) ||
-        (obj != null && TokenList.Any(i => i.Token != null && i.Token.Id != obj.Token.Id && i.Token.TkAuth > 0))))
+      if (!((itemToDelete == null && TokenList.Any(i => i.Token != null && i.Token.TkAuth > 0)) ||
+        (itemToDelete != null && TokenList.Any(i => i.Token != null && i.Token.Id != itemToDelete.Token.Id && i.Token.TkAuth > 0))))
       {
         var pinValue = await _cacheDataService.GetAppHashedPin().ConfigureAwait(false);
         if (await _cacheDataService.GetAppLoginType().ConfigureAwait(false) == DbConstants.LoginTypeNone && !string.IsNullOrEmpty(pinValue))
