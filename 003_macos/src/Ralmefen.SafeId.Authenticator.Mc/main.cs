@@ -53,11 +53,11 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             {
                 try
                 {
-                    var t = CGEventSourceSecondsSinceLastEventType(0, 1);
-                    var c = CGEventSourceSecondsSinceLastEventType(0, 3);
-                    var m = CGEventSourceSecondsSinceLastEventType(0, 10);
+                    var sinceLeftMouseDown = CGEventSourceSecondsSinceLastEventType(0, 1);
+                    var sinceRightMouseDown = CGEventSourceSecondsSinceLastEventType(0, 3);
+                    var sinceKeyDown = CGEventSourceSecondsSinceLastEventType(0, 10);
 
-                    return (int) Math.Min(Math.Min(t, c), m);
+                    return (int) Math.Min(Math.Min(sinceLeftMouseDown, sinceRightMouseDown), sinceKeyDown);
                 }
                 catch (Exception)
                 {
@@ -341,10 +341,10 @@ namespace Ralmefen.SafeId.Authenticator.Mc
         [Export("handleGetURLEvent:withReplyEvent:")]
         void HandleGetURLEvent(NSAppleEventDescriptor descriptor, NSAppleEventDescriptor replyEvent)
         {
-            var ad = "----";
-            var u32 = (uint) (((uint)ad[0] << 24) | ((uint)ad[1] << 16) | ((uint)ad[2] << 8) | ad[3]);
+            var directObjectCode = "----";
+            var keyDirectObject = ((uint)directObjectCode[0] << 24) | ((uint)directObjectCode[1] << 16) | ((uint)directObjectCode[2] << 8) | directObjectCode[3];
             // Parse the event
-            var url = descriptor.ParamDescriptorForKeyword(u32).StringValue;
+            var url = descriptor.ParamDescriptorForKeyword(keyDirectObject).StringValue;
 
             lock (this)
             {
