@@ -71,8 +71,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 InformativeText = message,
                 MessageText = title
             };
-            string yesTextValue = yesText ?? "Yes";
-            alert.AddButton(yesTextValue);
+            alert.AddButton(yesText ?? "Yes");
             alert.AddButton(noText ?? "No");
             alert.BeginSheetForResponse(NSApplication.SharedApplication.KeyWindow, (result) =>
             {
