@@ -79,7 +79,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             await _platformService.NavigateToAsync(typeof(TokenListViewModel), null, false, false);
         }
 
-        public void SyncClck()
+        public void SyncClick()
         {
             _platformService.SyncClickCallback?.Invoke();
         }

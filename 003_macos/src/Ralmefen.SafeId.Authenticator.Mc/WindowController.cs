@@ -45,7 +45,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc
 
         partial void SyncClick(Foundation.NSObject sender)
         {
-            ((RootViewController)this.ContentViewController).SyncClck();
+            ((RootViewController)this.ContentViewController).SyncClick();
         }
 
         public void DisplayAlert(string title, string message, string okText = "Ok")
