@@ -90,9 +90,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             }
         }
 
-        private void MenuClicked(string commmand, Guid id)
+        private void MenuClicked(string command, Guid id)
         {
-            switch (commmand)
+            switch (command)
             {
                 case "view_backup_key":
                     _viewModel.DisplayBackupKeyCommand.Execute();

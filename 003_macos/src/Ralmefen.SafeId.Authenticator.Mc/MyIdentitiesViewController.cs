@@ -96,19 +96,19 @@ namespace Ralmefen.SafeId.Authenticator.Mc {
             }
         }
 
-        void MainMenuClicked (string commmand, Guid id) {
-            if (commmand == "add_identity") {
+        void MainMenuClicked (string command, Guid id) {
+            if (command == "add_identity") {
                 _viewModel.ShowAddIdentityCommand.Execute (null);
             }
         }
 
-        void MenuClicked (string commmand, string identifier) {
+        void MenuClicked (string command, string identifier) {
             var item = _viewModel.IdentitiesList.FirstOrDefault (i => i.Identity == identifier);
 
             if (item == null) {
                 return;
             }
-            item.SelectItemCommand.Execute (commmand);
+            item.SelectItemCommand.Execute (command);
         }
 
         void ViewModelPropertyChanged (object sender, PropertyChangedEventArgs e) {
