@@ -27,7 +27,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc
 		private NSTextField _lblNewPinError;
 		private NSTextField _lblConfirmPinError;
 		private NSTextField _lblErrorMessage;
-		private NSTextField[] _validatioMessages;
+		private NSTextField[] _validationMessages;
 
 		public SettingsViewController(IntPtr handle) : base(handle)
 		{
@@ -106,11 +106,11 @@ namespace Ralmefen.SafeId.Authenticator.Mc
 			_lblConfirmPinError = ControlHelper.GetALabel(string.Empty, 13.0f);
 			_lblConfirmPinError.TextColor = ControlHelper.GetErrorColor();
 
-			_validatioMessages = new NSTextField[7];
+			_validationMessages = new NSTextField[7];
 
 			for (int i = 0; i < 7; i++)
 			{
-				_validatioMessages[i] = ControlHelper.GetALabel(string.Empty, 13.0f);
+				_validationMessages[i] = ControlHelper.GetALabel(string.Empty, 13.0f);
 			}
 
 			_viewModel.LoadData();
@@ -159,25 +159,25 @@ namespace Ralmefen.SafeId.Authenticator.Mc
 					BtnAction.Title = _viewModel.PinCardButtonText ?? string.Empty;
 					break;
 				case "PinLengthValidationRule":
-					_validatioMessages[0].StringValue = _viewModel.PinLengthValidationRule ?? string.Empty;
+					_validationMessages[0].StringValue = _viewModel.PinLengthValidationRule ?? string.Empty;
 					break;
 				case "PinNumbersValidationRule":
-					_validatioMessages[1].StringValue = _viewModel.PinNumbersValidationRule ?? string.Empty;
+					_validationMessages[1].StringValue = _viewModel.PinNumbersValidationRule ?? string.Empty;
 					break;
 				case "PinLowerValidationRule":
-					_validatioMessages[2].StringValue = _viewModel.PinLowerValidationRule ?? string.Empty;
+					_validationMessages[2].StringValue = _viewModel.PinLowerValidationRule ?? string.Empty;
 					break;
 				case "PinUpperValidationRule":
-					_validatioMessages[3].StringValue = _viewModel.PinUpperValidationRule ?? string.Empty;
+					_validationMessages[3].StringValue = _viewModel.PinUpperValidationRule ?? string.Empty;
 					break;
 				case "PinSpecialValidationRule":
-					_validatioMessages[4].StringValue = _viewModel.PinSpecialValidationRule ?? string.Empty;
+					_validationMessages[4].StringValue = _viewModel.PinSpecialValidationRule ?? string.Empty;
 					break;
 				case "PinSeqValidationRule":
-					_validatioMessages[5].StringValue = _viewModel.PinSeqValidationRule ?? string.Empty;
+					_validationMessages[5].StringValue = _viewModel.PinSeqValidationRule ?? string.Empty;
 					break;
 				case "PinPairsValidationRule":
-					_validatioMessages[6].StringValue = _viewModel.PinPairsValidationRule ?? string.Empty;
+					_validationMessages[6].StringValue = _viewModel.PinPairsValidationRule ?? string.Empty;
 					break;
 			}
 		}
@@ -292,11 +292,11 @@ namespace Ralmefen.SafeId.Authenticator.Mc
 			{
 				if (i == 0)
 				{
-					AddValidationLabelToSubViewWithConstraints(_validatioMessages[i], _lblErrorMessage);
+					AddValidationLabelToSubViewWithConstraints(_validationMessages[i], _lblErrorMessage);
 				}
 				else
 				{
-					AddValidationLabelToSubViewWithConstraints(_validatioMessages[i], _validatioMessages[i - 1]);
+					AddValidationLabelToSubViewWithConstraints(_validationMessages[i], _validationMessages[i - 1]);
 				}
 			}
 
