@@ -9,7 +9,6 @@ using Foundation;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Windows.Input;
 
 namespace Ralmefen.SafeId.Authenticator.Mc
 {
@@ -193,7 +192,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc
 			}
 			else
 			{
-				((ICommand)_viewModel.SavePinChangesCommand).Execute(null);
+				_viewModel.SavePinChangesCommand.Execute(null);
 			}
 		}
 
