@@ -97,9 +97,9 @@ public class TokenListViewController : NSViewController
             var trailing = NSLayoutConstraint.Create(_graphicView, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, ZoomContainer, NSLayoutAttribute.Trailing, 1, 0);
 
             // clear existing view items; this is, existing sub-view
-            foreach (var invisibleSubview in ZoomContainer.Subviews)
+            foreach (var subview in ZoomContainer.Subviews)
             {
-                invisibleSubview.RemoveFromSuperview();
+                subview.RemoveFromSuperview();
             }
 
             // Insert the subview in the parent's view hierarchy
@@ -260,8 +260,7 @@ public class TokenListViewController : NSViewController
         MessageViewHeightConstraint.Constant = 0;
         _messageTimer = NSTimer.CreateRepeatingScheduledTimer(TimeSpan.FromSeconds(0.033), (t) =>
         {
-            var timeSpan = DateTime.Now - _startTime;
-            var totalSeconds = timeSpan.TotalSeconds;
+            var totalSeconds = (DateTime.Now - _startTime).TotalSeconds;
             if (totalSeconds > 3)
             {
                 _messageTimer?.Invalidate();
@@ -336,12 +335,11 @@ public class TokenListViewController : NSViewController
         TokenDisplayItem item = null;
         if (id != Guid.Empty)
         {
-            var display = _viewModel.TokenList.SingleOrDefault(i => i.Token?.Id == id);
-            if (display == null)
+            item = _viewModel.TokenList.SingleOrDefault(i => i.Token?.Id == id);
+            if (item == null)
             {
                 return;
             }
-            item = display;
         }
         switch (menuItem)
         {
