@@ -327,11 +327,11 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = 20}
                 }));
             
-            var titleImportantMsg = ControlHelper.GetALabel(TextProvider.GetValue("backup_key_save_important_msg_1"), fontSize: 13, centerAlign: true);
-            View.AddSubview(titleImportantMsg);
+            var importantMsg1 = ControlHelper.GetALabel(TextProvider.GetValue("backup_key_save_important_msg_1"), fontSize: 13, centerAlign: true);
+            View.AddSubview(importantMsg1);
 
             View.AddConstraints(
-                titleImportantMsg.GetConstraints(new List<ControlHelper.ConstraintOption>
+                importantMsg1.GetConstraints(new List<ControlHelper.ConstraintOption>
                 {
                     new ControlHelper.ConstraintOption
                         {Constraint = ControlHelper.Constraint.TopBottom, SecondView = _generatedBackupKey, Value = 10},
@@ -341,14 +341,14 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                         {Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = 20}
                 }));
             
-            var message2ImportantMsg = ControlHelper.GetALabel(TextProvider.GetValue("backup_key_save_important_msg_2"), fontSize: 13, centerAlign: true);
-            View.AddSubview(message2ImportantMsg);
+            var importantMsg2 = ControlHelper.GetALabel(TextProvider.GetValue("backup_key_save_important_msg_2"), fontSize: 13, centerAlign: true);
+            View.AddSubview(importantMsg2);
 
             View.AddConstraints(
-                message2ImportantMsg.GetConstraints(new List<ControlHelper.ConstraintOption>
+                importantMsg2.GetConstraints(new List<ControlHelper.ConstraintOption>
                 {
                     new ControlHelper.ConstraintOption
-                        {Constraint = ControlHelper.Constraint.TopBottom, SecondView = titleImportantMsg, Value = 10},
+                        {Constraint = ControlHelper.Constraint.TopBottom, SecondView = importantMsg1, Value = 10},
                     new ControlHelper.ConstraintOption {Constraint = ControlHelper.Constraint.MiddleH, SecondView = View},
                     new ControlHelper.ConstraintOption {Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = 20},
                     new ControlHelper.ConstraintOption
@@ -367,7 +367,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                         View.AddConstraints(
                 btnCopyKey.GetConstraints(new List<ControlHelper.ConstraintOption>
                 {
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.TopBottom, SecondView = message2ImportantMsg, Value = 20},
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.TopBottom, SecondView = importantMsg2, Value = 20},
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.MiddleH, SecondView = View},                            
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = 20},                                
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = 20},                                
