@@ -89,32 +89,32 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             {
                 View.Subviews[0].RemoveFromSuperview();
             }
-            var imgLogo = ControlHelper.GetAnImage(100, 100, "ic_safeid_black", false);
+            var imgLogo = ControlHelper.GetAnImage(ControlHelper.DefaultLogoSize, ControlHelper.DefaultLogoSize, "ic_safeid_black", false);
             View.AddSubview(imgLogo);
             View.AddConstraints(ControlHelper.GetConstraints(imgLogo, new List<ControlHelper.ConstraintOption>
             {
                 new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Top, SecondView=View, Value=25 },
                 new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.MiddleH, SecondView=View, Value=0 },
-                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Width, Value=100 },
-                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Height, Value=100 }
+                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Width, Value=ControlHelper.DefaultLogoSize },
+                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Height, Value=ControlHelper.DefaultLogoSize }
             }));
-            var lblTitle = ControlHelper.GetALabel(TextProvider.GetValue("app_name"), 17, true, true, true);
+            var lblTitle = ControlHelper.GetALabel(TextProvider.GetValue("app_name"), ControlHelper.LabelLarge, true, true, true);
             View.AddSubview(lblTitle);
             View.AddConstraints(ControlHelper.GetConstraints(lblTitle, new List<ControlHelper.ConstraintOption>
             {
                 new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.TopBottom, SecondView=imgLogo, Value=10 },
                 new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.MiddleH, SecondView=View, Value=0 },
-                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Left, SecondView=View, Value=20 },
-                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Right, SecondView=View, Value=20 }
+                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Left, SecondView=View, Value=ControlHelper.DefaultMarginH },
+                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Right, SecondView=View, Value=ControlHelper.DefaultMarginH }
             }));
-            var lblPin = ControlHelper.GetALabel(TextProvider.GetValue("enter_pin"), 13, false, true, true);
+            var lblPin = ControlHelper.GetALabel(TextProvider.GetValue("enter_pin"), ControlHelper.LabelMedium, false, true, true);
             View.AddSubview(lblPin);
             View.AddConstraints(ControlHelper.GetConstraints(lblPin, new List<ControlHelper.ConstraintOption>
             {
                 new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.TopBottom, SecondView=lblTitle, Value=100 },
                 new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.MiddleH, SecondView=View, Value=0 },
-                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Left, SecondView=View, Value=20 },
-                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Right, SecondView=View, Value=20 }
+                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Left, SecondView=View, Value=ControlHelper.DefaultMarginH },
+                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Right, SecondView=View, Value=ControlHelper.DefaultMarginH }
             }));
             _txtPin = ControlHelper.GetAKeyDownSecureTextField(() =>
             {
@@ -126,8 +126,8 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             {
                 new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.TopBottom, SecondView=lblPin, Value=20 },
                 new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.MiddleH, SecondView=View, Value=0 },
-                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Left, SecondView=View, Value=20 },
-                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Right, SecondView=View, Value=20 }
+                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Left, SecondView=View, Value=ControlHelper.DefaultMarginH },
+                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Right, SecondView=View, Value=ControlHelper.DefaultMarginH }
             }));
             var btnLogin = ControlHelper.GetAButton(TextProvider.GetValue("unlock"));
             btnLogin.Activated += (s, e) =>
@@ -141,9 +141,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             View.AddConstraints(ControlHelper.GetConstraints(btnLogin, new List<ControlHelper.ConstraintOption>
             {
                 new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.TopBottom, SecondView=_txtPin, Value=10 },
-                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Left, SecondView=View, Value=20 },
-                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Right, SecondView=View, Value=20 },
-                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Height, Value=24 }
+                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Left, SecondView=View, Value=ControlHelper.DefaultMarginH },
+                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Right, SecondView=View, Value=ControlHelper.DefaultMarginH },
+                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Height, Value=ControlHelper.DefaultButtonHeight }
             }));
             var btnResetPIN = ControlHelper.GetAButton(TextProvider.GetValue("reset_app"), true);
             btnResetPIN.Activated += (s, e) =>
@@ -156,19 +156,19 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             View.AddConstraints(ControlHelper.GetConstraints(btnResetPIN, new List<ControlHelper.ConstraintOption>
             {
                 new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.TopBottom, SecondView=btnLogin, Value=10 },
-                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Left, SecondView=View, Value=20 },
-                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Right, SecondView=View, Value=20 },
-                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Height, Value=24 }
+                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Left, SecondView=View, Value=ControlHelper.DefaultMarginH },
+                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Right, SecondView=View, Value=ControlHelper.DefaultMarginH },
+                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Height, Value=ControlHelper.DefaultButtonHeight }
             }));
-            _errorMessage = ControlHelper.GetALabel(string.Empty, 13, false, true, true, true);
-                _errorMessage.TextColor = NSColor.FromRgb(244,67,54);
+            _errorMessage = ControlHelper.GetALabel(string.Empty, ControlHelper.LabelMedium, false, true, true, true);
+                _errorMessage.TextColor = ControlHelper.GetErrorColor();
             View.AddSubview(_errorMessage);
             View.AddConstraints(ControlHelper.GetConstraints(_errorMessage, new List<ControlHelper.ConstraintOption>
             {
                 new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.TopBottom, SecondView=btnResetPIN, Value=40 },
                 new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.MiddleH, SecondView=View, Value=0 },
-                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Left, SecondView=View, Value=20 },
-                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Right, SecondView=View, Value=20 }
+                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Left, SecondView=View, Value=ControlHelper.DefaultMarginH },
+                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Right, SecondView=View, Value=ControlHelper.DefaultMarginH }
             }));
             _busyIndicator = ControlHelper.GetAProgressSpinner();
             View.AddSubview(_busyIndicator);
@@ -176,8 +176,8 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             {
                 new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.TopBottom, SecondView=_errorMessage, Value=10 },
                 new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.MiddleH, SecondView=View, Value=0 },
-                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Width, Value=16 },
-                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Height, Value=16 }
+                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Width, Value=ControlHelper.DefaultBusySize },
+                new ControlHelper.ConstraintOption{ Constraint= ControlHelper.Constraint.Height, Value=ControlHelper.DefaultBusySize }
             }));
             var imgRalmefenLogo = ControlHelper.GetAnImage(112, 40, "ralmefenlogo_black", false);
             View.AddSubview(imgRalmefenLogo);
