@@ -110,7 +110,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc
         {
             while (View.Subviews.Length > 0) View.Subviews[0].RemoveFromSuperview();
 
-            var imageLogo = ControlHelper.GetAnImage(100, 100, "ic_accounts_red");
+            var imageLogo = ControlHelper.GetAnImage(ControlHelper.DefaultLogoSize, ControlHelper.DefaultLogoSize, "ic_accounts_red");
             View.AddSubview(imageLogo);
             View.AddConstraints(ControlHelper.GetConstraints(imageLogo, new List<ConstraintOption>()
             {
@@ -121,25 +121,25 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             }));
 
             //Label-PrimaryIndentity
-            _primaryIdentity = ControlHelper.GetALabel(_viewModel.PrimaryIdentity ?? string.Empty, 13, false, true, true, true);
+            _primaryIdentity = ControlHelper.GetALabel(_viewModel.PrimaryIdentity ?? string.Empty, ControlHelper.LabelMedium, false, true, true, true);
             View.AddSubview(_primaryIdentity);
             View.AddConstraints(ControlHelper.GetConstraints(_primaryIdentity, new List<ConstraintOption>()
             {
                 new ConstraintOption{Constraint = ControlHelper.Constraint.TopBottom, SecondView = imageLogo, Value=10},
                 new ConstraintOption{Constraint = ControlHelper.Constraint.MiddleH, SecondView = View,Value=0 },
-                new ConstraintOption{Constraint = ControlHelper.Constraint.Left, SecondView = View, Value=20},
-                new ConstraintOption{Constraint = ControlHelper.Constraint.Right, SecondView = View, Value=20}
+                new ConstraintOption{Constraint = ControlHelper.Constraint.Left, SecondView = View, Value=ControlHelper.DefaultMarginH},
+                new ConstraintOption{Constraint = ControlHelper.Constraint.Right, SecondView = View, Value=ControlHelper.DefaultMarginH}
             }));
 
             //Label-BackupKey
-            _backupKey = ControlHelper.GetALabel(_viewModel.BackupKey ?? string.Empty, 13, false, true, true, true);
+            _backupKey = ControlHelper.GetALabel(_viewModel.BackupKey ?? string.Empty, ControlHelper.LabelMedium, false, true, true, true);
             View.AddSubview(_backupKey);
             View.AddConstraints(ControlHelper.GetConstraints(_backupKey, new List<ConstraintOption>()
             {
                 new ConstraintOption{Constraint = ControlHelper.Constraint.TopBottom, SecondView = _primaryIdentity, Value=10},
                 new ConstraintOption{Constraint = ControlHelper.Constraint.MiddleH, SecondView = View,Value=0 },
-                new ConstraintOption{Constraint = ControlHelper.Constraint.Left, SecondView = View, Value=20},
-                new ConstraintOption{Constraint = ControlHelper.Constraint.Right, SecondView = View, Value=20}
+                new ConstraintOption{Constraint = ControlHelper.Constraint.Left, SecondView = View, Value=ControlHelper.DefaultMarginH},
+                new ConstraintOption{Constraint = ControlHelper.Constraint.Right, SecondView = View, Value=ControlHelper.DefaultMarginH}
             }));
 
             //Button-CopyBackupKey
@@ -156,9 +156,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             {
                 new ConstraintOption{Constraint = ControlHelper.Constraint.TopBottom, SecondView = _backupKey, Value=10},
                 new ConstraintOption{Constraint = ControlHelper.Constraint.MiddleH, SecondView = View,Value=0 },
-                new ConstraintOption{Constraint = ControlHelper.Constraint.Left, SecondView = View, Value=20},
-                new ConstraintOption{Constraint = ControlHelper.Constraint.Right, SecondView = View, Value=20},
-                new ConstraintOption{Constraint = ControlHelper.Constraint.Height, SecondView = null, Value=24}
+                new ConstraintOption{Constraint = ControlHelper.Constraint.Left, SecondView = View, Value=ControlHelper.DefaultMarginH},
+                new ConstraintOption{Constraint = ControlHelper.Constraint.Right, SecondView = View, Value=ControlHelper.DefaultMarginH},
+                new ConstraintOption{Constraint = ControlHelper.Constraint.Height, SecondView = null, Value=ControlHelper.DefaultButtonHeight}
             }));
 
             //Button-SendBackupKey
@@ -175,9 +175,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             {
                 new ConstraintOption{Constraint = ControlHelper.Constraint.TopBottom, SecondView = _btnCopy, Value=10},
                 new ConstraintOption{Constraint = ControlHelper.Constraint.MiddleH, SecondView = View,Value=0 },
-                new ConstraintOption{Constraint = ControlHelper.Constraint.Left, SecondView = View, Value=20},
-                new ConstraintOption{Constraint = ControlHelper.Constraint.Right, SecondView = View, Value=20},
-                new ConstraintOption{Constraint = ControlHelper.Constraint.Height, SecondView = null, Value=24}
+                new ConstraintOption{Constraint = ControlHelper.Constraint.Left, SecondView = View, Value=ControlHelper.DefaultMarginH},
+                new ConstraintOption{Constraint = ControlHelper.Constraint.Right, SecondView = View, Value=ControlHelper.DefaultMarginH},
+                new ConstraintOption{Constraint = ControlHelper.Constraint.Height, SecondView = null, Value=ControlHelper.DefaultButtonHeight}
             }));
 
             //Progress-spinner
@@ -187,8 +187,8 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             {
                 new ConstraintOption{Constraint = ControlHelper.Constraint.TopBottom, SecondView = _btnEmail, Value=10},
                 new ConstraintOption{Constraint = ControlHelper.Constraint.MiddleH, SecondView = View,Value=0 },
-                new ConstraintOption{Constraint = ControlHelper.Constraint.Width, SecondView = null, Value=16},
-                new ConstraintOption{Constraint = ControlHelper.Constraint.Height, SecondView = null, Value=16}
+                new ConstraintOption{Constraint = ControlHelper.Constraint.Width, SecondView = null, Value=ControlHelper.DefaultBusySize},
+                new ConstraintOption{Constraint = ControlHelper.Constraint.Height, SecondView = null, Value=ControlHelper.DefaultBusySize}
             }));
 
             //hide these buttons at first
