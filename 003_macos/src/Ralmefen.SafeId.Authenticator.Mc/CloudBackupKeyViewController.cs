@@ -113,7 +113,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 View.Subviews[0].RemoveFromSuperview();
             }
             
-            var image = ControlHelper.GetAnImage(100, 100, "ic_safeid_black", false);
+            var image = ControlHelper.GetAnImage(ControlHelper.DefaultLogoSize, ControlHelper.DefaultLogoSize, "ic_safeid_black", false);
             View.AddSubview(image);
             
                         View.AddConstraints(
@@ -121,11 +121,11 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 {
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Top, SecondView = View, Value = 25},
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.MiddleH, SecondView = View},                            
-                    new ControlHelper.ConstraintOption {Constraint = ControlHelper.Constraint.Width, Value = 100},
-                    new ControlHelper.ConstraintOption {Constraint = ControlHelper.Constraint.Height, Value = 100}
+                    new ControlHelper.ConstraintOption {Constraint = ControlHelper.Constraint.Width, Value = ControlHelper.DefaultLogoSize},
+                    new ControlHelper.ConstraintOption {Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultLogoSize}
                 }));
 
-            var title = ControlHelper.GetALabel(TextProvider.GetValue("backup_key"), fontSize: 17, textColor: true, centerAlign: true);
+            var title = ControlHelper.GetALabel(TextProvider.GetValue("backup_key"), fontSize: ControlHelper.LabelLarge, textColor: true, centerAlign: true);
             View.AddSubview(title);
             
                         View.AddConstraints(
@@ -133,11 +133,11 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 {
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.TopBottom, SecondView = image, Value = 10},
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.MiddleH, SecondView = View},                            
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = 20},                                
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = 20}
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH},                                
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH}
                 }));
 
-            _message = ControlHelper.GetALabel(_viewModel.Message ?? string.Empty, fontSize: 13, centerAlign: true);
+            _message = ControlHelper.GetALabel(_viewModel.Message ?? string.Empty, fontSize: ControlHelper.LabelMedium, centerAlign: true);
             View.AddSubview(_message);
             
                         View.AddConstraints(
@@ -145,8 +145,8 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 {
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.TopBottom, SecondView = title, Value = 100},
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.MiddleH, SecondView = View},                            
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = 20},                                
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = 20}
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH},                                
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH}
                 }));
 
             _textBackupKey = ControlHelper.GetAKeyDownTextField(() =>
@@ -162,8 +162,8 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 {
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.TopBottom, SecondView = _message, Value = 20},
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.MiddleH, SecondView = View},                            
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = 20},                                
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = 20}
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH},                                
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH}
                 }));
 
             var btnVerify = ControlHelper.GetAButton(TextProvider.GetValue("verify"));
@@ -182,9 +182,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 {
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.TopBottom, SecondView = _textBackupKey, Value = 10},
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.MiddleH, SecondView = View},                            
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = 20},                                
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = 20},
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Height, Value = 24}
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH},                                
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH},
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultButtonHeight}
                 }));
 
             NSButton btnReset = null;
@@ -209,15 +209,15 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                         new ControlHelper.ConstraintOption
                         {
                             Constraint = ControlHelper.Constraint.Left, SecondView = View,
-                            Value = 20
+                            Value = ControlHelper.DefaultMarginH
                         },
                         new ControlHelper.ConstraintOption
                         {
                             Constraint = ControlHelper.Constraint.Right, SecondView = View,
-                            Value = 20
+                            Value = ControlHelper.DefaultMarginH
                         },
                         new ControlHelper.ConstraintOption
-                            {Constraint = ControlHelper.Constraint.Height, Value = 24}
+                            {Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultButtonHeight}
                     }));
             }
 
@@ -236,13 +236,13 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 {
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.TopBottom, SecondView = btnReset ?? btnVerify, Value = 10},
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.MiddleH, SecondView = View},                            
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = 20},                                
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = 20},
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Height, Value = 24}
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH},                                
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH},
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultButtonHeight}
                 }));
 
-            _errorMessage = ControlHelper.GetALabel(string.Empty, fontSize: 13, centerAlign: true);
-            _errorMessage.TextColor = NSColor.FromRgb(red: 244, green: 67, blue: 54);
+            _errorMessage = ControlHelper.GetALabel(string.Empty, fontSize: ControlHelper.LabelMedium, centerAlign: true);
+            _errorMessage.TextColor = ControlHelper.GetErrorColor();
             View.AddSubview(_errorMessage);
             
                         View.AddConstraints(
@@ -250,8 +250,8 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 {
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.TopBottom, SecondView = btnCancel, Value = 40},
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.MiddleH, SecondView = View},                            
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = 20},                                
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = 20}
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH},                                
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH}
                 }));
 
             _busyIndicator = ControlHelper.GetAProgressSpinner();
@@ -262,8 +262,8 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 {
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.TopBottom, SecondView = _errorMessage, Value = 10},
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.MiddleH, SecondView = View},                            
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Width, Value = 16},                            
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Height, Value = 16}
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Width, Value = ControlHelper.DefaultBusySize},                            
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultBusySize}
                 }));
 
         }
@@ -279,7 +279,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 View.Subviews[0].RemoveFromSuperview();
             }
             
-            var image = ControlHelper.GetAnImage(100, 100, "ic_safeid_black", false);
+            var image = ControlHelper.GetAnImage(ControlHelper.DefaultLogoSize, ControlHelper.DefaultLogoSize, "ic_safeid_black", false);
             View.AddSubview(image);
             
                         View.AddConstraints(
@@ -287,11 +287,11 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 {
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Top, SecondView = View, Value = 25},
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.MiddleH, SecondView = View},                            
-                    new ControlHelper.ConstraintOption {Constraint = ControlHelper.Constraint.Width, Value = 100},
-                    new ControlHelper.ConstraintOption {Constraint = ControlHelper.Constraint.Height, Value = 100}
+                    new ControlHelper.ConstraintOption {Constraint = ControlHelper.Constraint.Width, Value = ControlHelper.DefaultLogoSize},
+                    new ControlHelper.ConstraintOption {Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultLogoSize}
                 }));
 
-            var title = ControlHelper.GetALabel(TextProvider.GetValue("backup_key"), fontSize: 17, textColor: true, centerAlign: true);
+            var title = ControlHelper.GetALabel(TextProvider.GetValue("backup_key"), fontSize: ControlHelper.LabelLarge, textColor: true, centerAlign: true);
             View.AddSubview(title);
             
                         View.AddConstraints(
@@ -299,11 +299,11 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 {
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.TopBottom, SecondView = image, Value = 10},
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.MiddleH, SecondView = View},                            
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = 20},                                
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = 20}
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH},                                
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH}
                 }));
 
-            _message = ControlHelper.GetALabel(_viewModel.Message ?? string.Empty, fontSize: 13, centerAlign: true);
+            _message = ControlHelper.GetALabel(_viewModel.Message ?? string.Empty, fontSize: ControlHelper.LabelMedium, centerAlign: true);
             View.AddSubview(_message);
             
                         View.AddConstraints(
@@ -311,11 +311,11 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 {
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.TopBottom, SecondView = title, Value = 100},
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.MiddleH, SecondView = View},                            
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = 20},                                
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = 20}
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH},                                
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH}
                 }));
 
-            _generatedBackupKey = ControlHelper.GetALabel(_viewModel.GeneratedBackupKey ?? string.Empty, fontSize: 13, textColor: true, centerAlign: true);
+            _generatedBackupKey = ControlHelper.GetALabel(_viewModel.GeneratedBackupKey ?? string.Empty, fontSize: ControlHelper.LabelMedium, textColor: true, centerAlign: true);
             View.AddSubview(_generatedBackupKey);
             
                         View.AddConstraints(
@@ -323,11 +323,11 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 {
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.TopBottom, SecondView = _message, Value = 10},
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.MiddleH, SecondView = View},                            
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = 20},                                
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = 20}
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH},                                
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH}
                 }));
             
-            var importantMsg1 = ControlHelper.GetALabel(TextProvider.GetValue("backup_key_save_important_msg_1"), fontSize: 13, centerAlign: true);
+            var importantMsg1 = ControlHelper.GetALabel(TextProvider.GetValue("backup_key_save_important_msg_1"), fontSize: ControlHelper.LabelMedium, centerAlign: true);
             View.AddSubview(importantMsg1);
 
             View.AddConstraints(
@@ -336,12 +336,12 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                     new ControlHelper.ConstraintOption
                         {Constraint = ControlHelper.Constraint.TopBottom, SecondView = _generatedBackupKey, Value = 10},
                     new ControlHelper.ConstraintOption {Constraint = ControlHelper.Constraint.MiddleH, SecondView = View},
-                    new ControlHelper.ConstraintOption {Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = 20},
+                    new ControlHelper.ConstraintOption {Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH},
                     new ControlHelper.ConstraintOption
-                        {Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = 20}
+                        {Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH}
                 }));
             
-            var importantMsg2 = ControlHelper.GetALabel(TextProvider.GetValue("backup_key_save_important_msg_2"), fontSize: 13, centerAlign: true);
+            var importantMsg2 = ControlHelper.GetALabel(TextProvider.GetValue("backup_key_save_important_msg_2"), fontSize: ControlHelper.LabelMedium, centerAlign: true);
             View.AddSubview(importantMsg2);
 
             View.AddConstraints(
@@ -350,9 +350,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                     new ControlHelper.ConstraintOption
                         {Constraint = ControlHelper.Constraint.TopBottom, SecondView = importantMsg1, Value = 10},
                     new ControlHelper.ConstraintOption {Constraint = ControlHelper.Constraint.MiddleH, SecondView = View},
-                    new ControlHelper.ConstraintOption {Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = 20},
+                    new ControlHelper.ConstraintOption {Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH},
                     new ControlHelper.ConstraintOption
-                        {Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = 20}
+                        {Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH}
                 }));
 
             var btnCopyKey = ControlHelper.GetAButton(TextProvider.GetValue("copy_to_clipboard"));
@@ -369,9 +369,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 {
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.TopBottom, SecondView = importantMsg2, Value = 20},
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.MiddleH, SecondView = View},                            
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = 20},                                
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = 20},                                
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Height, Value = 24}
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH},                                
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH},                                
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultButtonHeight}
                 }));
             
             var btnSendEmail = ControlHelper.GetAButton(TextProvider.GetValue("send_email_backup_key"));
@@ -388,9 +388,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 {
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.TopBottom, SecondView = btnCopyKey, Value = 20},
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.MiddleH, SecondView = View},                            
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = 20},                                
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = 20},                                
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Height, Value = 24}
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH},                                
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH},                                
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultButtonHeight}
                 }));
 
             btnContinueToApp = ControlHelper.GetAButton(TextProvider.GetValue("continue_to_app"), true);
@@ -408,13 +408,13 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 {
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.TopBottom, SecondView = btnSendEmail, Value = 20},
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.MiddleH, SecondView = View},                            
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = 20},                                
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = 20},
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Height, Value = 24}
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH},                                
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH},
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultButtonHeight}
                 }));
             
-            _errorMessage = ControlHelper.GetALabel(string.Empty, fontSize: 13, centerAlign: true);
-            _errorMessage.TextColor = NSColor.FromRgb(red: 244, green: 67, blue: 54);
+            _errorMessage = ControlHelper.GetALabel(string.Empty, fontSize: ControlHelper.LabelMedium, centerAlign: true);
+            _errorMessage.TextColor = ControlHelper.GetErrorColor();
             View.AddSubview(_errorMessage);
             
                         View.AddConstraints(
@@ -422,8 +422,8 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 {
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.TopBottom, SecondView = btnContinueToApp, Value = 40},
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.MiddleH, SecondView = View},                            
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = 20},                                
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = 20}
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH},                                
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH}
                 }));
 
             _busyIndicator = ControlHelper.GetAProgressSpinner();
@@ -434,8 +434,8 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 {
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.TopBottom, SecondView = _errorMessage, Value = 10},
                     new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.MiddleH, SecondView = View},                            
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Width, Value = 16},                            
-                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Height, Value = 16}
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Width, Value = ControlHelper.DefaultBusySize},                            
+                    new ControlHelper.ConstraintOption { Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultBusySize}
                 }));
 
         }
