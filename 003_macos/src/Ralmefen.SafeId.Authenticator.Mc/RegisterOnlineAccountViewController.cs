@@ -107,38 +107,38 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             }
 
             //Logo
-            var logo = ControlHelper.GetAnImage(100, 100, "ic_safeid_black", false);
+            var logo = ControlHelper.GetAnImage(ControlHelper.DefaultLogoSize, ControlHelper.DefaultLogoSize, "ic_safeid_black", false);
             View.AddSubview(logo);
             View.AddConstraints(ControlHelper.GetConstraints(logo,
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Top, SecondView = View, Value = 25 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Width, Value = 100 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = 100 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Width, Value = ControlHelper.DefaultLogoSize },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = ControlHelper.DefaultLogoSize }
 
                 }));
 
             //Heading Label
-            var lblHeader = ControlHelper.GetALabel(TextProvider.GetValue("verify_identity"), 17, true);
+            var lblHeader = ControlHelper.GetALabel(TextProvider.GetValue("verify_identity"), ControlHelper.LabelLarge, true);
             View.AddSubview(lblHeader);
             View.AddConstraints(ControlHelper.GetConstraints(lblHeader,
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = logo, Value = 10 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = 20 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH }
 
                 }));
 
             //Info
-            _infoMessage = ControlHelper.GetALabel(this._viewModel.InfoMessage ?? string.Empty, 13, false);
+            _infoMessage = ControlHelper.GetALabel(this._viewModel.InfoMessage ?? string.Empty, ControlHelper.LabelMedium, false);
             View.AddSubview(_infoMessage);
             View.AddConstraints(ControlHelper.GetConstraints(_infoMessage,
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = lblHeader, Value = 100 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = 20 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH }
 
                 }));
 
@@ -153,8 +153,8 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = _infoMessage, Value = 20 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = 20 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH }
 
                 }));
 
@@ -175,9 +175,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = _txtVerify, Value = 10 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = 24 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = ControlHelper.DefaultButtonHeight }
 
                 }));
 
@@ -196,9 +196,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = btnVerify, Value = 10 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = 24 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = ControlHelper.DefaultButtonHeight }
 
                 }));
 
@@ -216,22 +216,22 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = btnResendCode, Value = 10 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = 24 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = ControlHelper.DefaultButtonHeight }
 
                 }));
 
             //Error message
-            _errorMessage = ControlHelper.GetALabel(string.Empty, 13, false);
-            _errorMessage.TextColor = NSColor.FromRgb(244, 67, 54);
+            _errorMessage = ControlHelper.GetALabel(string.Empty, ControlHelper.LabelMedium, false);
+            _errorMessage.TextColor = ControlHelper.GetErrorColor();
             View.AddSubview(_errorMessage);
             View.AddConstraints(ControlHelper.GetConstraints(_errorMessage,
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = btnBack, Value = 40 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = 20 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH }
 
                 }));
 
@@ -242,8 +242,8 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                  new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = _errorMessage, Value = 10 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Width, Value = 16 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = 16 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Width, Value = ControlHelper.DefaultBusySize },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = ControlHelper.DefaultBusySize }
 
                  }));
         }
@@ -256,38 +256,38 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             }
 
             //Logo
-            var logo = ControlHelper.GetAnImage(100, 100, "ic_safeid_black", false);
+            var logo = ControlHelper.GetAnImage(ControlHelper.DefaultLogoSize, ControlHelper.DefaultLogoSize, "ic_safeid_black", false);
             View.AddSubview(logo);
             View.AddConstraints(ControlHelper.GetConstraints(logo,
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Top, SecondView = View, Value = 25 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Width, Value = 100 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = 100 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Width, Value = ControlHelper.DefaultLogoSize },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = ControlHelper.DefaultLogoSize }
 
                 }));
 
             //Heading Label
-            var lblHeading = ControlHelper.GetALabel(TextProvider.GetValue("setup_account"), 17, true);
+            var lblHeading = ControlHelper.GetALabel(TextProvider.GetValue("setup_account"), ControlHelper.LabelLarge, true);
             View.AddSubview(lblHeading);
             View.AddConstraints(ControlHelper.GetConstraints(lblHeading,
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = logo, Value = 10 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = 20 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH }
 
                 }));
 
             //Info
-            _infoMessage = ControlHelper.GetALabel(this._viewModel.InfoMessage ?? string.Empty, 13, false);
+            _infoMessage = ControlHelper.GetALabel(this._viewModel.InfoMessage ?? string.Empty, ControlHelper.LabelMedium, false);
             View.AddSubview(_infoMessage);
             View.AddConstraints(ControlHelper.GetConstraints(_infoMessage,
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = lblHeading, Value = 100 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = 20 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH }
 
                 }));
 
@@ -298,8 +298,8 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = _infoMessage, Value = 20 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = 20 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH }
 
                 }));
 
@@ -315,8 +315,8 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = _txtEmail, Value = 10 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = 20 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH }
 
                 }));
 
@@ -338,9 +338,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = _txtConfirmEmail, Value = 10 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = 24 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = ControlHelper.DefaultButtonHeight }
 
                 }));
 
@@ -360,23 +360,23 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = btnSignUp, Value = 10 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = 24 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = ControlHelper.DefaultButtonHeight }
 
                 }));
 
 
             //Error message
-            _errorMessage = ControlHelper.GetALabel(string.Empty, 13, false);
-            _errorMessage.TextColor = NSColor.FromRgb(244, 67, 54);
+            _errorMessage = ControlHelper.GetALabel(string.Empty, ControlHelper.LabelMedium, false);
+            _errorMessage.TextColor = ControlHelper.GetErrorColor();
             View.AddSubview(_errorMessage);
             View.AddConstraints(ControlHelper.GetConstraints(_errorMessage,
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = btnBack, Value = 40 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = 20 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH }
 
                 }));
 
@@ -388,8 +388,8 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                  new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = _errorMessage, Value = 10 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Width, Value = 16 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = 16 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Width, Value = ControlHelper.DefaultBusySize },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = ControlHelper.DefaultBusySize }
 
                  }));
         }
@@ -402,38 +402,38 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             }
 
             //Logo
-            var logo = ControlHelper.GetAnImage(100, 100, "ic_safeid_black", false);
+            var logo = ControlHelper.GetAnImage(ControlHelper.DefaultLogoSize, ControlHelper.DefaultLogoSize, "ic_safeid_black", false);
             View.AddSubview(logo);
             View.AddConstraints(ControlHelper.GetConstraints(logo,
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Top, SecondView = View, Value = 25 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Width, Value = 100 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = 100 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Width, Value = ControlHelper.DefaultLogoSize },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = ControlHelper.DefaultLogoSize }
 
                 }));
 
             //Heading label
-            var lblHeading = ControlHelper.GetALabel(TextProvider.GetValue("sign_in"), 17, true);
+            var lblHeading = ControlHelper.GetALabel(TextProvider.GetValue("sign_in"), ControlHelper.LabelLarge, true);
             View.AddSubview(lblHeading);
             View.AddConstraints(ControlHelper.GetConstraints(lblHeading,
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = logo, Value = 10 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = 20 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH }
 
                 }));
 
             //Info Label
-            var lblInfo = ControlHelper.GetALabel(TextProvider.GetValue("signin_identity_help_msg"), 13, false);
+            var lblInfo = ControlHelper.GetALabel(TextProvider.GetValue("signin_identity_help_msg"), ControlHelper.LabelMedium, false);
             View.AddSubview(lblInfo);
             View.AddConstraints(ControlHelper.GetConstraints(lblInfo,
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = lblHeading, Value = 100 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = 20 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH }
 
                 }));
 
@@ -448,8 +448,8 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = lblInfo, Value = 20 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = 20 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH }
 
                 }));
 
@@ -470,9 +470,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = _txtSignInEmail, Value = 10 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = 24 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = ControlHelper.DefaultButtonHeight }
 
                 }));
 
@@ -492,22 +492,22 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = btnLogin, Value = 10 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = 24 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = ControlHelper.DefaultButtonHeight }
 
                 }));
 
             //Error message
-            _errorMessage = ControlHelper.GetALabel(string.Empty, 13, false);
-            _errorMessage.TextColor = NSColor.FromRgb(244, 67, 54);
+            _errorMessage = ControlHelper.GetALabel(string.Empty, ControlHelper.LabelMedium, false);
+            _errorMessage.TextColor = ControlHelper.GetErrorColor();
             View.AddSubview(_errorMessage);
             View.AddConstraints(ControlHelper.GetConstraints(_errorMessage,
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = btnBack, Value = 40 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = 20 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH }
 
                 }));
 
@@ -520,8 +520,8 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                  new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = _errorMessage, Value = 10 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Width, Value = 16 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = 16 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Width, Value = ControlHelper.DefaultBusySize },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = ControlHelper.DefaultBusySize }
 
                  }));
         }
@@ -537,39 +537,39 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             }
 
             //Logo
-            var logo = ControlHelper.GetAnImage(100, 100, "ic_safeid_black", false);
+            var logo = ControlHelper.GetAnImage(ControlHelper.DefaultLogoSize, ControlHelper.DefaultLogoSize, "ic_safeid_black", false);
             View.AddSubview(logo);
             View.AddConstraints(ControlHelper.GetConstraints(logo,
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Top, SecondView = View, Value = 25 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Width, Value = 100 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = 100 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Width, Value = ControlHelper.DefaultLogoSize },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = ControlHelper.DefaultLogoSize }
 
                 }));
 
             //Heading label
-            var lblHeading = ControlHelper.GetALabel(TextProvider.GetValue("safeid_welcome"), 17, true);
+            var lblHeading = ControlHelper.GetALabel(TextProvider.GetValue("safeid_welcome"), ControlHelper.LabelLarge, true);
             View.AddSubview(lblHeading);
             View.AddConstraints(ControlHelper.GetConstraints(lblHeading,
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = logo, Value = 10 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = 20 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH }
 
                 }));
 
             //Info label
-            var lblInfo = ControlHelper.GetALabel(TextProvider.GetValue("online_reg_message"), 13, false);
+            var lblInfo = ControlHelper.GetALabel(TextProvider.GetValue("online_reg_message"), ControlHelper.LabelMedium, false);
             lblInfo.Alignment = NSTextAlignment.Left;
             View.AddSubview(lblInfo);
             View.AddConstraints(ControlHelper.GetConstraints(lblInfo,
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = lblHeading, Value = 100 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = 20 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH }
 
                 }));
 
@@ -588,9 +588,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = lblInfo, Value = 20 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = 24 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = ControlHelper.DefaultButtonHeight }
 
                 }));
 
@@ -608,9 +608,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = button, Value = 10 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = 24 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = ControlHelper.DefaultButtonHeight }
 
                 }));
 
@@ -630,9 +630,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 new List<ControlHelper.ConstraintOption>() {
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.TopBottom, SecondView = buttonSignUp, Value = 10 },
                     new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.MiddleH, SecondView = View, Value = 0 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = 20 },
-                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = 24 }
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Left, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Right, SecondView = View, Value = ControlHelper.DefaultMarginH },
+                    new ControlHelper.ConstraintOption(){Constraint =ControlHelper.Constraint.Height, Value = ControlHelper.DefaultButtonHeight }
 
                 }));
         }
