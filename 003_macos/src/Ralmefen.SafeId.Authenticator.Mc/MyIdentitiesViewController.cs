@@ -181,7 +181,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc {
                 _addIdentityView.Subviews[0].RemoveFromSuperview ();
             }
 
-            var imvLogo = ControlHelper.GetAnImage (100, 100, "ic_safeid_black");
+            var imvLogo = ControlHelper.GetAnImage (ControlHelper.DefaultLogoSize, ControlHelper.DefaultLogoSize, "ic_safeid_black");
             _addIdentityView.AddSubview (imvLogo);
             _addIdentityView.AddConstraints (ControlHelper.GetConstraints (imvLogo, new List<ControlHelper.ConstraintOption> () {
                 new ControlHelper.ConstraintOption () {
@@ -198,16 +198,16 @@ namespace Ralmefen.SafeId.Authenticator.Mc {
 
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Width,
-                    Value = 100
+                    Value = ControlHelper.DefaultLogoSize
                 },
 
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Height,
-                    Value = 100
+                    Value = ControlHelper.DefaultLogoSize
                 }
             }));
 
-            var lblInstruct = ControlHelper.GetALabel (TextProvider.GetValue ("add_identity"), 17f, true, true, true);
+            var lblInstruct = ControlHelper.GetALabel (TextProvider.GetValue ("add_identity"), ControlHelper.LabelLarge, true, true, true);
             _addIdentityView.AddSubview (lblInstruct);
 
             _addIdentityView.AddConstraints (ControlHelper.GetConstraints (lblInstruct, new List<ControlHelper.ConstraintOption> () {
@@ -226,17 +226,17 @@ namespace Ralmefen.SafeId.Authenticator.Mc {
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Left,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 },
 
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Right,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 }
             }));
 
-            _infoMessage = ControlHelper.GetALabel (_viewModel.InfoMessage ?? string.Empty, 13.0f, false, true, true);
+            _infoMessage = ControlHelper.GetALabel (_viewModel.InfoMessage ?? string.Empty, ControlHelper.LabelMedium, false, true, true);
 
             _addIdentityView.AddSubview (_infoMessage);
 
@@ -256,13 +256,13 @@ namespace Ralmefen.SafeId.Authenticator.Mc {
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Left,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 },
 
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Right,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 }
             }));
 
@@ -286,12 +286,12 @@ namespace Ralmefen.SafeId.Authenticator.Mc {
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Left,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 },
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Right,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 }
             }));
 
@@ -314,16 +314,16 @@ namespace Ralmefen.SafeId.Authenticator.Mc {
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Left,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 },
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Right,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 },
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Height,
-                    Value = 24
+                    Value = ControlHelper.DefaultButtonHeight
                 }
             }));
 
@@ -345,16 +345,16 @@ namespace Ralmefen.SafeId.Authenticator.Mc {
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Left,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 },
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Right,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 },
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Height,
-                    Value = 24
+                    Value = ControlHelper.DefaultButtonHeight
                 }
             }));
 
@@ -376,22 +376,22 @@ namespace Ralmefen.SafeId.Authenticator.Mc {
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Left,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 },
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Right,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 },
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Height,
-                    Value = 24
+                    Value = ControlHelper.DefaultButtonHeight
                 }
             }));
 
             _errorMessage = ControlHelper.GetALabel (string.Empty);
 
-            _errorMessage.TextColor = NSColor.FromRgb (244, 67, 54);
+            _errorMessage.TextColor = ControlHelper.GetErrorColor ();
             _addIdentityView.AddSubview (_errorMessage);
             _addIdentityView.AddConstraints (ControlHelper.GetConstraints (_errorMessage, new List<ControlHelper.ConstraintOption> () {
                 new ControlHelper.ConstraintOption () {
@@ -409,13 +409,13 @@ namespace Ralmefen.SafeId.Authenticator.Mc {
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Left,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 },
 
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Right,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 }
             }));
 
@@ -437,12 +437,12 @@ namespace Ralmefen.SafeId.Authenticator.Mc {
 
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Width,
-                    Value = 16
+                    Value = ControlHelper.DefaultBusySize
                 },
 
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Height,
-                    Value = 16
+                    Value = ControlHelper.DefaultBusySize
                 }
             }));
         }
@@ -453,7 +453,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc {
                 _addIdentityView.Subviews[0].RemoveFromSuperview ();
             }
 
-            var imvLogo = ControlHelper.GetAnImage (100, 100, "ic_safeid_black");
+            var imvLogo = ControlHelper.GetAnImage (ControlHelper.DefaultLogoSize, ControlHelper.DefaultLogoSize, "ic_safeid_black");
             _addIdentityView.AddSubview (imvLogo);
             _addIdentityView.AddConstraints (ControlHelper.GetConstraints (imvLogo, new List<ControlHelper.ConstraintOption> () {
                 new ControlHelper.ConstraintOption () {
@@ -470,16 +470,16 @@ namespace Ralmefen.SafeId.Authenticator.Mc {
 
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Width,
-                    Value = 100
+                    Value = ControlHelper.DefaultLogoSize
                 },
 
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Height,
-                    Value = 100
+                    Value = ControlHelper.DefaultLogoSize
                 }
             }));
 
-            var lblInstruct = ControlHelper.GetALabel (TextProvider.GetValue ("add_identity"), 17f, true, true, true);
+            var lblInstruct = ControlHelper.GetALabel (TextProvider.GetValue ("add_identity"), ControlHelper.LabelLarge, true, true, true);
             _addIdentityView.AddSubview (lblInstruct);
 
             _addIdentityView.AddConstraints (ControlHelper.GetConstraints (lblInstruct, new List<ControlHelper.ConstraintOption> () {
@@ -498,17 +498,17 @@ namespace Ralmefen.SafeId.Authenticator.Mc {
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Left,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 },
 
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Right,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 }
             }));
 
-            _infoMessage = ControlHelper.GetALabel (_viewModel.InfoMessage ?? string.Empty, 13.0f, false, true, true);
+            _infoMessage = ControlHelper.GetALabel (_viewModel.InfoMessage ?? string.Empty, ControlHelper.LabelMedium, false, true, true);
 
             _addIdentityView.AddSubview (_infoMessage);
 
@@ -528,13 +528,13 @@ namespace Ralmefen.SafeId.Authenticator.Mc {
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Left,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 },
 
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Right,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 }
             }));
 
@@ -555,12 +555,12 @@ namespace Ralmefen.SafeId.Authenticator.Mc {
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Left,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 },
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Right,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 }
             }));
             _txtConfirmEmail = ControlHelper.GetAKeyDownTextField (() => {
@@ -584,12 +584,12 @@ namespace Ralmefen.SafeId.Authenticator.Mc {
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Left,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 },
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Right,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 }
             }));
             txtEmail.NextKeyView = _txtConfirmEmail;
@@ -614,16 +614,16 @@ namespace Ralmefen.SafeId.Authenticator.Mc {
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Left,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 },
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Right,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 },
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Height,
-                    Value = 24
+                    Value = ControlHelper.DefaultButtonHeight
                 }
             }));
 
@@ -645,22 +645,22 @@ namespace Ralmefen.SafeId.Authenticator.Mc {
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Left,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 },
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Right,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 },
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Height,
-                    Value = 24
+                    Value = ControlHelper.DefaultButtonHeight
                 }
             }));
 
             _errorMessage = ControlHelper.GetALabel (string.Empty);
 
-            _errorMessage.TextColor = NSColor.FromRgb (244, 67, 54);
+            _errorMessage.TextColor = ControlHelper.GetErrorColor ();
             _addIdentityView.AddSubview (_errorMessage);
             _addIdentityView.AddConstraints (ControlHelper.GetConstraints (_errorMessage, new List<ControlHelper.ConstraintOption> () {
                 new ControlHelper.ConstraintOption () {
@@ -678,13 +678,13 @@ namespace Ralmefen.SafeId.Authenticator.Mc {
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Left,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 },
 
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Right,
                     SecondView = _addIdentityView,
-                    Value = 20
+                    Value = ControlHelper.DefaultMarginH
                 }
             }));
 
@@ -706,12 +706,12 @@ namespace Ralmefen.SafeId.Authenticator.Mc {
 
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Width,
-                    Value = 16
+                    Value = ControlHelper.DefaultBusySize
                 },
 
                 new ControlHelper.ConstraintOption () {
                     Constraint = ControlHelper.Constraint.Height,
-                    Value = 16
+                    Value = ControlHelper.DefaultBusySize
                 }
             }));
         }
