@@ -117,26 +117,26 @@ namespace Ralmefen.SafeId.Authenticator.Mc
 
         private (NSTextField, int) AddTextField(NSView topView, int marginLeft, string label, string value, int marginTop = 5, bool isMainView = false, bool addValue = true)
         {
-            var txtLabel = ControlHelper.GetALabel(label, 13f, isBold: true);
+            var txtLabel = ControlHelper.GetALabel(label, ControlHelper.LabelMedium, isBold: true);
             MainContainer.AddSubview(txtLabel);
             MainContainer.AddConstraints(ControlHelper.GetConstraints(txtLabel, new List<ControlHelper.ConstraintOption>
             {
                 new ControlHelper.ConstraintOption { Constraint = isMainView ? ControlHelper.Constraint.Top : ControlHelper.Constraint.TopBottom, SecondView = topView, Value = 20 },
-                new ControlHelper.ConstraintOption() { Constraint = ControlHelper.Constraint.Height, Value = 16 },
-                new ControlHelper.ConstraintOption() { Constraint = ControlHelper.Constraint.Left, SecondView = MainContainer, Value = 20 },
-                new ControlHelper.ConstraintOption() { Constraint = ControlHelper.Constraint.Right, SecondView = MainContainer, Value = 20 }
+                new ControlHelper.ConstraintOption() { Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultLabelHeight },
+                new ControlHelper.ConstraintOption() { Constraint = ControlHelper.Constraint.Left, SecondView = MainContainer, Value = ControlHelper.DefaultMarginH },
+                new ControlHelper.ConstraintOption() { Constraint = ControlHelper.Constraint.Right, SecondView = MainContainer, Value = ControlHelper.DefaultMarginH }
             }));
 
             if (addValue)
             {
-                var txtValue = ControlHelper.GetALabel(string.IsNullOrEmpty(value) ? "-" : value, 13f);
+                var txtValue = ControlHelper.GetALabel(string.IsNullOrEmpty(value) ? "-" : value, ControlHelper.LabelMedium);
                 MainContainer.AddSubview(txtValue);
                 MainContainer.AddConstraints(ControlHelper.GetConstraints(txtValue, new List<ControlHelper.ConstraintOption>
                 {
                     new ControlHelper.ConstraintOption() { Constraint = ControlHelper.Constraint.TopBottom, SecondView = txtLabel, Value = 8 },
-                    new ControlHelper.ConstraintOption() { Constraint = ControlHelper.Constraint.Height, Value = 16 },
+                    new ControlHelper.ConstraintOption() { Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultLabelHeight },
                     new ControlHelper.ConstraintOption() { Constraint = ControlHelper.Constraint.Left, SecondView = MainContainer, Value = 40 },
-                    new ControlHelper.ConstraintOption() { Constraint = ControlHelper.Constraint.Right, SecondView = MainContainer, Value = 20 }
+                    new ControlHelper.ConstraintOption() { Constraint = ControlHelper.Constraint.Right, SecondView = MainContainer, Value = ControlHelper.DefaultMarginH }
                 }));
 
                 return (txtValue, 60);
@@ -159,14 +159,14 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 new ControlHelper.ConstraintOption() { Constraint = ControlHelper.Constraint.Width, Value = 12 }
             }));
 
-            var txtValue = ControlHelper.GetALabel(value, 13f);
+            var txtValue = ControlHelper.GetALabel(value, ControlHelper.LabelMedium);
             MainContainer.AddSubview(txtValue);
             MainContainer.AddConstraints(ControlHelper.GetConstraints(txtValue, new List<ControlHelper.ConstraintOption>
             {
                 new ControlHelper.ConstraintOption() { Constraint = ControlHelper.Constraint.TopBottom, SecondView = topView, Value = 8 },
-                new ControlHelper.ConstraintOption() { Constraint = ControlHelper.Constraint.Height, Value = 16 },
+                new ControlHelper.ConstraintOption() { Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultLabelHeight },
                 new ControlHelper.ConstraintOption() { Constraint = ControlHelper.Constraint.Left, SecondView = imgSlash, Value = 20 },
-                new ControlHelper.ConstraintOption() { Constraint = ControlHelper.Constraint.Right, SecondView = MainContainer, Value = 20 }
+                new ControlHelper.ConstraintOption() { Constraint = ControlHelper.Constraint.Right, SecondView = MainContainer, Value = ControlHelper.DefaultMarginH }
             }));
 
             return (txtValue, 24);
