@@ -78,9 +78,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
 
 			_confirmPinTextField.Changed += (s, e) => { _viewModel.ConfirmPin.Value = _confirmPinTextField.StringValue; _viewModel.ConfirmPin.Validate(); };
 
-			_lblCurrentPin = ControlHelper.GetALabel(TextProvider.GetValue("current_pin"), 13.0f);
-			_lblNewPin = ControlHelper.GetALabel(TextProvider.GetValue("new_pin"), 13.0f);
-			_lblConfirmPin = ControlHelper.GetALabel(TextProvider.GetValue("confirm_pin"), 13.0f);
+			_lblCurrentPin = ControlHelper.GetALabel(TextProvider.GetValue("current_pin"), ControlHelper.LabelMedium);
+			_lblNewPin = ControlHelper.GetALabel(TextProvider.GetValue("new_pin"), ControlHelper.LabelMedium);
+			_lblConfirmPin = ControlHelper.GetALabel(TextProvider.GetValue("confirm_pin"), ControlHelper.LabelMedium);
 
 			LblEnablePinAppLock.StringValue = TextProvider.GetValue("enable_app_pin_unlock");
 
@@ -96,20 +96,20 @@ namespace Ralmefen.SafeId.Authenticator.Mc
 			ControlHelper.UpdateButtonStyle(BtnShowPinSetup, false);
 			ControlHelper.UpdateButtonStyle(BtnAction, false);
 
-			_lblErrorMessage = ControlHelper.GetALabel(string.Empty, 13.0f);
+			_lblErrorMessage = ControlHelper.GetALabel(string.Empty, ControlHelper.LabelMedium);
 			_lblErrorMessage.TextColor = ControlHelper.GetErrorColor();
 
-			_lblNewPinError = ControlHelper.GetALabel(string.Empty, 13.0f);
+			_lblNewPinError = ControlHelper.GetALabel(string.Empty, ControlHelper.LabelMedium);
 			_lblNewPinError.TextColor = ControlHelper.GetErrorColor();
 
-			_lblConfirmPinError = ControlHelper.GetALabel(string.Empty, 13.0f);
+			_lblConfirmPinError = ControlHelper.GetALabel(string.Empty, ControlHelper.LabelMedium);
 			_lblConfirmPinError.TextColor = ControlHelper.GetErrorColor();
 
 			_validationMessages = new NSTextField[7];
 
 			for (int i = 0; i < 7; i++)
 			{
-				_validationMessages[i] = ControlHelper.GetALabel(string.Empty, 13.0f);
+				_validationMessages[i] = ControlHelper.GetALabel(string.Empty, ControlHelper.LabelMedium);
 			}
 
 			_viewModel.LoadData();
