@@ -166,9 +166,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 _viewModel.PerformActionCommand.Execute("verify");
 
 
-                var item = (s as NSButton);
-                item.Bordered = true;
-                item.Bordered = false;
+                var clickedButton = s as NSButton;
+                clickedButton.Bordered = true;
+                clickedButton.Bordered = false;
             };
             View.AddSubview(btnVerify);
             View.AddConstraints(ControlHelper.GetConstraints(btnVerify,
@@ -187,9 +187,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             btnResendCode.Activated += (object s, EventArgs e) =>
             {
                 _viewModel.PerformActionCommand.Execute("send_verification_again");
-                var item = (s as NSButton);
-                item.Bordered = true;
-                item.Bordered = false;
+                var clickedButton = s as NSButton;
+                clickedButton.Bordered = true;
+                clickedButton.Bordered = false;
             };
             View.AddSubview(btnResendCode);
             View.AddConstraints(ControlHelper.GetConstraints(btnResendCode,
@@ -207,9 +207,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             btnBack.Activated += (object s, EventArgs e) =>
             {
                 _viewModel.PerformActionCommand.Execute("back");
-                var item = (s as NSButton);
-                item.Bordered = true;
-                item.Bordered = false;
+                var clickedButton = s as NSButton;
+                clickedButton.Bordered = true;
+                clickedButton.Bordered = false;
             };
             View.AddSubview(btnBack);
             View.AddConstraints(ControlHelper.GetConstraints(btnBack,
@@ -329,9 +329,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                 _viewModel.ConfirmIdentity = _txtConfirmEmail.StringValue;
                 _viewModel.PerformActionCommand.Execute("signup");
 
-                var item = (s as NSButton);
-                item.Bordered = true;
-                item.Bordered = false;
+                var clickedButton = s as NSButton;
+                clickedButton.Bordered = true;
+                clickedButton.Bordered = false;
             };
             View.AddSubview(btnSignUp);
             View.AddConstraints(ControlHelper.GetConstraints(btnSignUp,
@@ -351,9 +351,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             {
                 _viewModel.PerformActionCommand.Execute("show_welcome");
 
-                var item = (s as NSButton);
-                item.Bordered = true;
-                item.Bordered = false;
+                var clickedButton = s as NSButton;
+                clickedButton.Bordered = true;
+                clickedButton.Bordered = false;
             };
             View.AddSubview(btnBack);
             View.AddConstraints(ControlHelper.GetConstraints(btnBack,
@@ -461,9 +461,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
 
                 _viewModel.PerformActionCommand.Execute("signin");
 
-                var item = (s as NSButton);
-                item.Bordered = true;
-                item.Bordered = false;
+                var clickedButton = s as NSButton;
+                clickedButton.Bordered = true;
+                clickedButton.Bordered = false;
             };
             View.AddSubview(btnLogin);
             View.AddConstraints(ControlHelper.GetConstraints(btnLogin,
@@ -483,9 +483,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             {
                 _viewModel.PerformActionCommand.Execute("show_welcome");
 
-                var item = (s as NSButton);
-                item.Bordered = true;
-                item.Bordered = false;
+                var clickedButton = s as NSButton;
+                clickedButton.Bordered = true;
+                clickedButton.Bordered = false;
             };
             View.AddSubview(btnBack);
             View.AddConstraints(ControlHelper.GetConstraints(btnBack,
@@ -579,9 +579,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             {
                 _viewModel.PerformActionCommand.Execute("show_signin");
 
-                var item = (s as NSButton);
-                item.Bordered = true;
-                item.Bordered = false;
+                var clickedButton = s as NSButton;
+                clickedButton.Bordered = true;
+                clickedButton.Bordered = false;
             };
             View.AddSubview(button);
             View.AddConstraints(ControlHelper.GetConstraints(button,
@@ -599,9 +599,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             buttonSignUp.Activated += (object s, EventArgs e) =>
             {
                 _viewModel.PerformActionCommand.Execute("show_signup");
-                var item = (s as NSButton);
-                item.Bordered = true;
-                item.Bordered = false;
+                var clickedButton = s as NSButton;
+                clickedButton.Bordered = true;
+                clickedButton.Bordered = false;
             };
             View.AddSubview(buttonSignUp);
             View.AddConstraints(ControlHelper.GetConstraints(buttonSignUp,
@@ -621,9 +621,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             {
                 _viewModel.PerformActionCommand.Execute("skip_registration");
 
-                var item = (s as NSButton);
-                item.Bordered = true;
-                item.Bordered = false;
+                var clickedButton = s as NSButton;
+                clickedButton.Bordered = true;
+                clickedButton.Bordered = false;
             };
             View.AddSubview(buttonSkip);
             View.AddConstraints(ControlHelper.GetConstraints(buttonSkip,
