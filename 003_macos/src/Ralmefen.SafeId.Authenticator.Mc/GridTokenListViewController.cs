@@ -111,7 +111,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc
             MessageView.Hidden = true;
             MessageView.WantsLayer = true;
             MessageView.Layer.BackgroundColor = NSColorHelper.GetCardBackColorInverse().CGColor;
-            MessageView.Layer.CornerRadius = 5.0f;
+            MessageView.Layer.CornerRadius = ControlHelper.DefaultCornerRadius;
             LblToastMessage.TextColor = NSColorHelper.GetCardBackColor();
 
             UpdateMainMenu();

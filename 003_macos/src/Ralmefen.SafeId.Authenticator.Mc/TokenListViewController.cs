@@ -120,7 +120,7 @@ public class TokenListViewController : NSViewController
         MessageView.Hidden = true;
         MessageView.WantsLayer = true;
         MessageView.Layer.BackgroundColor = NSColorHelper.GetCardBackColorInverse().CGColor;
-        MessageView.Layer.CornerRadius = 5;
+        MessageView.Layer.CornerRadius = ControlHelper.DefaultCornerRadius;
         LblToastMessage.TextColor = NSColorHelper.GetCardBackColor();
 
         // build main menu
