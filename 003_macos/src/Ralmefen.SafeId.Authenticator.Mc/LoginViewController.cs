@@ -29,7 +29,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc
         {
             _platformService = (PlatformService)BaseAppNavigation.Resolve<IPlatformService>();
             _viewModel = BaseAppNavigation.Resolve<LoginAppViewModel>();
-            _appResetViewModel = BaseAppNavigation.Resolve<AppResetViewModel>(); ;
+            _appResetViewModel = BaseAppNavigation.Resolve<AppResetViewModel>();
             _viewModel.ShowAppResetDialogCallback = async () =>
               {
                  await _platformService.NavigateToAsync(typeof(MacOnlyAppResetNavVM));
