@@ -62,7 +62,7 @@ namespace Ralmefen.SafeId.Base.Interfaces
         bool IsTablet();
         string GetDeviceType();
         bool CheckDeepLinkData();
-        (Guid accountId, string crypted) GetNavigationData();
+        (Guid stamp, string url) GetNavigationData();
         void NavigateToUrl(string url);
         Task OpenInBrowser(string url);
         Task UpdatePushTokens();

@@ -115,7 +115,7 @@ namespace Ralmefen.SafeId.Base.Services
             }
         }
 
-        public (Guid accountId, string crypted) GetNavigationData()
+        public (Guid stamp, string url) GetNavigationData()
         {
             lock (_navigationLock)
             {
