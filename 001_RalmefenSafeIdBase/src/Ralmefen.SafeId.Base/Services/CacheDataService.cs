@@ -610,7 +610,7 @@ namespace Ralmefen.SafeId.Base.Services
                 {
                     if (!token.IsDeleted && !token.Decrypted)
                     {
-                        if (token.TkAuth == 0)
+                        if (token.TkAuth == UnlockMode.None)
                         {
                             if (!string.IsNullOrEmpty(token.Hostsecret))
                             {

@@ -452,7 +452,7 @@ namespace Ralmefen.SafeId.Base.Services
                         continue;
                     }
 
-                    bool decryptWithBio = (int)item.Token.TkAuth == 0;
+                    bool decryptWithBio = item.Token.TkAuth == UnlockMode.None;
                     if (decryptWithBio)
                     {
                         if (!string.IsNullOrEmpty(item.Token.Hostsecret))
@@ -811,7 +811,7 @@ namespace Ralmefen.SafeId.Base.Services
                 }
 
                 // check if requires updated policy.
-                if ((int)item.Token.TkAuth != 0)
+                if (item.Token.TkAuth != UnlockMode.None)
                 {
                     requestSystemPolicyMerge = true;
 
@@ -1025,7 +1025,7 @@ namespace Ralmefen.SafeId.Base.Services
             {
                 try
                 {
-                    bool decryptWithPin = (int)item.Token.TkAuth != 0;
+                    bool decryptWithPin = item.Token.TkAuth != UnlockMode.None;
 
                     string secret = item.Token.Secret;
                     string hostsecret = item.Token.Hostsecret;
@@ -1219,7 +1219,7 @@ namespace Ralmefen.SafeId.Base.Services
                 this._platformService.SetAppInteractionEventAndTimer();
 
                 if (!localTokenList.Any(i =>
-                        i.Id != token.Id && (int) i.TkAuth != 0))
+                        i.Id != token.Id && i.TkAuth != UnlockMode.None))
                 {
                     string pinValue = await _cacheDataService.GetAppHashedPin().ConfigureAwait(false);
                     if ((await _cacheDataService.GetAppLoginType().ConfigureAwait(false)) == "LOGIN_None" && !string.IsNullOrEmpty(pinValue))
