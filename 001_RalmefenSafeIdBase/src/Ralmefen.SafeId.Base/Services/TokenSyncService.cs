@@ -452,14 +452,14 @@ namespace Ralmefen.SafeId.Base.Services
                         continue;
                     }
 
-                    bool decryptWithBio = item.Token.TkAuth == UnlockMode.None;
-                    if (decryptWithBio)
+                    bool decryptWithoutPin = item.Token.TkAuth == UnlockMode.None;
+                    if (decryptWithoutPin)
                     {
                         if (!string.IsNullOrEmpty(item.Token.Hostsecret))
                         {
                             item.Token.Hostsecret = _encryptionService.DecryptString(
                                 item.Token.Hostsecret,
-                                !decryptWithBio);
+                                !decryptWithoutPin);
                         }
                         else
                         {
@@ -467,7 +467,7 @@ namespace Ralmefen.SafeId.Base.Services
                         }
 
                         item.Token.Secret =
-                            _encryptionService.DecryptString(item.Token.Secret, !decryptWithBio);
+                            _encryptionService.DecryptString(item.Token.Secret, !decryptWithoutPin);
                         item.Token.Decrypted = true;
 
                         // cache decrypted.
@@ -1025,7 +1025,7 @@ namespace Ralmefen.SafeId.Base.Services
             {
                 try
                 {
-                    bool decryptWithPin = item.Token.TkAuth != UnlockMode.None;
+                    bool encryptWithPin = item.Token.TkAuth != UnlockMode.None;
 
                     string secret = item.Token.Secret;
                     string hostsecret = item.Token.Hostsecret;
@@ -1033,14 +1033,14 @@ namespace Ralmefen.SafeId.Base.Services
                     item.Token.WaitingForSync = false;
                     if (!string.IsNullOrEmpty(item.Token.Hostsecret))
                     {
-                        item.Token.Hostsecret = _encryptionService.EncryptString(item.Token.Hostsecret, decryptWithPin);
+                        item.Token.Hostsecret = _encryptionService.EncryptString(item.Token.Hostsecret, encryptWithPin);
                     }
 
                     if (!string.IsNullOrEmpty(item.Token.Secret))
                     {
                         item.Token.Secret = _encryptionService.EncryptString(
                             item.Token.Secret,
-                            decryptWithPin);
+                            encryptWithPin);
                     }
 
                     bool saved;
