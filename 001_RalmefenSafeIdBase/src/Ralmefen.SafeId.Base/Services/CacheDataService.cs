@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Ralmefen.SafeId.Base.Database;
 using Ralmefen.SafeId.Base.Interfaces;
 using Ralmefen.SafeId.Base.Models;
 using Ralmefen.SafeID.Common.Models;
@@ -121,7 +122,7 @@ namespace Ralmefen.SafeId.Base.Services
             }
 
             var result =
-                await _localDatabaseService.GetKeyValueAsync("show_manual_download_dialog").ConfigureAwait(false);
+                await _localDatabaseService.GetKeyValueAsync(DbConstants.ShowDeletedTokenManualDownload).ConfigureAwait(false);
 
             _showDeleteTokenManualDownloadMessage = string.IsNullOrEmpty(result?.Value);
             _showDeleteTokenManualDownloadMessageChecked = true;
@@ -137,7 +138,7 @@ namespace Ralmefen.SafeId.Base.Services
             }
 
             var result =
-                    await _localDatabaseService.GetKeyValueAsync("app_login_encrypted_pin_key").ConfigureAwait(false);
+                    await _localDatabaseService.GetKeyValueAsync(DbConstants.DnAppHashedPinKey).ConfigureAwait(false);
             _hashedPin = result?.Value;
             _hashedPinChecked = true;
 
@@ -148,7 +149,7 @@ namespace Ralmefen.SafeId.Base.Services
                 _platformService.IsPinSetuped = true;
 
                 var pinCreatedDate = DateTime.Now.AddYears(-100);
-                var pinCreatedDateResult = await _localDatabaseService.GetKeyValueAsync("pin_created_date");
+                var pinCreatedDateResult = await _localDatabaseService.GetKeyValueAsync(DbConstants.PinCreatedDate);
                 if (!string.IsNullOrEmpty(pinCreatedDateResult?.Value))
                 {
                     DateTime.TryParse(pinCreatedDateResult.Value, out pinCreatedDate);
@@ -157,7 +158,7 @@ namespace Ralmefen.SafeId.Base.Services
                 if (pinCreatedDate < DateTime.Now.AddYears(-99))
                 {
                     pinCreatedDate = DateTime.Now;
-                    await _localDatabaseService.AddKeyValuePair("pin_created_date", DateTime.Now.Date.ToString(), 0, false);
+                    await _localDatabaseService.AddKeyValuePair(DbConstants.PinCreatedDate, DateTime.Now.Date.ToString(), 0, false);
                 }
 
                 _platformService.IsPinExpired = _platformService.ActivePolicy?.PinLifetime > 0 &&
@@ -180,7 +181,7 @@ namespace Ralmefen.SafeId.Base.Services
             }
 
             var result =
-                await _localDatabaseService.GetKeyValueAsync("ACC_TOKEN_TEMP").ConfigureAwait(false);
+                await _localDatabaseService.GetKeyValueAsync(DbConstants.CloudAccessToken).ConfigureAwait(false);
 
             _accessToken = result?.Value;
             _accessTokenExpireTime = result?.ExpiryTime ?? 0;
@@ -197,7 +198,7 @@ namespace Ralmefen.SafeId.Base.Services
             }
 
             var result =
-                    await _localDatabaseService.GetKeyValueAsync("app_key_1").ConfigureAwait(false);
+                    await _localDatabaseService.GetKeyValueAsync(DbConstants.DnAppMasterKey1).ConfigureAwait(false);
 
             _masterKey1 = result?.Value;
             _masterKey1Checked = true;
@@ -213,7 +214,7 @@ namespace Ralmefen.SafeId.Base.Services
             }
 
             var result =
-                    await _localDatabaseService.GetKeyValueAsync("app_key_2").ConfigureAwait(false);
+                    await _localDatabaseService.GetKeyValueAsync(DbConstants.DnAppMasterKey2).ConfigureAwait(false);
 
             _masterKey2 = result?.Value;
             _masterKey2Checked = true;
@@ -229,7 +230,7 @@ namespace Ralmefen.SafeId.Base.Services
             }
 
             var result =
-                    await _localDatabaseService.GetKeyValueAsync("app_login_encryptcheck_key1").ConfigureAwait(false);
+                    await _localDatabaseService.GetKeyValueAsync(DbConstants.DnAppLoginEncryptCheckKey1).ConfigureAwait(false);
 
             _appLoginEncryptCheckKey1 = result?.Value;
             _appLoginEncryptCheckKey1Checked = true;
@@ -245,7 +246,7 @@ namespace Ralmefen.SafeId.Base.Services
             }
 
             var result =
-                    await _localDatabaseService.GetKeyValueAsync("app_login_encryptcheck_key2").ConfigureAwait(false);
+                    await _localDatabaseService.GetKeyValueAsync(DbConstants.DnAppLoginEncryptCheckKey2).ConfigureAwait(false);
 
             _appLoginEncryptCheckKey2 = result?.Value;
             _appLoginEncryptCheckKey2Checked = true;
@@ -261,7 +262,7 @@ namespace Ralmefen.SafeId.Base.Services
             }
 
             var result =
-                    await _localDatabaseService.GetKeyValueAsync("app_bk_key_1").ConfigureAwait(false);
+                    await _localDatabaseService.GetKeyValueAsync(DbConstants.DnAppBackupMasterKey1).ConfigureAwait(false);
             _appBackupMasterKey1 = result?.Value;
             _appBackupMasterKey1Checked = true;
             return _appBackupMasterKey1;
@@ -275,7 +276,7 @@ namespace Ralmefen.SafeId.Base.Services
             }
 
             var result =
-                    await _localDatabaseService.GetKeyValueAsync("app_bk_key_2").ConfigureAwait(false);
+                    await _localDatabaseService.GetKeyValueAsync(DbConstants.DnAppBackupMasterKey2).ConfigureAwait(false);
             _appBackupMasterKey2 = result?.Value;
             _appBackupMasterKey2Checked = true;
             return _appBackupMasterKey2;
@@ -289,7 +290,7 @@ namespace Ralmefen.SafeId.Base.Services
             }
 
             var result =
-                    await _localDatabaseService.GetKeyValueAsync("app_login_type_key").ConfigureAwait(false);
+                    await _localDatabaseService.GetKeyValueAsync(DbConstants.DnAppLoginTypeKey).ConfigureAwait(false);
 
             _appLoginType = result?.Value;
             _appLoginTypeChecked = true;
@@ -305,8 +306,8 @@ namespace Ralmefen.SafeId.Base.Services
             }
 
             var result =
-                    await _localDatabaseService.GetKeyValueAsync("biometric_auth_setup").ConfigureAwait(false);
-            _biometricAuthSetup = result?.Value == "BIO_ENABLED";
+                    await _localDatabaseService.GetKeyValueAsync(DbConstants.DnBiometricAuthSetup).ConfigureAwait(false);
+            _biometricAuthSetup = result?.Value == DbConstants.BiometricEnabled;
             _biometricAuthSetupChecked = true;
 
             return _biometricAuthSetup;
@@ -362,7 +363,7 @@ namespace Ralmefen.SafeId.Base.Services
             }
 
             var result =
-                    await _localDatabaseService.GetKeyValueAsync("server_user").ConfigureAwait(true);
+                    await _localDatabaseService.GetKeyValueAsync(DbConstants.DnServerUserKey).ConfigureAwait(true);
 
             if (!string.IsNullOrEmpty(result?.Value))
             {
@@ -382,7 +383,7 @@ namespace Ralmefen.SafeId.Base.Services
             }
 
             var result =
-                    await _localDatabaseService.GetKeyValueAsync("safeid_cloud_skip").ConfigureAwait(false);
+                    await _localDatabaseService.GetKeyValueAsync(DbConstants.DnOnlineAccountSkip).ConfigureAwait(false);
             _onlineAccountSkip = !string.IsNullOrEmpty(result?.Value);
             _onlineAccountSkipChecked = true;
 
@@ -407,7 +408,7 @@ namespace Ralmefen.SafeId.Base.Services
             }
 
             var result =
-                    await _localDatabaseService.GetKeyValueAsync("backup_key_cancel").ConfigureAwait(false);
+                    await _localDatabaseService.GetKeyValueAsync(DbConstants.BackupKeyCancel).ConfigureAwait(false);
             _backupKeyCancel = !string.IsNullOrEmpty(result?.Value);
             _backupKeyCancelChecked = true;
 
@@ -439,7 +440,7 @@ namespace Ralmefen.SafeId.Base.Services
             }
 
             var result =
-                    await _localDatabaseService.GetKeyValueAsync("analytics_settings").ConfigureAwait(true);
+                    await _localDatabaseService.GetKeyValueAsync(DbConstants.AnalyticsSettings).ConfigureAwait(true);
 
             if (string.IsNullOrEmpty(result?.Value))
             {
@@ -465,7 +466,7 @@ namespace Ralmefen.SafeId.Base.Services
             }
 
             var result =
-                    await _localDatabaseService.GetKeyValueAsync("remote_tokens").ConfigureAwait(true);
+                    await _localDatabaseService.GetKeyValueAsync(DbConstants.DnRemoteTokensListKey).ConfigureAwait(true);
 
             if (!string.IsNullOrEmpty(result?.Value))
             {
@@ -486,7 +487,7 @@ namespace Ralmefen.SafeId.Base.Services
 
             switch (key)
             {
-                case "remote_tokens":
+                case DbConstants.DnRemoteTokensListKey:
                     if (!string.IsNullOrEmpty(value))
                     {
                         _remoteTokensList =
@@ -499,7 +500,7 @@ namespace Ralmefen.SafeId.Base.Services
 
                     _remoteTokensListCheck = true;
                     break;
-                case "analytics_settings":
+                case DbConstants.AnalyticsSettings:
                     if (!string.IsNullOrEmpty(value))
                     {
                         _analyticsSettings = JsonConvert.DeserializeObject<AnalyticsSettings>(value);
@@ -510,15 +511,15 @@ namespace Ralmefen.SafeId.Base.Services
                     }
 
                     break;
-                case "safeid_cloud_skip":
+                case DbConstants.DnOnlineAccountSkip:
                     _onlineAccountSkip = !string.IsNullOrEmpty(value);
                     _onlineAccountSkipChecked = true;
                     break;
-                case "show_manual_download_dialog":
+                case DbConstants.ShowDeletedTokenManualDownload:
                     _showDeleteTokenManualDownloadMessage = string.IsNullOrEmpty(value);
                     _showDeleteTokenManualDownloadMessageChecked = true;
                     break;
-                case "server_user":
+                case DbConstants.DnServerUserKey:
                     if (!string.IsNullOrEmpty(value))
                     {
                         _user = JsonConvert.DeserializeObject<Account>(value);
@@ -530,49 +531,49 @@ namespace Ralmefen.SafeId.Base.Services
 
                     _userChecked = true;
                     break;
-                case "backup_key_cancel":
+                case DbConstants.BackupKeyCancel:
                     _backupKeyCancel = !string.IsNullOrEmpty(value);
                     _backupKeyCancelChecked = true;
                     break;
-                case "app_login_type_key":
+                case DbConstants.DnAppLoginTypeKey:
                     _appLoginType = value;
                     _appLoginTypeChecked = true;
                     break;
-                case "ACC_TOKEN_TEMP":
+                case DbConstants.CloudAccessToken:
                     _accessToken = value;
                     _accessTokenChecked = true;
                     _accessTokenExpireTime = expiryTime;
                     break;
-                case "app_login_encryptcheck_key1":
+                case DbConstants.DnAppLoginEncryptCheckKey1:
                     _appLoginEncryptCheckKey1 = value;
                     _appLoginEncryptCheckKey1Checked = true;
                     break;
-                case "app_bk_key_1":
+                case DbConstants.DnAppBackupMasterKey1:
                     _appBackupMasterKey1 = value;
                     _appBackupMasterKey1Checked = true;
                     break;
-                case "app_key_1":
+                case DbConstants.DnAppMasterKey1:
                     _masterKey1 = value;
                     _masterKey1Checked = true;
                     break;
-                case "biometric_auth_setup":
-                    _biometricAuthSetup = value == "BIO_ENABLED";
+                case DbConstants.DnBiometricAuthSetup:
+                    _biometricAuthSetup = value == DbConstants.BiometricEnabled;
                     _biometricAuthSetupChecked = true;
                     break;
-                case "app_login_encrypted_pin_key":
+                case DbConstants.DnAppHashedPinKey:
                     _hashedPin = value;
                     _hashedPinChecked = true;
                     _platformService.IsPinSetuped = !string.IsNullOrEmpty(_hashedPin);
                     break;
-                case "app_key_2":
+                case DbConstants.DnAppMasterKey2:
                     _masterKey2 = value;
                     _masterKey2Checked = true;
                     break;
-                case "app_login_encryptcheck_key2":
+                case DbConstants.DnAppLoginEncryptCheckKey2:
                     _appLoginEncryptCheckKey2 = value;
                     _appLoginEncryptCheckKey2Checked = true;
                     break;
-                case "app_bk_key_2":
+                case DbConstants.DnAppBackupMasterKey2:
                     _appBackupMasterKey2 = value;
                     _appBackupMasterKey2Checked = true;
                     break;
