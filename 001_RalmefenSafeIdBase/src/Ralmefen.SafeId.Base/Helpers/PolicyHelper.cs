@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using Newtonsoft.Json;
+using Ralmefen.SafeId.Base.Database;
 using Ralmefen.SafeId.Base.Interfaces;
 using Ralmefen.SafeId.Base.Models;
 
@@ -9,7 +10,7 @@ namespace Ralmefen.SafeId.Base.Helpers
     {
         public static async Task SetupActivePolicy(IPlatformService platformService, ILocalDatabaseService localDatabaseService)
         {
-            var activePolicy = await localDatabaseService.GetKeyValueAsync("app_active_policy_key").ConfigureAwait(false);
+            var activePolicy = await localDatabaseService.GetKeyValueAsync(DbConstants.ActivePolicyKey).ConfigureAwait(false);
 
             Policy policy = null;
             if (!string.IsNullOrEmpty(activePolicy?.Value))

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Ralmefen.SafeId.Base.Helpers;
+using Ralmefen.SafeId.Base.Database;
 using Ralmefen.SafeId.Base.Interfaces;
 using Ralmefen.SafeId.Base.Models;
 
@@ -35,7 +36,7 @@ namespace Ralmefen.SafeId.Base.Services
         {
             _accessToken = accessToken;
 
-            _cacheDataService.SaveKeyValue("ACC_TOKEN_TEMP", accessToken, string.IsNullOrEmpty(accessToken),
+            _cacheDataService.SaveKeyValue(DbConstants.CloudAccessToken, accessToken, string.IsNullOrEmpty(accessToken),
                 DateTime.Now.AddDays(AccessTokenCacheDays).Ticks).FireAndForgetSafeAsync();
         }
 

@@ -12,6 +12,7 @@ namespace Ralmefen.SafeId.Base.Services
     using System.Threading;
     using System.Threading.Tasks;
     using Ralmefen.SafeId.Base.Helpers;
+    using Ralmefen.SafeId.Base.Database;
 
     /// <summary>
     /// Token synchronize service.
@@ -109,7 +110,7 @@ namespace Ralmefen.SafeId.Base.Services
 
             if (!string.IsNullOrEmpty(localUser.BackupKeyHash))
             {
-                KeyValue key = await _localDatabaseService.GetKeyValueAsync("cloud_enc_key").ConfigureAwait(true);
+                KeyValue key = await _localDatabaseService.GetKeyValueAsync(DbConstants.CloudEncryptionKey).ConfigureAwait(true);
 
                 if (!string.IsNullOrEmpty(key?.Value))
                 {
@@ -178,8 +179,8 @@ namespace Ralmefen.SafeId.Base.Services
                         TextProvider.GetValue("device_not_recognize"));
 
                     await this._cacheDataService.CleanRemoteDataOnUnauthorize();
-                    await this._cacheDataService.SaveKeyValue("server_user", null, true);
-                    await this._cacheDataService.SaveKeyValue("remote_tokens", null, true);
+                    await this._cacheDataService.SaveKeyValue(DbConstants.DnServerUserKey, null, true);
+                    await this._cacheDataService.SaveKeyValue(DbConstants.DnRemoteTokensListKey, null, true);
                     if (isTokenHome)
                     {
                         tokenReloadCallback?.Invoke(null, null, false);
@@ -202,7 +203,7 @@ namespace Ralmefen.SafeId.Base.Services
 
             if (userAccount.BackupKeyRevision != remoteTokensResult.Data.BackupKeyRevision)
             {
-                await this._cacheDataService.SaveKeyValue("remote_tokens", null, true);
+                await this._cacheDataService.SaveKeyValue(DbConstants.DnRemoteTokensListKey, null, true);
                 await this._cacheDataService.PrepareAllTokensForSync();
                 _cacheDataService.SetIsPendingTimelySync(true);
 
@@ -337,7 +338,7 @@ namespace Ralmefen.SafeId.Base.Services
             localTokenList = await _cacheDataService.GetTokenList(true).ConfigureAwait(false);
 
             // update cache.
-            await _cacheDataService.SaveKeyValue("remote_tokens", JsonConvert.SerializeObject(new RemoteCacheItem<TokenCache>
+            await _cacheDataService.SaveKeyValue(DbConstants.DnRemoteTokensListKey, JsonConvert.SerializeObject(new RemoteCacheItem<TokenCache>
             {
                 SyncedTime = DateTimeOffset.Now,
                 Data = uiList.Select(i => new TokenCache
@@ -1002,7 +1003,7 @@ namespace Ralmefen.SafeId.Base.Services
                 if (activePolicyChanged)
                 {
                     await this._localDatabaseService.AddKeyValuePair(
-                        "app_active_policy_key",
+                        DbConstants.ActivePolicyKey,
                         JsonConvert.SerializeObject(mergedPolicy),
                         0L,
                         false).ConfigureAwait(false);
@@ -1177,7 +1178,7 @@ namespace Ralmefen.SafeId.Base.Services
             if (apiResult.Data == null || (apiResult.Data.ErrorCode != 0 && apiResult.Data.ErrorCode != 40001))
             {
                 await this._cacheDataService.SaveKeyValue(
-                    "remote_tokens",
+                    DbConstants.DnRemoteTokensListKey,
                     JsonConvert.SerializeObject(localCache),
                     false);
 
@@ -1191,7 +1192,7 @@ namespace Ralmefen.SafeId.Base.Services
             }
 
             await this._cacheDataService.SaveKeyValue(
-                    "remote_tokens",
+                    DbConstants.DnRemoteTokensListKey,
                     JsonConvert.SerializeObject(localCache),
                     false);
 
@@ -1213,7 +1214,7 @@ namespace Ralmefen.SafeId.Base.Services
                 List<TokenModel> localTokenList = await _cacheDataService.GetTokenList(false).ConfigureAwait(false);
 
                 var mergedPolicy = PinHelper.DnGetMergePolicy(localTokenList.Where(i => i.Id != token.Id).ToList());
-                await this._localDatabaseService.AddKeyValuePair("app_active_policy_key", JsonConvert.SerializeObject(mergedPolicy), 0L, false).ConfigureAwait(false);
+                await this._localDatabaseService.AddKeyValuePair(DbConstants.ActivePolicyKey, JsonConvert.SerializeObject(mergedPolicy), 0L, false).ConfigureAwait(false);
                 this._platformService.ActivePolicy = mergedPolicy;
 
                 this._platformService.SetAppInteractionEventAndTimer();
@@ -1222,7 +1223,7 @@ namespace Ralmefen.SafeId.Base.Services
                         i.Id != token.Id && i.TkAuth != UnlockMode.None))
                 {
                     string pinValue = await _cacheDataService.GetAppHashedPin().ConfigureAwait(false);
-                    if ((await _cacheDataService.GetAppLoginType().ConfigureAwait(false)) == "LOGIN_None" && !string.IsNullOrEmpty(pinValue))
+                    if ((await _cacheDataService.GetAppLoginType().ConfigureAwait(false)) == DbConstants.LoginTypeNone && !string.IsNullOrEmpty(pinValue))
                     {
                         removePin = true;
                     }
@@ -1267,7 +1268,7 @@ namespace Ralmefen.SafeId.Base.Services
                     else
                     {
                         localCache.Data = localCache.Data.Where(i => i.Id != token.Id).ToList();
-                        await _cacheDataService.SaveKeyValue("remote_tokens", JsonConvert.SerializeObject(localCache), false);
+                        await _cacheDataService.SaveKeyValue(DbConstants.DnRemoteTokensListKey, JsonConvert.SerializeObject(localCache), false);
                         success = await _cacheDataService.DeleteToken(token.Id, false, false, true);
                     }
                 }
@@ -1399,7 +1400,7 @@ namespace Ralmefen.SafeId.Base.Services
                     });
                 }
 
-                await this._cacheDataService.SaveKeyValue("remote_tokens", JsonConvert.SerializeObject(localCache), false);
+                await this._cacheDataService.SaveKeyValue(DbConstants.DnRemoteTokensListKey, JsonConvert.SerializeObject(localCache), false);
             }
         }
 
@@ -1463,12 +1464,12 @@ namespace Ralmefen.SafeId.Base.Services
                 }
             }
 
-            await this._cacheDataService.SaveKeyValue("remote_tokens", JsonConvert.SerializeObject(localCache), false);
+            await this._cacheDataService.SaveKeyValue(DbConstants.DnRemoteTokensListKey, JsonConvert.SerializeObject(localCache), false);
         }
 
         public async Task CheckAndUpdatePushToken()
         {
-            KeyValue val = await this._localDatabaseService.GetKeyValueAsync("push_key");
+            KeyValue val = await this._localDatabaseService.GetKeyValueAsync(DbConstants.PushNotificationKey);
             if (!string.IsNullOrEmpty(val?.Value))
             {
                 PushNotificationData pushData = JsonConvert.DeserializeObject<PushNotificationData>(val.Value);
@@ -1498,7 +1499,7 @@ namespace Ralmefen.SafeId.Base.Services
                     }
 
                     await this._localDatabaseService.AddKeyValuePair(
-                            "push_key",
+                            DbConstants.PushNotificationKey,
                             JsonConvert.SerializeObject(new PushNotificationData
                             {
                                 DeviceType = pushData.DeviceType,
