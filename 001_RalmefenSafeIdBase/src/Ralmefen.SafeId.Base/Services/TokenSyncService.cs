@@ -172,7 +172,7 @@ namespace Ralmefen.SafeId.Base.Services
 
             if (remoteTokensResult?.Data == null)
             {
-                if (remoteTokensResult?.Code == 401)
+                if (remoteTokensResult?.Code == Constants.Unauthorize)
                 {
                     this._platformService.DisplayAlertOnUI(
                         TextProvider.GetValue("warning"),
