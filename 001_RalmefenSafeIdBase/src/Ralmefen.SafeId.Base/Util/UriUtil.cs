@@ -79,8 +79,8 @@ namespace Ralmefen.SafeId.Base.Util
                 var path = uri.LocalPath.Trim('/');
                 var nameValues = HttpUtility.ParseQueryString(uri.Query);
                 var encData = nameValues["encdata"];
-                string hostSe = null;
-                string se = null;
+                string hostSecret = null;
+                string secret = null;
                 if (!string.IsNullOrEmpty(encData))
                 {
                     if (string.IsNullOrEmpty(decryptCode))
@@ -108,8 +108,8 @@ namespace Ralmefen.SafeId.Base.Util
                             ErrorMessage = "decrypted_data_invalid"
                         };
                     }
-                    hostSe = parts[2];
-                    se = parts[0];
+                    hostSecret = parts[2];
+                    secret = parts[0];
                     var qrExpiryTime = GetExpiryTime(parts[1]);
                     if (qrExpiryTime != 0 && DateTime.Now.Ticks > qrExpiryTime)
                     {
@@ -121,8 +121,8 @@ namespace Ralmefen.SafeId.Base.Util
                 }
                 else
                 {
-                    hostSe = nameValues["hostsecret"];
-                    se = nameValues["secret"];
+                    hostSecret = nameValues["hostsecret"];
+                    secret = nameValues["secret"];
                 }
 
                 var token = new TokenModel
@@ -133,13 +133,13 @@ namespace Ralmefen.SafeId.Base.Util
                     Appurl = nameValues["appurl"],
                     Counter = ParseIntValue(nameValues["counter"]),
                     Digits = ParseIntValue(nameValues["digits"], 6),
-                    Hostsecret = hostSe,
+                    Hostsecret = hostSecret,
                     Issuer = RemoveUrlEncode(nameValues["issuer"]),
                     OtpDsp = ParseIntValue(nameValues["otpdsp"]),
                     OtpTap = ParseBoolValue(nameValues["otptap"], false),
                     Period = ParseIntValue(nameValues["period"], 30),
                     OrganisationId = RemoveUrlEncode(nameValues["orgid"]),
-                    Secret = se,
+                    Secret = secret,
                     TkSn = nameValues["tksn"],
                 };
 
