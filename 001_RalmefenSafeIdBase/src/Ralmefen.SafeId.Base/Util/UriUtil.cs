@@ -388,7 +388,6 @@ namespace Ralmefen.SafeId.Base.Util
                 token.Period = (otpIntv + 1) * 60;
 
                 //Determine the OCRA suite string
-                _ = token.TkSn;
                 string ocraSuite = null;
                 if ((tt == TOKEN_TYPE.HOTP) || (tt == TOKEN_TYPE.CB))
                     ocraSuite = "OCRA-1:HOTP-SHA1-6:C-QN08";
