@@ -330,26 +330,26 @@ namespace Ralmefen.SafeId.Base.Services
                 return _bioLoginType;
             }
 
-            var canSupportLocalAuthentication = _localAuthenticateService.CanSupportAuthentication();
+            var supportedAuthentication = _localAuthenticateService.CanSupportAuthentication();
             _bioLoginType = string.Empty;
 
-            if (canSupportLocalAuthentication == LocalAuthentications.FaceId)
+            if (supportedAuthentication == LocalAuthentications.FaceId)
             {
                 _bioLoginType = TextProvider.GetValue("faceid");
             }
-            else if (canSupportLocalAuthentication == LocalAuthentications.TouchId)
+            else if (supportedAuthentication == LocalAuthentications.TouchId)
             {
                 _bioLoginType = TextProvider.GetValue("touchid");
             }
-            else if (canSupportLocalAuthentication == LocalAuthentications.FingerPrint)
+            else if (supportedAuthentication == LocalAuthentications.FingerPrint)
             {
                 _bioLoginType = TextProvider.GetValue("fingerprint");
             }
-            else if (canSupportLocalAuthentication == LocalAuthentications.Face)
+            else if (supportedAuthentication == LocalAuthentications.Face)
             {
                 _bioLoginType = TextProvider.GetValue("face");
             }
-            _canSupportLocalAuthentication = canSupportLocalAuthentication != LocalAuthentications.None;
+            _canSupportLocalAuthentication = supportedAuthentication != LocalAuthentications.None;
             _bioLoginTypeChecked = true;
 
             return _bioLoginType;
