@@ -434,8 +434,8 @@ namespace Ralmefen.SafeId.Base.Util
         //Ralmefen Mobile ID decryption method
         public static string DecodeTokenData(string enckey, byte[] bin)
         {
-            byte[] k = MobileIdUtils.DecryptBinary(MobileIdUtils.ToByteArray(enckey), bin);
-            return Encoding.UTF8.GetString(k);
+            byte[] decrypted = MobileIdUtils.DecryptBinary(MobileIdUtils.ToByteArray(enckey), bin);
+            return Encoding.UTF8.GetString(decrypted);
         }
         
         public static string CheckForKnownPlatformImages(IPlatformService platformService, TokenModel token, string imageUrl, bool smallIcon)
