@@ -33,51 +33,51 @@ namespace Ralmefen.SafeId.Base.Helpers
 
         }
 
-        public static Token DnGetAddRequest(IEncryptionService encryptionService, TokenSyncModel tokenModel, int deviceId, int backupKeyRevision, bool sendNotification)
+        public static Token DnGetAddRequest(IEncryptionService encryptionService, TokenSyncModel syncModel, int deviceId, int backupKeyRevision, bool sendNotification)
         {
             return new Token
             {
-                Id = tokenModel.Token.Id,
+                Id = syncModel.Token.Id,
                 DeviceId = deviceId,
-                MultipleDeviceAllow = tokenModel.Token.TkMtd,
-                GeneralData = encryptionService.EncryptServerString(JsonConvert.SerializeObject(GetGeneralTokenData(tokenModel.Token))),
-                NameData = encryptionService.EncryptServerString(JsonConvert.SerializeObject(GetNameTokenData(tokenModel.Token))),
-                RuntimeData = encryptionService.EncryptServerString(JsonConvert.SerializeObject(GetRuntimeTokenData(tokenModel.Token))),
-                PolicyData = encryptionService.EncryptServerString(JsonConvert.SerializeObject(GetPolicyTokenData(tokenModel.Token))),
-                SecretData = encryptionService.EncryptServerString(JsonConvert.SerializeObject(GetSecretTokenData(tokenModel.Token))),
-                TokenName = tokenModel.Token.AccountName,
+                MultipleDeviceAllow = syncModel.Token.TkMtd,
+                GeneralData = encryptionService.EncryptServerString(JsonConvert.SerializeObject(GetGeneralTokenData(syncModel.Token))),
+                NameData = encryptionService.EncryptServerString(JsonConvert.SerializeObject(GetNameTokenData(syncModel.Token))),
+                RuntimeData = encryptionService.EncryptServerString(JsonConvert.SerializeObject(GetRuntimeTokenData(syncModel.Token))),
+                PolicyData = encryptionService.EncryptServerString(JsonConvert.SerializeObject(GetPolicyTokenData(syncModel.Token))),
+                SecretData = encryptionService.EncryptServerString(JsonConvert.SerializeObject(GetSecretTokenData(syncModel.Token))),
+                TokenName = syncModel.Token.AccountName,
                 BackupKeyRevision = backupKeyRevision,
                 SendNotifications = sendNotification,
-                LastGeneralDataUpdatedTime = new DateTimeOffset(tokenModel.Token.LastGeneralDataUpdatedTime, TimeSpan.Zero),
-                LastNameDataUpdatedTime = new DateTimeOffset(tokenModel.Token.LastNameDataUpdatedTime, TimeSpan.Zero),
-                LastRuntimeDataUpdatedTime = new DateTimeOffset(tokenModel.Token.LastRuntimeDataUpdatedTime, TimeSpan.Zero),
-                IsBusinessAccount = !string.IsNullOrEmpty(tokenModel.Token.OrganisationId),
-                CreatedTime = tokenModel.Token.CreatedTime > 0 ? new DateTimeOffset(tokenModel.Token.CreatedTime, TimeSpan.Zero) : DateTimeOffset.UtcNow.AddYears(-100)
+                LastGeneralDataUpdatedTime = new DateTimeOffset(syncModel.Token.LastGeneralDataUpdatedTime, TimeSpan.Zero),
+                LastNameDataUpdatedTime = new DateTimeOffset(syncModel.Token.LastNameDataUpdatedTime, TimeSpan.Zero),
+                LastRuntimeDataUpdatedTime = new DateTimeOffset(syncModel.Token.LastRuntimeDataUpdatedTime, TimeSpan.Zero),
+                IsBusinessAccount = !string.IsNullOrEmpty(syncModel.Token.OrganisationId),
+                CreatedTime = syncModel.Token.CreatedTime > 0 ? new DateTimeOffset(syncModel.Token.CreatedTime, TimeSpan.Zero) : DateTimeOffset.UtcNow.AddYears(-100)
             };
 
         }
 
         //==================== TokenUpdateRequest ================================
 
-        public static TokenUpdateRequest DnGetUpdateRequest(IEncryptionService encryptionService, TokenSyncModel tokenModel, int deviceId, int backupKeyRevision, bool sendNotification)
+        public static TokenUpdateRequest DnGetUpdateRequest(IEncryptionService encryptionService, TokenSyncModel syncModel, int deviceId, int backupKeyRevision, bool sendNotification)
         {
             return new TokenUpdateRequest
             {
-                Id = tokenModel.Token.Id,
-                NameDataChanged = tokenModel.NameDataChanged,
-                GeneralDataChanged = tokenModel.GeneralDataChanged,
-                RuntimeDataChanged = tokenModel.RuntimeDataChanged,
-                GeneralData = tokenModel.GeneralDataChanged ? encryptionService.EncryptServerString(JsonConvert.SerializeObject(GetGeneralTokenData(tokenModel.Token))) : null,
-                NameData = tokenModel.NameDataChanged ? encryptionService.EncryptServerString(JsonConvert.SerializeObject(GetNameTokenData(tokenModel.Token))) : null,
-                RuntimeData = tokenModel.RuntimeDataChanged ? encryptionService.EncryptServerString(JsonConvert.SerializeObject(GetRuntimeTokenData(tokenModel.Token))) : null,
-                TokenName = tokenModel.Token.AccountName,
+                Id = syncModel.Token.Id,
+                NameDataChanged = syncModel.NameDataChanged,
+                GeneralDataChanged = syncModel.GeneralDataChanged,
+                RuntimeDataChanged = syncModel.RuntimeDataChanged,
+                GeneralData = syncModel.GeneralDataChanged ? encryptionService.EncryptServerString(JsonConvert.SerializeObject(GetGeneralTokenData(syncModel.Token))) : null,
+                NameData = syncModel.NameDataChanged ? encryptionService.EncryptServerString(JsonConvert.SerializeObject(GetNameTokenData(syncModel.Token))) : null,
+                RuntimeData = syncModel.RuntimeDataChanged ? encryptionService.EncryptServerString(JsonConvert.SerializeObject(GetRuntimeTokenData(syncModel.Token))) : null,
+                TokenName = syncModel.Token.AccountName,
                 DeviceId = deviceId,
                 BackupKeyRevision = backupKeyRevision,
                 SendNotifications = sendNotification,
-                IsBusinessAccount = !string.IsNullOrEmpty(tokenModel.Token.OrganisationId),
-                LastGeneralDataUpdatedTime = new DateTimeOffset(tokenModel.Token.LastGeneralDataUpdatedTime, TimeSpan.Zero),
-                LastNameDataUpdatedTime = new DateTimeOffset(tokenModel.Token.LastNameDataUpdatedTime, TimeSpan.Zero),
-                LastRuntimeDataUpdatedTime = new DateTimeOffset(tokenModel.Token.LastRuntimeDataUpdatedTime, TimeSpan.Zero),
+                IsBusinessAccount = !string.IsNullOrEmpty(syncModel.Token.OrganisationId),
+                LastGeneralDataUpdatedTime = new DateTimeOffset(syncModel.Token.LastGeneralDataUpdatedTime, TimeSpan.Zero),
+                LastNameDataUpdatedTime = new DateTimeOffset(syncModel.Token.LastNameDataUpdatedTime, TimeSpan.Zero),
+                LastRuntimeDataUpdatedTime = new DateTimeOffset(syncModel.Token.LastRuntimeDataUpdatedTime, TimeSpan.Zero),
             };
         }
 
