@@ -701,11 +701,11 @@ namespace Ralmefen.SafeId.Base.Database
 
         #region Vault
 
-        public Task<bool> AddItemToVault(KeyModel keyVaultBase)
+        public Task<bool> AddItemToVault(KeyModel keyModel)
         {
             return RunAsync(async database =>
             {
-                await database.InsertOrReplaceAsync(ToDbKeyVaultBase(keyVaultBase)).ConfigureAwait(false);
+                await database.InsertOrReplaceAsync(ToDbKeyVaultBase(keyModel)).ConfigureAwait(false);
 
                 return true;
             });

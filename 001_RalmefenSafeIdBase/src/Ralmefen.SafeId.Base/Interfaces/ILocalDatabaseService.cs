@@ -38,7 +38,7 @@ namespace Ralmefen.SafeId.Base.Interfaces
         Task<PolicyItem> GetPolicyItem(Guid id);
         Task<bool> UpdateLocalAndActivePolicies(string activeString, string localString);
 
-        Task<bool> AddItemToVault(KeyModel keyVaultBase);
+        Task<bool> AddItemToVault(KeyModel keyModel);
         Task<bool> AddAccountToVault(Guid accountId, List<KeyModel> keyModelItems);
         Task<bool> DeleteFromVault(Guid id);
         Task<bool> DeleteAccountFromVault(Guid accountId);
