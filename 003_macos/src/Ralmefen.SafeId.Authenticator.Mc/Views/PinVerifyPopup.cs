@@ -272,7 +272,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
         {
             base.KeyUp(theEvent);
             var keyCode = theEvent.KeyCode;
-            if (keyCode == 76 || keyCode == 36)
+            if (keyCode == KeyCodes.EnterCode || keyCode == KeyCodes.ReturnCode)
             {
                 _returnCommandCallback.Invoke();
             }
@@ -291,7 +291,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
         {
             base.KeyUp(theEvent);
             var keyCode = theEvent.KeyCode;
-            if (keyCode == 76 || keyCode == 36)
+            if (keyCode == KeyCodes.EnterCode || keyCode == KeyCodes.ReturnCode)
             {
                 _returnCommandCallback.Invoke();
             }
