@@ -1,3 +1,4 @@
+using Ralmefen.SafeId.Base.Database;
 using Ralmefen.SafeId.Base.Interfaces;
 using Ralmefen.SafeId.Base.Models;
 using Ralmefen.SafeID.Common.Models;
@@ -72,7 +73,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Services
                 if (localCache?.Data != null && localCache.Data.Any(i => i.Id == tokenId))
                 {
                     localCache.Data = localCache.Data.Where(i => i.Id != tokenId).ToList();
-                    await _cacheDataService.SaveKeyValue("remote_tokens", JsonConvert.SerializeObject(localCache), false);
+                    await _cacheDataService.SaveKeyValue(DbConstants.DnRemoteTokensListKey, JsonConvert.SerializeObject(localCache), false);
                 }
 
                 NotifyScreens(SafeIDConstants.TokenDelete);
@@ -93,8 +94,8 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Services
             try
             {
                 await _cacheDataService.CleanRemoteDataOnUnauthorize();
-                await _cacheDataService.SaveKeyValue("server_user", null, true);
-                await _cacheDataService.SaveKeyValue("remote_tokens", null, true);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnServerUserKey, null, true);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnRemoteTokensListKey, null, true);
                 _platformService.OnlineLoginCheckForHomeDone = false;
 
                 NotifyScreens(SafeIDConstants.DeviceDelete);
@@ -112,12 +113,12 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Services
         {
             try
             {
-                var storedValue = await _localDatabaseService.GetKeyValueAsync("push_key");
+                var storedValue = await _localDatabaseService.GetKeyValueAsync(DbConstants.PushNotificationKey);
                 var storedData = string.IsNullOrEmpty(storedValue?.Value)
                     ? null
                     : JsonConvert.DeserializeObject<PushNotificationData>(storedValue.Value);
 
-                await _localDatabaseService.AddKeyValuePair("push_key", JsonConvert.SerializeObject(new PushNotificationData
+                await _localDatabaseService.AddKeyValuePair(DbConstants.PushNotificationKey, JsonConvert.SerializeObject(new PushNotificationData
                 {
                     DeviceType = deviceType,
                     PushId = token,
