@@ -57,7 +57,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
 
             if(_verifyViewModel.DisplayPin)
             {
-                var txtPinVerify = ControlHelper.GetALabel(TextProvider.GetValue("please_enter_pin"), 13f, false, wordWrap: true, selectable: true);
+                var txtPinVerify = ControlHelper.GetALabel(TextProvider.GetValue("please_enter_pin"), ControlHelper.LabelMedium, false, wordWrap: true, selectable: true);
                 popView.AddSubview(txtPinVerify);
                 popView.AddConstraints(ControlHelper.GetConstraints(txtPinVerify, new List<ControlHelper.ConstraintOption>
                     {
@@ -95,7 +95,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
             if(_verifyViewModel.DisplayServerOtp)
             {
 
-                var lblServerOtp= ControlHelper.GetALabel(TextProvider.GetValue("please_enter_host_otp"), 13f, false, wordWrap: true, selectable: true);
+                var lblServerOtp= ControlHelper.GetALabel(TextProvider.GetValue("please_enter_host_otp"), ControlHelper.LabelMedium, false, wordWrap: true, selectable: true);
                 popView.AddSubview(lblServerOtp);
                 popView.AddConstraints(ControlHelper.GetConstraints(lblServerOtp, new List<ControlHelper.ConstraintOption>
                     {
@@ -185,7 +185,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
                 }));
 
 
-            _errorMessage = ControlHelper.GetALabel(string.Empty, 13f, false, true, true, true);
+            _errorMessage = ControlHelper.GetALabel(string.Empty, ControlHelper.LabelMedium, false, true, true, true);
             _errorMessage.TextColor = ControlHelper.GetErrorColor();
             _errorMessage.SetContentHuggingPriorityForOrientation(240, NSLayoutConstraintOrientation.Horizontal);
             _errorMessage.SetContentHuggingPriorityForOrientation(240, NSLayoutConstraintOrientation.Vertical);

@@ -127,7 +127,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
 		   );
 
 			//Title
-			var lbl = ControlHelper.GetALabel(TextProvider.GetValue("reset_app"), 13, false, true, true, true);
+			var lbl = ControlHelper.GetALabel(TextProvider.GetValue("reset_app"), ControlHelper.LabelMedium, false, true, true, true);
 			popupView.AddSubview(lbl);
 
 			popupView.AddConstraints(ControlHelper.GetConstraints(lbl, new()
@@ -140,7 +140,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
 			);
 
 			//Message
-			var lblMessage = ControlHelper.GetALabel(TextProvider.GetValue("reset_app_msg"), 11, false, true, true, false);
+			var lblMessage = ControlHelper.GetALabel(TextProvider.GetValue("reset_app_msg"), ControlHelper.LabelSmall, false, true, true, false);
 			popupView.AddSubview(lblMessage);
 
 			popupView.AddConstraints(ControlHelper.GetConstraints(lblMessage, new()
@@ -172,7 +172,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
 		  );
 
 			//Error message
-			_errorMessage = ControlHelper.GetALabel(string.Empty, 13, false, true, true, true);
+			_errorMessage = ControlHelper.GetALabel(string.Empty, ControlHelper.LabelMedium, false, true, true, true);
 			_errorMessage.TextColor = NSColor.FromRgb(244, 67, 54);
 			popupView.AddSubview(_errorMessage);
 

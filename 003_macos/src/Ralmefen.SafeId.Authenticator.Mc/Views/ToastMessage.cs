@@ -70,7 +70,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
 
         private void GenerateUI()
         {
-            _messageLabel = ControlHelper.GetALabel(null, 13, false, true, true, true);
+            _messageLabel = ControlHelper.GetALabel(null, ControlHelper.LabelMedium, false, true, true, true);
             _messageLabel.TextColor = NSColorHelper.GetCardBackColor();
             _view.AddSubview(_messageLabel);
             _view.AddConstraints(ControlHelper.GetConstraints(_messageLabel, new List<ControlHelper.ConstraintOption>()

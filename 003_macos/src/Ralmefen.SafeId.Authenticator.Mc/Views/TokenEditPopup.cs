@@ -108,7 +108,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
                 }
             }));
 
-            NSTextField lblAcName = ControlHelper.GetALabel(TextProvider.GetValue("account_name"), 13, false, true, true, false);
+            NSTextField lblAcName = ControlHelper.GetALabel(TextProvider.GetValue("account_name"), ControlHelper.LabelMedium, false, true, true, false);
             body.AddSubview(lblAcName);
             body.AddConstraints(ControlHelper.GetConstraints(lblAcName, new List<ControlHelper.ConstraintOption>()
             {
@@ -168,7 +168,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
             }));
 
 
-            NSTextField lblOrgName = ControlHelper.GetALabel(TextProvider.GetValue("organisation"), 13, false, true, true, false);
+            NSTextField lblOrgName = ControlHelper.GetALabel(TextProvider.GetValue("organisation"), ControlHelper.LabelMedium, false, true, true, false);
             body.AddSubview(lblOrgName);
             body.AddConstraints(ControlHelper.GetConstraints(lblOrgName, new List<ControlHelper.ConstraintOption>()
             {
@@ -227,7 +227,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
                 }
             }));
 
-            NSTextField lblIssuer = ControlHelper.GetALabel(TextProvider.GetValue("issuer"), 13, false, true, true, false);
+            NSTextField lblIssuer = ControlHelper.GetALabel(TextProvider.GetValue("issuer"), ControlHelper.LabelMedium, false, true, true, false);
             body.AddSubview(lblIssuer);
             body.AddConstraints(ControlHelper.GetConstraints(lblIssuer, new List<ControlHelper.ConstraintOption>()
             {
@@ -286,7 +286,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
                 }
             }));
 
-            _errorMessage = ControlHelper.GetALabel(string.Empty, 13, false, true, true, true);
+            _errorMessage = ControlHelper.GetALabel(string.Empty, ControlHelper.LabelMedium, false, true, true, true);
             _errorMessage.TextColor = NSColor.FromRgb(244, 67, 54);
             body.AddSubview(_errorMessage);
             body.AddConstraints(ControlHelper.GetConstraints(_errorMessage, new List<ControlHelper.ConstraintOption>()
