@@ -62,7 +62,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
                 popView.AddConstraints(ControlHelper.GetConstraints(txtPinVerify, new List<ControlHelper.ConstraintOption>
                     {
                         new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Top, SecondView = popView, Value = 40 },
-                        new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Height, Value = 16 },
+                        new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultLabelHeight },
                         new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Left, SecondView = popView, Value = 20 },
                         new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Right, SecondView = popView, Value = 20 }
                     }));
@@ -80,7 +80,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
                 popView.AddConstraints(ControlHelper.GetConstraints(_txtPin, new List<ControlHelper.ConstraintOption>
                     {
                         new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.TopBottom, SecondView = txtPinVerify, Value = 5 },
-                        new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Height, Value = 21 },
+                        new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultEditTextHeight },
                         new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Left, SecondView = popView, Value = 20 },
                         new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Right, SecondView = popView, Value = 20 }
 
@@ -100,7 +100,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
                 popView.AddConstraints(ControlHelper.GetConstraints(lblServerOtp, new List<ControlHelper.ConstraintOption>
                     {
                         new ControlHelper.ConstraintOption{ Constraint = _txtPin == null ? ControlHelper.Constraint.Top :ControlHelper.Constraint.TopBottom, SecondView = _txtPin == null? popView: _txtPin, Value = _txtPin == null? 40: 10 },
-                        new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Height, Value = 16 },
+                        new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultLabelHeight },
                         new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Left, SecondView = popView, Value = 20 },
                         new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Right, SecondView = popView, Value = 20 }
                     }));
@@ -116,7 +116,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
                 popView.AddConstraints(ControlHelper.GetConstraints(_txtServerOTP, new List<ControlHelper.ConstraintOption>
                     {
                         new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.TopBottom, SecondView = lblServerOtp, Value = 5 },
-                        new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Height, Value = 21 },
+                        new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultEditTextHeight },
                         new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Left, SecondView = popView, Value = 20 },
                         new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Right, SecondView = popView, Value = 20 }
 
@@ -144,7 +144,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
                     new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.TopBottom, SecondView = bottomView, Value = 10 },
                     new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Left, SecondView = popView, Value = 20 },
                     new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Right, SecondView = popView, Value = 20 },
-                    new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Height, Value = 24 }
+                    new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultButtonHeight }
                 }));
             var nextViewToCancelButton = btnVerify;
             if(_verifyViewModel.BothUnlockAvailable && !string.IsNullOrEmpty(_verifyViewModel.BioUnlockMessage))
@@ -162,7 +162,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
                         new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.TopBottom, SecondView = btnVerify, Value = 10 },
                         new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Left, SecondView = popView, Value = 20 },
                         new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Right, SecondView = popView, Value = 20 },
-                        new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Height, Value = 24 }
+                        new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultButtonHeight }
                     }));
                 nextViewToCancelButton=btnaccess;
                 height += 34;
@@ -181,7 +181,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
                     new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.TopBottom, SecondView = nextViewToCancelButton, Value = 10 },
                     new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Left, SecondView = popView, Value = 20 },
                     new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Right, SecondView = popView, Value = 20 },
-                    new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Height, Value = 24 }
+                    new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultButtonHeight }
                 }));
 
 

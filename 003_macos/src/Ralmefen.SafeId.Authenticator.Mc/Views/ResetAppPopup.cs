@@ -133,7 +133,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
 			popupView.AddConstraints(ControlHelper.GetConstraints(lbl, new()
 			{
 				new() {  Constraint = ControlHelper.Constraint.Top, SecondView = popupView, Value = 10 },
-				new() {  Constraint = ControlHelper.Constraint.Height, Value = 16},
+				new() {  Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultLabelHeight},
 				new() { Constraint = ControlHelper.Constraint.Left, SecondView = popupView, Value = 20 },
 				new() {  Constraint = ControlHelper.Constraint.Right, SecondView = popupView, Value = 20 },
 			})
@@ -193,8 +193,8 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
 			{
 				new() {  Constraint = ControlHelper.Constraint.TopBottom, SecondView = _errorMessage, Value = 10},
 				new() {  Constraint = ControlHelper.Constraint.MiddleH, SecondView = popupView, Value = 0 },
-				new() {  Constraint = ControlHelper.Constraint.Width, Value = 16},
-				new() {  Constraint = ControlHelper.Constraint.Height, Value = 16},
+				new() {  Constraint = ControlHelper.Constraint.Width, Value = ControlHelper.DefaultBusySize},
+				new() {  Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultBusySize},
 			})
 			);
 
@@ -215,7 +215,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
 					new() { Constraint = ControlHelper.Constraint.Right, SecondView = popupView, Value = 20},
 					new() { Constraint = ControlHelper.Constraint.Bottom, SecondView =popupView, Value = -20},
 					new() { Constraint = ControlHelper.Constraint.Width, Value = 120},
-					new() { Constraint = ControlHelper.Constraint.Height, Value = 24},
+					new() { Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultButtonHeight},
 			   })
 			);
 
@@ -236,7 +236,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
 				new() { Constraint = ControlHelper.Constraint.RightLeft, SecondView = btnCancel, Value = -20},
 				new() { Constraint = ControlHelper.Constraint.Bottom, SecondView =popupView, Value = -20},
 				new() { Constraint = ControlHelper.Constraint.Width, Value = 120},
-				new() { Constraint = ControlHelper.Constraint.Height, Value = 24},
+				new() { Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultButtonHeight},
 			})
 			);
 		}

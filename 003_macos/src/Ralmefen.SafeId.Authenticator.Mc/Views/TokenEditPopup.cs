@@ -121,7 +121,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
                  new ControlHelper.ConstraintOption()
                 {
                     Constraint = ControlHelper.Constraint.Height,
-                    Value=16
+                    Value=ControlHelper.DefaultLabelHeight
                 },
                  new ControlHelper.ConstraintOption()
                 {
@@ -181,7 +181,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
                  new ControlHelper.ConstraintOption()
                 {
                     Constraint = ControlHelper.Constraint.Height,
-                    Value=16
+                    Value=ControlHelper.DefaultLabelHeight
                 },
                  new ControlHelper.ConstraintOption()
                 {
@@ -240,7 +240,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
                  new ControlHelper.ConstraintOption()
                 {
                     Constraint = ControlHelper.Constraint.Height,
-                    Value=16
+                    Value=ControlHelper.DefaultLabelHeight
                 },
                  new ControlHelper.ConstraintOption()
                 {
@@ -336,12 +336,12 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
                 new ControlHelper.ConstraintOption()
                 {
                     Constraint = ControlHelper.Constraint.Width,
-                    Value=16
+                    Value=ControlHelper.DefaultBusySize
                 },
                  new ControlHelper.ConstraintOption()
                 {
                     Constraint = ControlHelper.Constraint.Height,
-                    Value=16
+                    Value=ControlHelper.DefaultBusySize
                 }
             }));
 
@@ -375,7 +375,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
                  new ControlHelper.ConstraintOption()
                  {
                     Constraint = ControlHelper.Constraint.Height,
-                    Value=24
+                    Value=ControlHelper.DefaultButtonHeight
                  }
             }));
 
@@ -409,7 +409,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
                  new ControlHelper.ConstraintOption()
                  {
                     Constraint = ControlHelper.Constraint.Height,
-                    Value=24
+                    Value=ControlHelper.DefaultButtonHeight
                  }
             }));
         }
