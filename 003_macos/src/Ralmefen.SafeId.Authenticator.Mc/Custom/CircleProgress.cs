@@ -469,7 +469,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
             if (Token.Token.OtpDsp > 0)//Draw the sand clock if the user enabled to see the sand clock
             {
                 //sand clock animates for the number of seconds left
-                var valuDisplayTimeValidTill = - (float) TimeSpan.FromTicks(DateTime.Now.Ticks - this._displayTimeValidTill).TotalSeconds;
+                var secondsLeft = - (float) TimeSpan.FromTicks(DateTime.Now.Ticks - this._displayTimeValidTill).TotalSeconds;
                 if (!_sandClock.IsSetup)
                 {
                     var sandWidth = (radius * 2) * 0.35f;
@@ -481,7 +481,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                         sandHeight,
                         Token.Token.OtpDsp);
                 }
-                _sandClock.Paint(canvas, valuDisplayTimeValidTill);//Show the time remaining
+                _sandClock.Paint(canvas, secondsLeft);//Show the time remaining
             }
             else if (Token.Token.Type == OtpType.Totp)//Draw the countdown timer
             {
