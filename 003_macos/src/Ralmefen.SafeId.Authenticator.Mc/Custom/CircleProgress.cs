@@ -565,7 +565,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
         /// <param name="drawCenter">Percentage value for the middle of the line. This will be calculated based on the textsize and current y</param>
         /// <param name="text">Text for measurement</param>
         /// <param name="gap">A value + for later text size extraction</param>
-        protected (float x, float h, bool c) MeasaureText(SKPaint paint, float width, float height, float drawCenter, string text, float gap = 0)
+        protected (float textSize, float center, bool measured) MeasaureText(SKPaint paint, float width, float height, float drawCenter, string text, float gap = 0)
         {
             if (height < 0)
             {//First time
