@@ -619,7 +619,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                 return null;
             }
             float ratio = Math.Min(size.Width / svgWidth, size.Height / svgHeight);
-            var transform3 = SKMatrix.CreateScale(ratio, ratio);
+            var fitScale = SKMatrix.CreateScale(ratio, ratio);
             var translationX = (size.Width - svgWidth * ratio) / 2;
             var translationY = (size.Height - svgHeight * ratio) / 2;
             foreach (var g in svg.G)
@@ -649,8 +649,8 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                     transform = SKMatrix.CreateTranslation(0, 0);
                     scale = SKMatrix.CreateScale(1, 1);
                 }
-                var transform2 = SKMatrix.CreateTranslation(finalTranslationX + translationX, finalTranslationY + translationY);
-                var result = GetPathFromData(g.Path.D, transform, scale, transform3, transform2);
+                var finalTranslation = SKMatrix.CreateTranslation(finalTranslationX + translationX, finalTranslationY + translationY);
+                var result = GetPathFromData(g.Path.D, transform, scale, fitScale, finalTranslation);
                 paths.Add(result);
             }
             if (itemType == SvgItem.Copy)
@@ -681,13 +681,13 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
             AnimationLoop();
 
         }
-        private SKPath GetPathFromData(string path, SKMatrix transform, SKMatrix scale, SKMatrix transform2, SKMatrix translation1)
+        private SKPath GetPathFromData(string path, SKMatrix transform, SKMatrix scale, SKMatrix fitScale, SKMatrix finalTranslation)
         {
             var resultPath = SKPath.ParseSvgPathData(path);
             resultPath.Transform(scale);
             resultPath.Transform(transform);
-            resultPath.Transform(transform2);
-            resultPath.Transform(translation1);
+            resultPath.Transform(fitScale);
+            resultPath.Transform(finalTranslation);
             return resultPath;
         }
         /// <summary>
