@@ -55,8 +55,8 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
             _totalSeconds = totalSeconds;
             _totalWidth = totalWidth - _outerStrokeWidth * 2;
             _totalHeight = totalHeight - _outerStrokeWidth * 2;
-            _h1 = (float)_totalHeight * 0.475f;
-            _h2 = (float)_totalHeight * 0.025f;
+            _h1 = _totalHeight * 0.475f;
+            _h2 = _totalHeight * 0.025f;
             _dropLineTotalLength = _h1 + _h2;
             _centerX = _offsetX + OuterStrokeWidth + _totalWidth / 2.0f;
             _setup = true;
@@ -95,8 +95,8 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
             using (var path = new SKPath())
             {
                 path.MoveTo(centerTop);
-                path.LineTo(new SKPoint((_centerX + (float)_totalWidth / 2) - OuterStrokeWidth / 4, _offsetY + GapWithOutline));
-                path.LineTo(new SKPoint((_centerX - (float)_totalWidth / 2) + OuterStrokeWidth / 4, _offsetY + GapWithOutline));
+                path.LineTo(new SKPoint((_centerX + _totalWidth / 2) - OuterStrokeWidth / 4, _offsetY + GapWithOutline));
+                path.LineTo(new SKPoint((_centerX - _totalWidth / 2) + OuterStrokeWidth / 4, _offsetY + GapWithOutline));
                 path.Close();
                 var matrix1 = SKMatrix.CreateTranslation(-centerTop.X, -centerTop.Y);
                 var scaleMatrix = SKMatrix.CreateScale(progress, progress);
@@ -126,8 +126,8 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                 using (var path = new SKPath())
                 {
                     path.MoveTo(_centerX, _offsetY + _h1 + _h2 + animationLength);
-                    path.LineTo(new SKPoint((_centerX + (float)_totalWidth / 2) - OuterStrokeWidth / 2, _offsetY + OuterStrokeWidth / 2 + _totalHeight - GapWithOutline));
-                    path.LineTo(new SKPoint((_centerX - (float)_totalWidth / 2) + OuterStrokeWidth / 2, _offsetY + OuterStrokeWidth / 2 + _totalHeight - GapWithOutline));
+                    path.LineTo(new SKPoint((_centerX + _totalWidth / 2) - OuterStrokeWidth / 2, _offsetY + OuterStrokeWidth / 2 + _totalHeight - GapWithOutline));
+                    path.LineTo(new SKPoint((_centerX - _totalWidth / 2) + OuterStrokeWidth / 2, _offsetY + OuterStrokeWidth / 2 + _totalHeight - GapWithOutline));
                     path.Close();
 
                     using (SKPaint paint = new SKPaint
@@ -146,14 +146,14 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
 
             using (var path = new SKPath())
             {
-                path.MoveTo(new SKPoint(_centerX + (float)_totalWidth / 2 + OuterStrokeWidth, _offsetY + OuterStrokeWidth + _totalHeight));
-                path.LineTo(new SKPoint(_centerX + OuterStrokeWidth, (float)_offsetY + _h1 + _h2 * 2));
+                path.MoveTo(new SKPoint(_centerX + _totalWidth / 2 + OuterStrokeWidth, _offsetY + OuterStrokeWidth + _totalHeight));
+                path.LineTo(new SKPoint(_centerX + OuterStrokeWidth, _offsetY + _h1 + _h2 * 2));
                 path.LineTo(new SKPoint(_centerX + OuterStrokeWidth, _offsetY + _h1));
-                path.LineTo(new SKPoint(_centerX + (float)_totalWidth / 2 + OuterStrokeWidth, _offsetY));
-                path.LineTo(new SKPoint(_centerX - (float)_totalWidth / 2 - OuterStrokeWidth, _offsetY));
+                path.LineTo(new SKPoint(_centerX + _totalWidth / 2 + OuterStrokeWidth, _offsetY));
+                path.LineTo(new SKPoint(_centerX - _totalWidth / 2 - OuterStrokeWidth, _offsetY));
                 path.LineTo(new SKPoint(_centerX - OuterStrokeWidth, _offsetY + _h1));
                 path.LineTo(new SKPoint(_centerX - OuterStrokeWidth, _offsetY + _h1 + _h2 * 2));
-                path.LineTo(new SKPoint(_centerX - (float)_totalWidth / 2 - OuterStrokeWidth, _offsetY + OuterStrokeWidth + _totalHeight));
+                path.LineTo(new SKPoint(_centerX - _totalWidth / 2 - OuterStrokeWidth, _offsetY + OuterStrokeWidth + _totalHeight));
                 path.Close();
 
                 using (SKPaint paint = new SKPaint
