@@ -68,8 +68,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Services
         public (int width, int height) GetWidthAndHeightFromImageSource(byte[] source)
         {
             NSImage image = new NSImage(NSData.FromStream(new MemoryStream(source)));
-            int height = (int)image.Size.Height;
-            return ((int)image.Size.Width, height);
+            return ((int)image.Size.Width, (int)image.Size.Height);
         }
 
         public void StartSmsListener(Action<string> smsReceivedCallback)
