@@ -180,7 +180,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                     using (var paint = new SKPaint()
                     {
                         Style = SKPaintStyle.Fill,
-                        Color = NSColorHelper.FromHex("#b71c1c").ToSKColor(),
+                        Color = NSColorHelper.FromHex(AppStyles.AppPrimaryColor).ToSKColor(),
                         IsAntialias = true
                     })
                     {
