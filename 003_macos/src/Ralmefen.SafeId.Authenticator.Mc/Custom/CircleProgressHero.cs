@@ -71,7 +71,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                 {
                     var tapTxtHeight = otpTextHeight * 0.4f;
 
-                    using (var PointsTofontStyle = new SKPaint()
+                    using (var textPaint = new SKPaint()
                     {
                         Style = SKPaintStyle.Fill,
                         TextSize = tapTxtHeight,
@@ -80,7 +80,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                         IsAntialias = true
                     })
                     {
-                        var (h, c, b) = MeasaureText(PointsTofontStyle, width - Padding * 4, MeasuredTapToDisplayHeight,
+                        var (h, c, b) = MeasaureText(textPaint, width - Padding * 4, MeasuredTapToDisplayHeight,
                                      MeasuredTapToDisplayCenter, TokenNotExpired ? TapToDisplayText : TokenExpiredText, 15);
                         tapTxtHeight = h;
                         if (b)
@@ -90,7 +90,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                         }
                         tapTextPath.MoveTo(Padding / 2f, (issuerNameHeight + otpTextHeight / 2f) - (c));
                         tapTextPath.LineTo(width - Padding / 2f, (issuerNameHeight + otpTextHeight / 2f) - (c));
-                        e.Surface.Canvas.DrawTextOnPath(TokenNotExpired ? TapToDisplayText : TokenExpiredText, tapTextPath, SKPoint.Empty, PointsTofontStyle);
+                        e.Surface.Canvas.DrawTextOnPath(TokenNotExpired ? TapToDisplayText : TokenExpiredText, tapTextPath, SKPoint.Empty, textPaint);
                     }
                 }
 
@@ -111,7 +111,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                     {
                         var otpTxtHeight = otpTextHeight * 0.75f;
 
-                        using (var PointsTofontStyle = new SKPaint()
+                        using (var textPaint = new SKPaint()
                         {
                             Style = SKPaintStyle.Fill,
                             TextSize = otpTxtHeight,
@@ -120,7 +120,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                             IsAntialias = true
                         })
                         {
-                            var (h, c, b) = MeasaureText(PointsTofontStyle, width - _iconWidth - Padding * 4, MeasuredOtpTextHeight,
+                            var (h, c, b) = MeasaureText(textPaint, width - _iconWidth - Padding * 4, MeasuredOtpTextHeight,
                                 MeasuredOtpTextCenter, OtpText);
                             otpTxtHeight = h;
                             if (b)
@@ -134,7 +134,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                             }
                             OTPtextPath.MoveTo(Padding, (issuerNameHeight + otpTextHeight / 2f) - (c));
                             OTPtextPath.LineTo(width - Padding, (issuerNameHeight + otpTextHeight / 2f) - (c));
-                            canvas.DrawTextOnPath(OtpText, OTPtextPath, SKPoint.Empty, PointsTofontStyle);
+                            canvas.DrawTextOnPath(OtpText, OTPtextPath, SKPoint.Empty, textPaint);
 
                         }
                     }
@@ -145,7 +145,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                     {
                         var otpTxtHeight = otpTextHeight * 0.75f;
 
-                        using (var PointsTofontStyle = new SKPaint()
+                        using (var textPaint = new SKPaint()
                         {
                             Style = SKPaintStyle.Fill,
                             TextSize = otpTxtHeight,
@@ -155,7 +155,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                         })
                         {
 
-                            var (h, c, b) = MeasaureText(PointsTofontStyle, width - _iconWidth - Padding * 4, MeasuredOtpTextHeight,
+                            var (h, c, b) = MeasaureText(textPaint, width - _iconWidth - Padding * 4, MeasuredOtpTextHeight,
                                MeasuredOtpTextCenter, "0000 00000");
                             otpTxtHeight = h;
                             if (b)
@@ -165,7 +165,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                             }
                             OTPtextPath.MoveTo(Padding, (issuerNameHeight + otpTextHeight / 2f) - (c));
                             OTPtextPath.LineTo(width - _iconWidth - Padding * 3, (issuerNameHeight + otpTextHeight / 2f) - (c));
-                            canvas.DrawTextOnPath(ErrorOTP, OTPtextPath, SKPoint.Empty, PointsTofontStyle);
+                            canvas.DrawTextOnPath(ErrorOTP, OTPtextPath, SKPoint.Empty, textPaint);
 
                         }
                     }
@@ -218,7 +218,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                 {
                     var issuerNameTextWidth = issuerNameHeight * 0.7f;
 
-                    using (var PointsTofontStyle = new SKPaint()
+                    using (var textPaint = new SKPaint()
                     {
                         Style = SKPaintStyle.Fill,
                         TextSize = issuerNameTextWidth,
@@ -227,7 +227,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                         IsAntialias = true
                     })
                     {
-                        var (h, c, b) = MeasaureText(PointsTofontStyle, width - Padding * 2, MeasuredIssuerTextHeight, MeasuredIssuerCenter,
+                        var (h, c, b) = MeasaureText(textPaint, width - Padding * 2, MeasuredIssuerTextHeight, MeasuredIssuerCenter,
                                IssuerNameCleared);
                         issuerNameTextWidth = h;
                         if (b)
@@ -238,7 +238,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
 
                         issuerNameTextPath.MoveTo(Padding, (issuerNameHeight / 2) - (c));
                         issuerNameTextPath.LineTo(width - Padding, (issuerNameHeight / 2) - (c));
-                        canvas.DrawTextOnPath(IssuerNameCleared, issuerNameTextPath, SKPoint.Empty, PointsTofontStyle);
+                        canvas.DrawTextOnPath(IssuerNameCleared, issuerNameTextPath, SKPoint.Empty, textPaint);
 
 
                     }
@@ -250,7 +250,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                 {
                     var accountNameTextWidth = accountNameHeight * 0.8f;
 
-                    using (var PointsTofontStyle = new SKPaint()
+                    using (var textPaint = new SKPaint()
                     {
                         Style = SKPaintStyle.Fill,
                         TextSize = accountNameTextWidth,
@@ -259,7 +259,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                         IsAntialias = true
                     })
                     {
-                        var (h, c, b) = MeasaureText(PointsTofontStyle, width - Padding * 2, MeasuredAccountNameTextHeight,
+                        var (h, c, b) = MeasaureText(textPaint, width - Padding * 2, MeasuredAccountNameTextHeight,
                                MeasuredAccountNameCenter, AccountNameCleared);
                         accountNameTextWidth = h;
                         if (b)
@@ -269,7 +269,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                         }
                         accountNameTextPath.MoveTo(Padding, (issuerNameHeight + otpTextHeight + accountNameHeight / 2f) - (c));
                         accountNameTextPath.LineTo(width - Padding, (issuerNameHeight + otpTextHeight + accountNameHeight / 2f) - (c));
-                        canvas.DrawTextOnPath(AccountNameCleared, accountNameTextPath, SKPoint.Empty, PointsTofontStyle);
+                        canvas.DrawTextOnPath(AccountNameCleared, accountNameTextPath, SKPoint.Empty, textPaint);
 
                     }
                 }
@@ -280,7 +280,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                 {
                     var organizationTextHeight = organizationHeight * 0.8f;
 
-                    using (var PointsTofontStyle = new SKPaint()
+                    using (var textPaint = new SKPaint()
                     {
                         Style = SKPaintStyle.Fill,
                         TextSize = organizationTextHeight,
@@ -289,7 +289,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                         IsAntialias = true
                     })
                     {
-                        var (h, c, b) = MeasaureText(PointsTofontStyle, width - Padding * 2, MeasuredOrgTextHeight, MeasuredOrgCenter, OrgNameCleared);
+                        var (h, c, b) = MeasaureText(textPaint, width - Padding * 2, MeasuredOrgTextHeight, MeasuredOrgCenter, OrgNameCleared);
                         organizationTextHeight = h;
                         if (b)
                         {
@@ -298,7 +298,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                         }
                         orgNameTextPath.MoveTo(Padding, (issuerNameHeight + otpTextHeight + accountNameHeight + organizationHeight / 2f) - (c));
                         orgNameTextPath.LineTo(width - Padding, (issuerNameHeight + otpTextHeight + accountNameHeight + organizationHeight / 2f) - (c));
-                        canvas.DrawTextOnPath(OrgNameCleared, orgNameTextPath, SKPoint.Empty, PointsTofontStyle);
+                        canvas.DrawTextOnPath(OrgNameCleared, orgNameTextPath, SKPoint.Empty, textPaint);
 
                     }
                 }

@@ -55,7 +55,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                 {
                     var tapTxtHeight = otpTextHeight * 0.4f;
 
-                    using (var PointsTofontStyle = new SKPaint()
+                    using (var textPaint = new SKPaint()
                     {
                         Style = SKPaintStyle.Fill,
                         TextSize = tapTxtHeight,
@@ -64,7 +64,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                         IsAntialias = true
                     })
                     {
-                        var (h, c, b) = MeasaureText(PointsTofontStyle, width - Padding * 4, MeasuredTapToDisplayHeight,
+                        var (h, c, b) = MeasaureText(textPaint, width - Padding * 4, MeasuredTapToDisplayHeight,
                      MeasuredTapToDisplayCenter, TokenNotExpired ? TapToDisplayText : TokenExpiredText, 10);
                         tapTxtHeight = h;
                         if (b)
@@ -74,7 +74,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                         }
                         tapTextPath.MoveTo(0, (issuerNameHeight + otpTextHeight / 2f) - (c));
                         tapTextPath.LineTo(width - Padding / 2f, (issuerNameHeight + otpTextHeight / 2f) - (c));
-                        canvas.DrawTextOnPath(TokenNotExpired ? TapToDisplayText : TokenExpiredText, tapTextPath, SKPoint.Empty, PointsTofontStyle);
+                        canvas.DrawTextOnPath(TokenNotExpired ? TapToDisplayText : TokenExpiredText, tapTextPath, SKPoint.Empty, textPaint);
 
                     }
                 }
@@ -96,7 +96,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                     {
                         var otpTxtHeight = otpTextHeight * 0.85f;
 
-                        using (var PointsTofontStyle = new SKPaint()
+                        using (var textPaint = new SKPaint()
                         {
                             Style = SKPaintStyle.Fill,
                             TextSize = otpTxtHeight,
@@ -105,7 +105,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                             IsAntialias = true
                         })
                         {
-                            var (h, c, b) = MeasaureText(PointsTofontStyle, textAreaWidth - Padding * 2, MeasuredOtpTextHeight, MeasuredOtpTextCenter, "0000 0000");
+                            var (h, c, b) = MeasaureText(textPaint, textAreaWidth - Padding * 2, MeasuredOtpTextHeight, MeasuredOtpTextCenter, "0000 0000");
                             otpTxtHeight = h;
                             if (b)
                             {
@@ -118,7 +118,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                             }
                             OTPtextPath.MoveTo(0, (issuerNameHeight + otpTextHeight / 2f) - (c));
                             OTPtextPath.LineTo(textAreaWidth - Padding, (issuerNameHeight + otpTextHeight / 2f) - (c));
-                            canvas.DrawTextOnPath(OtpText, OTPtextPath, SKPoint.Empty, PointsTofontStyle);
+                            canvas.DrawTextOnPath(OtpText, OTPtextPath, SKPoint.Empty, textPaint);
 
                         }
                     }
@@ -129,7 +129,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                     {
                         var otpTxtHeight = otpTextHeight * 0.75f;
 
-                        using (var PointsTofontStyle = new SKPaint()
+                        using (var textPaint = new SKPaint()
                         {
                             Style = SKPaintStyle.Fill,
                             TextSize = otpTxtHeight,
@@ -139,7 +139,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                         })
                         {
 
-                            var (h, c, b) = MeasaureText(PointsTofontStyle, textAreaWidth - Padding * 2, MeasuredOtpTextHeight, MeasuredOtpTextCenter, "0000 00000");
+                            var (h, c, b) = MeasaureText(textPaint, textAreaWidth - Padding * 2, MeasuredOtpTextHeight, MeasuredOtpTextCenter, "0000 00000");
                             otpTxtHeight = h;
                             if (b)
                             {
@@ -148,7 +148,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                             }
                             OTPtextPath.MoveTo(0, (height / 2) - (c));
                             OTPtextPath.LineTo(textAreaWidth - Padding, (height / 2) - (c));
-                            canvas.DrawTextOnPath(ErrorOTP, OTPtextPath, SKPoint.Empty, PointsTofontStyle);
+                            canvas.DrawTextOnPath(ErrorOTP, OTPtextPath, SKPoint.Empty, textPaint);
 
                         }
                     }
@@ -201,7 +201,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                 {
                     var issuerNameTextHeight = issuerTextHeight * 0.7f;
 
-                    using (var PointsTofontStyle = new SKPaint()
+                    using (var textPaint = new SKPaint()
                     {
                         Style = SKPaintStyle.Fill,
                         TextSize = issuerNameTextHeight,
@@ -210,7 +210,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                         IsAntialias = true
                     })
                     {
-                        var (h, c, b) = MeasaureText(PointsTofontStyle, textAreaWidth - Padding, MeasuredIssuerTextHeight,
+                        var (h, c, b) = MeasaureText(textPaint, textAreaWidth - Padding, MeasuredIssuerTextHeight,
                      MeasuredIssuerCenter, IssuerNameCmbCleared);
                         issuerNameTextHeight = h;
                         if (b)
@@ -220,7 +220,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                         }
                         issuerNameTextPath.MoveTo(0, (issuerTextHeight / 2f) - (c));
                         issuerNameTextPath.LineTo(textAreaWidth - Padding, (issuerTextHeight / 2f) - (c));
-                        canvas.DrawTextOnPath(IssuerNameCmbCleared, issuerNameTextPath, SKPoint.Empty, PointsTofontStyle);
+                        canvas.DrawTextOnPath(IssuerNameCmbCleared, issuerNameTextPath, SKPoint.Empty, textPaint);
 
 
                     }
@@ -231,7 +231,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                 using (var accountNameTextPath = new SKPath())
                 {
                     var accountNameTextHeight = accountNameHeight * 0.7f;
-                    using (var PointsTofontStyle = new SKPaint()
+                    using (var textPaint = new SKPaint()
                     {
                         Style = SKPaintStyle.Fill,
                         TextSize = accountNameTextHeight,
@@ -241,7 +241,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                     })
                     {
 
-                        var (h, c, b) = MeasaureText(PointsTofontStyle, textAreaWidth - Padding, MeasuredAccountNameTextHeight,
+                        var (h, c, b) = MeasaureText(textPaint, textAreaWidth - Padding, MeasuredAccountNameTextHeight,
                              MeasuredAccountNameCenter, AccountNameCleared);
                         accountNameTextHeight = h;
                         if (b)
@@ -251,7 +251,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                         }
                         accountNameTextPath.MoveTo(0, (issuerTextHeight + otpTextHeight + accountNameHeight / 2f) - (c));
                         accountNameTextPath.LineTo(textAreaWidth - Padding, (issuerTextHeight + otpTextHeight + accountNameHeight / 2f) - (c));
-                        canvas.DrawTextOnPath(AccountNameCleared, accountNameTextPath, SKPoint.Empty, PointsTofontStyle);
+                        canvas.DrawTextOnPath(AccountNameCleared, accountNameTextPath, SKPoint.Empty, textPaint);
 
                     }
                 }
