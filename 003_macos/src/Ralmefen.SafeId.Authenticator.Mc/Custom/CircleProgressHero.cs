@@ -100,8 +100,8 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                 //Display Counter based on Sand clock logic
                 if (TimerInitialDimentions.IsEmpty)
                 {
-                    var timerLeft = issuerNameHeight + otpTextHeight + accountNameHeight + organizationHeight + Padding + logoHeight;
-                    TimerInitialDimentions = new SKRect(0, timerLeft, width, timerLeft + timerHeight - Padding);
+                    var timerTop = issuerNameHeight + otpTextHeight + accountNameHeight + organizationHeight + Padding + logoHeight;
+                    TimerInitialDimentions = new SKRect(0, timerTop, width, timerTop + timerHeight - Padding);
                 }
                 DrawTimer(TimerInitialDimentions.Left, TimerInitialDimentions.Top, TimerInitialDimentions.Width, TimerInitialDimentions.Height, canvas, 2);
 
@@ -216,12 +216,12 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
 
                 using (var issuerNameTextPath = new SKPath())
                 {
-                    var issuerNameTextWidth = issuerNameHeight * 0.7f;
+                    var issuerNameTextHeight = issuerNameHeight * 0.7f;
 
                     using (var textPaint = new SKPaint()
                     {
                         Style = SKPaintStyle.Fill,
-                        TextSize = issuerNameTextWidth,
+                        TextSize = issuerNameTextHeight,
                         Color = NSColorHelper.FromHex(AppStyles.GetAppTextColorDetail(AppDelegate.ThemeId)).ToSKColor(),
                         TextAlign = SKTextAlign.Center,
                         IsAntialias = true
@@ -229,7 +229,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                     {
                         var (h, c, b) = MeasaureText(textPaint, width - Padding * 2, MeasuredIssuerTextHeight, MeasuredIssuerCenter,
                                IssuerNameCleared);
-                        issuerNameTextWidth = h;
+                        issuerNameTextHeight = h;
                         if (b)
                         {
                             MeasuredIssuerTextHeight = h;
@@ -248,12 +248,12 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
             {
                 using (var accountNameTextPath = new SKPath())
                 {
-                    var accountNameTextWidth = accountNameHeight * 0.8f;
+                    var accountNameTextHeight = accountNameHeight * 0.8f;
 
                     using (var textPaint = new SKPaint()
                     {
                         Style = SKPaintStyle.Fill,
-                        TextSize = accountNameTextWidth,
+                        TextSize = accountNameTextHeight,
                         Color = NSColorHelper.FromHex(AppStyles.GetAppTextColorDetail(AppDelegate.ThemeId)).ToSKColor(),
                         TextAlign = SKTextAlign.Center,
                         IsAntialias = true
@@ -261,7 +261,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                     {
                         var (h, c, b) = MeasaureText(textPaint, width - Padding * 2, MeasuredAccountNameTextHeight,
                                MeasuredAccountNameCenter, AccountNameCleared);
-                        accountNameTextWidth = h;
+                        accountNameTextHeight = h;
                         if (b)
                         {
                             MeasuredAccountNameTextHeight = h;
