@@ -46,9 +46,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                 issuerNameHeight = 0;
                 timerHeight = height * 0.35f;
             }
-            var maxTxt = width * 0.4f;
-            if (timerHeight > maxTxt)
-                timerHeight = maxTxt;
+            var maxTimerHeight = width * 0.4f;
+            if (timerHeight > maxTimerHeight)
+                timerHeight = maxTimerHeight;
             var restrictedWidth = timerHeight * 0.01f;
             StrokeWidth = timerHeight * 0.03f;
             CopyButtonPadding = timerHeight * 0.05f;
