@@ -36,7 +36,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.DataSource
             parentBox.AutoresizingMask = (NSViewResizingMask.WidthSizable | NSViewResizingMask.HeightSizable);
             parentBox.AutoresizesSubviews = true;
 
-            NSImageView menuImageView = null;
+            NSImageView primaryImageView = null;
             UserIdentityItemButton menuButton = null; 
             if(_dataSource[(int)row].IsNotPrimary || _dataSource[(int)row].NeedVerify)
             {
@@ -59,28 +59,28 @@ namespace Ralmefen.SafeId.Authenticator.Mc.DataSource
 
             if(!_dataSource[(int)row].IsNotPrimary)
             {
-                menuImageView = new NSImageView();
-                menuImageView.TranslatesAutoresizingMaskIntoConstraints = false;
-                menuImageView.ImageScaling = NSImageScale.None;
-                parentBox.AddSubview(menuImageView);
+                primaryImageView = new NSImageView();
+                primaryImageView.TranslatesAutoresizingMaskIntoConstraints = false;
+                primaryImageView.ImageScaling = NSImageScale.None;
+                parentBox.AddSubview(primaryImageView);
 
                 if(menuButton == null)
                 {
-                    parentBox.AddConstraint(NSLayoutConstraint.Create(menuImageView, NSLayoutAttribute.Right, NSLayoutRelation.Equal, parentBox, NSLayoutAttribute.Right, 1.0f, -5));
+                    parentBox.AddConstraint(NSLayoutConstraint.Create(primaryImageView, NSLayoutAttribute.Right, NSLayoutRelation.Equal, parentBox, NSLayoutAttribute.Right, 1.0f, -5));
                 } else
                 {
-                    parentBox.AddConstraint(NSLayoutConstraint.Create(menuImageView, NSLayoutAttribute.Right, NSLayoutRelation.Equal, menuButton, NSLayoutAttribute.Left, 1.0f, 5));
+                    parentBox.AddConstraint(NSLayoutConstraint.Create(primaryImageView, NSLayoutAttribute.Right, NSLayoutRelation.Equal, menuButton, NSLayoutAttribute.Left, 1.0f, 5));
                 }
-                parentBox.AddConstraint(NSLayoutConstraint.Create(menuImageView, NSLayoutAttribute.Top, NSLayoutRelation.Equal, parentBox, NSLayoutAttribute.Top, 1.0f, 0));
-                parentBox.AddConstraint(NSLayoutConstraint.Create(menuImageView, NSLayoutAttribute.Width, NSLayoutRelation.Equal, 1.0f, 25));
-                parentBox.AddConstraint(NSLayoutConstraint.Create(menuImageView, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1.0f, 25)); 
+                parentBox.AddConstraint(NSLayoutConstraint.Create(primaryImageView, NSLayoutAttribute.Top, NSLayoutRelation.Equal, parentBox, NSLayoutAttribute.Top, 1.0f, 0));
+                parentBox.AddConstraint(NSLayoutConstraint.Create(primaryImageView, NSLayoutAttribute.Width, NSLayoutRelation.Equal, 1.0f, 25));
+                parentBox.AddConstraint(NSLayoutConstraint.Create(primaryImageView, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1.0f, 25)); 
                 
-                menuImageView.Image = ImageHelper.GetImageForName("ic_set_primary_white", null, image =>
+                primaryImageView.Image = ImageHelper.GetImageForName("ic_set_primary_white", null, image =>
                 {
                     if(image != null)
                     {
                         DispatchQueue.MainQueue.DispatchAsync(() => {
-                            menuImageView.Image = image;
+                            primaryImageView.Image = image;
                         });
                     }
                 });
@@ -98,7 +98,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.DataSource
             parentBox.AddConstraint(NSLayoutConstraint.Create(label, NSLayoutAttribute.Left, NSLayoutRelation.Equal, parentBox, NSLayoutAttribute.Left, 1.0f, 65));
             parentBox.AddConstraint(NSLayoutConstraint.Create(label, NSLayoutAttribute.Top, NSLayoutRelation.Equal, parentBox, NSLayoutAttribute.Top, 1.0f, 0));
 
-            NSView rightView = GetRightView(menuButton, menuImageView);
+            NSView rightView = GetRightView(menuButton, primaryImageView);
             if(rightView == null)
             {
                 parentBox.AddConstraint(NSLayoutConstraint.Create(label, NSLayoutAttribute.Right, NSLayoutRelation.Equal, parentBox, NSLayoutAttribute.Right, 1.0f, -5));
