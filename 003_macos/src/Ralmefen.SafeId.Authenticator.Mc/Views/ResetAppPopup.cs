@@ -220,18 +220,18 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
 			);
 
 			//Reset button
-			var btnReset = _btnReset = ControlHelper.GetAButton(TextProvider.GetValue("ok"), false);
-			btnReset.Activated += (s, e) =>
+			_btnReset = ControlHelper.GetAButton(TextProvider.GetValue("ok"), false);
+			_btnReset.Activated += (s, e) =>
 			{
 				_viewModel.ResetAppCommand.Execute(null);
 
 				((NSButton)s).Bordered = true;
 				((NSButton)s).Bordered = false;
 			};
-			btnReset.Enabled = _viewModel.ResetButtonEnabled;
-			popupView.AddSubview(btnReset);
+			_btnReset.Enabled = _viewModel.ResetButtonEnabled;
+			popupView.AddSubview(_btnReset);
 
-			popupView.AddConstraints(ControlHelper.GetConstraints(btnReset, new()
+			popupView.AddConstraints(ControlHelper.GetConstraints(_btnReset, new()
 			{
 				new() { Constraint = ControlHelper.Constraint.RightLeft, SecondView = btnCancel, Value = -20},
 				new() { Constraint = ControlHelper.Constraint.Bottom, SecondView =popupView, Value = -20},
