@@ -173,7 +173,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
 
 			//Error message
 			_errorMessage = ControlHelper.GetALabel(string.Empty, ControlHelper.LabelMedium, false, true, true, true);
-			_errorMessage.TextColor = NSColor.FromRgb(244, 67, 54);
+			_errorMessage.TextColor = ControlHelper.GetErrorColor();
 			popupView.AddSubview(_errorMessage);
 
 			popupView.AddConstraints(ControlHelper.GetConstraints(_errorMessage, new()

@@ -287,7 +287,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
             }));
 
             _errorMessage = ControlHelper.GetALabel(string.Empty, ControlHelper.LabelMedium, false, true, true, true);
-            _errorMessage.TextColor = NSColor.FromRgb(244, 67, 54);
+            _errorMessage.TextColor = ControlHelper.GetErrorColor();
             body.AddSubview(_errorMessage);
             body.AddConstraints(ControlHelper.GetConstraints(_errorMessage, new List<ControlHelper.ConstraintOption>()
             {
