@@ -27,7 +27,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.DataSource
             var cell = new NSCollectionViewItem();
             var view = new GridItemView(_itemSelectedCallback,(int)indexPath.Item);
             view.WantsLayer = true;
-            view.Layer.CornerRadius = 5;
+            view.Layer.CornerRadius = ControlHelper.DefaultCornerRadius;
             view.Layer.BackgroundColor = NSColorHelper.GetCardBackColor().CGColor;
             cell.View = view;
             var token = TokenList[(int)indexPath.Item].Token;

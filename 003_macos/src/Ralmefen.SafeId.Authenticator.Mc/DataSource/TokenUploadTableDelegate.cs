@@ -34,7 +34,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.DataSource
             var cardBackgroundView = new NSView();
             cardBackgroundView.WantsLayer = true;
             cardBackgroundView.Layer.BackgroundColor = NSColorHelper.GetCardBackColor().CGColor;
-            cardBackgroundView.Layer.CornerRadius = 5;
+            cardBackgroundView.Layer.CornerRadius = ControlHelper.DefaultCornerRadius;
             cardBackgroundView.AutoresizingMask = NSViewResizingMask.HeightSizable | NSViewResizingMask.WidthSizable;
             cardBackgroundView.AutoresizesSubviews = true;
 

@@ -32,7 +32,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.DataSource
             NSView parentBox = new NSView();
             parentBox.WantsLayer = true;
             parentBox.Layer.BackgroundColor = NSColorHelper.GetCardBackColor().CGColor;
-            parentBox.Layer.CornerRadius = 5;
+            parentBox.Layer.CornerRadius = ControlHelper.DefaultCornerRadius;
             parentBox.AutoresizingMask = (NSViewResizingMask.WidthSizable | NSViewResizingMask.HeightSizable);
             parentBox.AutoresizesSubviews = true;
 
