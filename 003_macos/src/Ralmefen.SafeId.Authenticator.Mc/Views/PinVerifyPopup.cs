@@ -57,9 +57,9 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
 
             if(_verifyViewModel.DisplayPin)
             {
-                var txtPinVerify = ControlHelper.GetALabel(TextProvider.GetValue("please_enter_pin"), ControlHelper.LabelMedium, false, wordWrap: true, selectable: true);
-                popView.AddSubview(txtPinVerify);
-                popView.AddConstraints(ControlHelper.GetConstraints(txtPinVerify, new List<ControlHelper.ConstraintOption>
+                var lblPin = ControlHelper.GetALabel(TextProvider.GetValue("please_enter_pin"), ControlHelper.LabelMedium, false, wordWrap: true, selectable: true);
+                popView.AddSubview(lblPin);
+                popView.AddConstraints(ControlHelper.GetConstraints(lblPin, new List<ControlHelper.ConstraintOption>
                     {
                         new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Top, SecondView = popView, Value = 40 },
                         new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultLabelHeight },
@@ -79,7 +79,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Views
                 popView.AddSubview(_txtPin);
                 popView.AddConstraints(ControlHelper.GetConstraints(_txtPin, new List<ControlHelper.ConstraintOption>
                     {
-                        new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.TopBottom, SecondView = txtPinVerify, Value = 5 },
+                        new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.TopBottom, SecondView = lblPin, Value = 5 },
                         new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Height, Value = ControlHelper.DefaultEditTextHeight },
                         new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Left, SecondView = popView, Value = 20 },
                         new ControlHelper.ConstraintOption{ Constraint = ControlHelper.Constraint.Right, SecondView = popView, Value = 20 }
