@@ -403,21 +403,21 @@ namespace Ralmefen.SafeId.Authenticator.Mc
 
         public override void ReceivedRemoteNotification(NSApplication application, NSDictionary userInfo)
         {
-            if (userInfo.ContainsKey((NSString) "action_message"))
+            if (userInfo.ContainsKey((NSString) SafeIDConstants.ActionMessage))
             {
                 var notificationManage = BaseAppNavigation.Resolve<INotificationManageService>();
-                var message = (NSString) userInfo["action_message"];
-                if ((string) message == "token_add")
+                var message = (NSString) userInfo[SafeIDConstants.ActionMessage];
+                if ((string) message == SafeIDConstants.TokenAdd)
                 {
-                    var id = (NSString) userInfo["token_id"];
+                    var id = (NSString) userInfo[SafeIDConstants.TokenId];
                     notificationManage.AddToken((string) id);
                 }
-                else if ((string) message == "token_delete")
+                else if ((string) message == SafeIDConstants.TokenDelete)
                 {
-                    var id = (NSString) userInfo["token_id"];
+                    var id = (NSString) userInfo[SafeIDConstants.TokenId];
                     notificationManage.DeleteToken((string) id);
                 }
-                else if ((string) message == "device_delete")
+                else if ((string) message == SafeIDConstants.DeviceDelete)
                 {
                     notificationManage.DeleteDevice();
                 }
