@@ -47,23 +47,23 @@ namespace Ralmefen.SafeId.Authenticator.Mc.DataSource
             menuButton.Image = new NSImage(AppDelegate.ThemeId == 1 ? "ic_more_white.png" : "ic_more_black.png");
             menuButton.TranslatesAutoresizingMaskIntoConstraints = false;
 
-            var delButtonTop = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.Trailing, 1, 5);
-            var delButtonRight = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.CenterY, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.CenterY, 1, 0);
-            var delButtonWith  = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.Width, NSLayoutRelation.Equal, 1, 30);
-            var delButtonHieght  = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1, 40);
+            var menuButtonTrailing = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.Trailing, 1, 5);
+            var menuButtonCenterY = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.CenterY, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.CenterY, 1, 0);
+            var menuButtonWidth  = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.Width, NSLayoutRelation.Equal, 1, 30);
+            var menuButtonHeight  = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1, 40);
 
             cardBackgroundView.AddSubview(menuButton);
-            cardBackgroundView.AddConstraints(new[] { delButtonTop, delButtonRight, delButtonWith, delButtonHieght });
+            cardBackgroundView.AddConstraints(new[] { menuButtonTrailing, menuButtonCenterY, menuButtonWidth, menuButtonHeight });
 
             //Icon image
             var imageView = new NSImageView();
             imageView.SetBoundsSize(new CoreGraphics.CGSize(35, 35));
             imageView.TranslatesAutoresizingMaskIntoConstraints = false;
             imageView.ImageScaling = NSImageScale.ProportionallyUpOrDown;
-            var viewBottom = NSLayoutConstraint.Create(imageView, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, menuButton, NSLayoutAttribute.Leading, 1, 5);
-            var viewTop = NSLayoutConstraint.Create(imageView, NSLayoutAttribute.CenterY, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.CenterY, 1, 0);
-            var viewWith = NSLayoutConstraint.Create(imageView, NSLayoutAttribute.Width, NSLayoutRelation.Equal, 1, 55);
-            var viewHieght = NSLayoutConstraint.Create(imageView, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1, 35);
+            var imageTrailing = NSLayoutConstraint.Create(imageView, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, menuButton, NSLayoutAttribute.Leading, 1, 5);
+            var imageCenterY = NSLayoutConstraint.Create(imageView, NSLayoutAttribute.CenterY, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.CenterY, 1, 0);
+            var imageWidth = NSLayoutConstraint.Create(imageView, NSLayoutAttribute.Width, NSLayoutRelation.Equal, 1, 55);
+            var imageHeight = NSLayoutConstraint.Create(imageView, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1, 35);
 
             cardBackgroundView.AddSubview(imageView);
             
@@ -103,13 +103,13 @@ namespace Ralmefen.SafeId.Authenticator.Mc.DataSource
             tokenName.StringValue = _dataSource[(int)row].TokenModel.AccountName ?? string.Empty;
             tokenName.TranslatesAutoresizingMaskIntoConstraints = false;
 
-            var titleTop = NSLayoutConstraint.Create(tokenName, NSLayoutAttribute.Leading, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.Leading, 1, 5);
+            var titleLeft = NSLayoutConstraint.Create(tokenName, NSLayoutAttribute.Leading, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.Leading, 1, 5);
             var titleBottom= NSLayoutConstraint.Create(tokenName, NSLayoutAttribute.Bottom, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.CenterY, 1, 5);
             var titleRight = NSLayoutConstraint.Create(tokenName, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, businessImageView == null ? imageView : businessImageView, NSLayoutAttribute.Leading, 1, 5);
             var titleHeight = NSLayoutConstraint.Create(tokenName, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1, 18);
             cardBackgroundView.AddSubview(tokenName);
 
-            cardBackgroundView.AddConstraints(new[] { titleTop, titleBottom, titleRight, titleHeight, viewBottom, viewTop, viewWith, viewHieght });
+            cardBackgroundView.AddConstraints(new[] { titleLeft, titleBottom, titleRight, titleHeight, imageTrailing, imageCenterY, imageWidth, imageHeight });
 
             //Subtitle
             var tokenCode = new NSTextField();

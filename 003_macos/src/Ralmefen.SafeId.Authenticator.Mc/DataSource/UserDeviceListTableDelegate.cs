@@ -47,13 +47,13 @@ namespace Ralmefen.SafeId.Authenticator.Mc.DataSource
             menuButton.Image = new NSImage(AppDelegate.ThemeId == 1 ? "ic_more_white.png" : "ic_more_black.png");
             menuButton.TranslatesAutoresizingMaskIntoConstraints = false;
 
-            var delButtonTop = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.Trailing, 1, 5);
-            var delButtonRight = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.CenterY, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.CenterY, 1, 0);
-            var delButtonWith  = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.Width, NSLayoutRelation.Equal, 1, 30);
-            var delButtonHieght  = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1, 40);
+            var menuButtonTrailing = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.Trailing, 1, 5);
+            var menuButtonCenterY = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.CenterY, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.CenterY, 1, 0);
+            var menuButtonWidth  = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.Width, NSLayoutRelation.Equal, 1, 30);
+            var menuButtonHeight  = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1, 40);
 
             cardBackgroundView.AddSubview(menuButton);
-            cardBackgroundView.AddConstraints(new[] { delButtonTop, delButtonRight, delButtonWith, delButtonHieght });
+            cardBackgroundView.AddConstraints(new[] { menuButtonTrailing, menuButtonCenterY, menuButtonWidth, menuButtonHeight });
 
             //Primary img
             NSImageView primaryImageView = null;
@@ -91,8 +91,8 @@ namespace Ralmefen.SafeId.Authenticator.Mc.DataSource
             tokenName.StringValue =  _dataSource[(int)row].DeviceName;
             tokenName.TranslatesAutoresizingMaskIntoConstraints = false;
 
-            var titleTop = NSLayoutConstraint.Create(tokenName, NSLayoutAttribute.Leading, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.Leading, 1, 5);
-            var titleBottom= NSLayoutConstraint.Create(tokenName, NSLayoutAttribute.Top, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.Top, 1, 5);
+            var titleLeft = NSLayoutConstraint.Create(tokenName, NSLayoutAttribute.Leading, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.Leading, 1, 5);
+            var titleTop= NSLayoutConstraint.Create(tokenName, NSLayoutAttribute.Top, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.Top, 1, 5);
             var titleRight = NSLayoutConstraint.Create(tokenName, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, GetRightView(menuButton, primaryImageView), NSLayoutAttribute.Leading, 1, 5);
             var titleHeight = NSLayoutConstraint.Create(tokenName, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1, 18);
             cardBackgroundView.AddSubview(tokenName);
@@ -112,7 +112,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.DataSource
             var codeHeight = NSLayoutConstraint.Create(tokenCode, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1, 18);
             cardBackgroundView.AddSubview(tokenCode);
 
-            cardBackgroundView.AddConstraints(new[] { titleTop, titleBottom, titleRight, titleHeight, codeLeft, codeTop, codeRight, codeHeight });
+            cardBackgroundView.AddConstraints(new[] { titleLeft, titleTop, titleRight, titleHeight, codeLeft, codeTop, codeRight, codeHeight });
             return cardBackgroundView;
         }
         #endregion
