@@ -482,33 +482,42 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 IsBusy = false;
                 return;
             }
-            var request = new VerificationMessageRequest { Identity = Identity };
-            request.DeviceName = _deviceService.GetDeviceDescription();
-            var deviceId = await GetDeviceId().ConfigureAwait(true);
-            if (string.IsNullOrEmpty(deviceId))
+            try
             {
-                ErrorMessage = string.Format(TextProvider.GetValue("failed_send_verification_code"), "Get device id failed");
+                var request = new VerificationMessageRequest { Identity = Identity };
+                request.DeviceName = _deviceService.GetDeviceDescription();
+                var deviceId = await GetDeviceId().ConfigureAwait(true);
+                if (string.IsNullOrEmpty(deviceId))
+                {
+                    ErrorMessage = string.Format(TextProvider.GetValue("failed_send_verification_code"), "Get device id failed");
+                }
+                request.DeviceUUID = deviceId;
+
+                var cancellationTokenSource = new System.Threading.CancellationTokenSource();
+                var result = await _restService.Post<Response<bool>>(SettingsProvider.SafeIdApi, request, "UserIdentities/SendVerifyMessage", cancellationTokenSource.Token, true).ConfigureAwait(true);
+
+                if (result.Data == null)
+                {
+                    ErrorMessage = string.Format(TextProvider.GetValue("failed_send_verification_code"), result.Code);
+                    return;
+                }
+                if (result.Data.ErrorCode != 0)
+                {
+                    ErrorMessage = string.Format(TextProvider.GetValue("failed_send_verification_code"), ErrorCodeHelper.GetErrorMessage(result.Data.ErrorCode));
+                    return;
+                }
+
+                InfoMessage = TextProvider.GetValue("verification_code_sent");
             }
-            request.DeviceUUID = deviceId;
-
-            var cancellationTokenSource = new System.Threading.CancellationTokenSource();
-            var result = await _restService.Post<Response<bool>>(SettingsProvider.SafeIdApi, request, "UserIdentities/SendVerifyMessage", cancellationTokenSource.Token, true).ConfigureAwait(true);
-
-            if (result.Data == null)
+            catch (Exception ex)
             {
-                ErrorMessage = string.Format(TextProvider.GetValue("failed_send_verification_code"), result.Code);
+                LoggerService.Error("ResendCodeReg", ex);
+                ErrorMessage = string.Format(TextProvider.GetValue("failed_send_verification_code"), "EXCEPTION");
+            }
+            finally
+            {
                 IsBusy = false;
-                return;
             }
-            if (result.Data.ErrorCode != 0)
-            {
-                ErrorMessage = string.Format(TextProvider.GetValue("failed_send_verification_code"), ErrorCodeHelper.GetErrorMessage(result.Data.ErrorCode));
-                IsBusy = false;
-                return;
-            }
-
-            IsBusy = false;
-            InfoMessage = TextProvider.GetValue("verification_code_sent");
         }
 
         private enum ViewMode
