@@ -13,6 +13,7 @@ using Ralmefen.SafeId.Base.Models;
 using Ralmefen.SafeId.Base.Services;
 using Ralmefen.SafeId.Base.ViewModels;
 using SafeIdServer;
+using SQLite;
 using Xunit;
 
 namespace SafeId.Tests
@@ -203,6 +204,15 @@ namespace SafeId.Tests
             identities.ShowAddIdentityCommand.Execute(null);
             identities.Identity = SecondEmail;
             identities.ConfirmIdentity = SecondEmail;
+            // with the database held elsewhere there is no device id, and nothing is sent
+            using (HoldDatabase(app))
+            {
+                identities.SubmitIdentityCommand.Execute(null);
+                await AppHarness.WaitUntil(() => !string.IsNullOrEmpty(identities.ErrorMessage) && !identities.IsBusy);
+            }
+            Assert.Equal(string.Format(TextProvider.GetValue("sign_in_failed"), "Get device id failed"), identities.ErrorMessage);
+            Assert.Single(server.Store.GetIdentities(await ServerSessionAsync(app, server)));
+
             identities.SubmitIdentityCommand.Execute(null);
             await AppHarness.WaitUntil(() => identities.IdentitiesList.Count == 2);
             Assert.True(identities.IdentitiesList.Single(i => i.Identity == SecondEmail).NeedVerify);
@@ -277,6 +287,13 @@ namespace SafeId.Tests
 
             page.PerformActionCommand.Execute("show_signin");
             page.Identity = Email;
+            using (HoldDatabase(app))
+            {
+                page.PerformActionCommand.Execute("signin");
+                await AppHarness.WaitUntil(() => !page.IsBusy);
+            }
+            Assert.Equal(string.Format(TextProvider.GetValue("sign_in_failed"), "Get device id failed"), page.ErrorMessage);
+
             page.PerformActionCommand.Execute("signin");
             await AppHarness.WaitUntil(() => !page.IsBusy);
             Assert.Equal(TextProvider.GetValue("identity_not_found_for_signin"), page.ErrorMessage);
@@ -374,6 +391,14 @@ namespace SafeId.Tests
             page.PinUnlockViewShowCallback = () => { };
             page.OnResume(false);
             return page;
+        }
+
+        // Another connection holds the app's database, as another program writing to it would: the app can neither read nor write it.
+        private static SQLiteConnection HoldDatabase(AppHarness app)
+        {
+            var connection = new SQLiteConnection(app.Resolve<ILocalDatabaseService>().LocalDbPath());
+            connection.Execute("begin exclusive");
+            return connection;
         }
 
         private static void Push(AppHarness app, string action, string tokenId)

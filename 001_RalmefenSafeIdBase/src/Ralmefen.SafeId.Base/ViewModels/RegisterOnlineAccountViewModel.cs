@@ -208,6 +208,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 if (string.IsNullOrEmpty(deviceId))
                 {
                     ErrorMessage = string.Format(TextProvider.GetValue("sign_in_failed"), "Get device id failed");
+                    return;
                 }
 
                 loginRequest.DeviceUUID = deviceId;
@@ -286,6 +287,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 if (string.IsNullOrEmpty(deviceId))
                 {
                     ErrorMessage = string.Format(TextProvider.GetValue("sign_up_failed"), "Get device id failed");
+                    return;
                 }
                 loginRequest.DeviceUUID = deviceId;
 
@@ -367,6 +369,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 if (string.IsNullOrEmpty(deviceId))
                 {
                     ErrorMessage = string.Format(TextProvider.GetValue("sign_up_failed"), "Get device id failed");
+                    return;
                 }
                 if (string.IsNullOrEmpty(_deviceLogonCode))
                 {
@@ -490,6 +493,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 if (string.IsNullOrEmpty(deviceId))
                 {
                     ErrorMessage = string.Format(TextProvider.GetValue("failed_send_verification_code"), "Get device id failed");
+                    return;
                 }
                 request.DeviceUUID = deviceId;
 

@@ -327,6 +327,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 if (string.IsNullOrEmpty(deviceid))
                 {
                     ErrorMessage = string.Format(TextProvider.GetValue("sign_in_failed"), "Get device id failed");
+                    return;
                 }
 
                 identity.VerifyRequestDeviceUUID = deviceid;
@@ -404,6 +405,8 @@ namespace Ralmefen.SafeId.Base.ViewModels
             if (string.IsNullOrEmpty(deviceid))
             {
                 ErrorMessage = string.Format(TextProvider.GetValue("failed_send_verification_code"), "Get device id failed");
+                IsBusy = false;
+                return;
             }
 
             verifyRequest.DeviceUUID = deviceid;
@@ -458,6 +461,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 if (string.IsNullOrEmpty(deviceid))
                 {
                     ErrorMessage = string.Format(TextProvider.GetValue("sign_in_failed"), "Get device id failed");
+                    return;
                 }
 
                 identityVerificationRequest.DeviceUUID = deviceid;
