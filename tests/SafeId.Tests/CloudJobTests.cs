@@ -216,6 +216,9 @@ namespace SafeId.Tests
             identities.SubmitIdentityCommand.Execute(null);
             await AppHarness.WaitUntil(() => identities.IdentitiesList.Count == 2);
             Assert.True(identities.IdentitiesList.Single(i => i.Identity == SecondEmail).NeedVerify);
+            // the code is bound to the device id the app keeps
+            Assert.Equal((await app.Resolve<ILocalDatabaseService>().GetKeyValueAsync("device_id")).Value,
+                server.Store.GetIdentities(await ServerSessionAsync(app, server)).Single(i => i.Identity == SecondEmail).VerifyRequestDeviceUUID);
 
             identities.LoginCode = LastSent(server, SecondEmail, OutboxMessage.VerificationCodeKind);
             identities.SubmitLoginCodeCommand.Execute(null);

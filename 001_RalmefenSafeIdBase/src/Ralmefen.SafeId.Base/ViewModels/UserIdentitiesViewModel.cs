@@ -597,6 +597,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                     _deviceIdentity = Guid.NewGuid().ToString();
                     if (!await _localDatabaseService.AddKeyValuePair(DbConstants.DeviceIdKey, _deviceIdentity))
                     {
+                        _deviceIdentity = null;
                         ErrorMessage = TextProvider.GetValue("identity_save_failed");
                         return null;
                     }
