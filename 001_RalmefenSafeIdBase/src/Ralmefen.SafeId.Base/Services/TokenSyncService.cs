@@ -1020,6 +1020,7 @@ namespace Ralmefen.SafeId.Base.Services
             }
 
             this._platformService.RemoteDownloadAccepted = false;
+            List<Guid> savedTokenIds = new List<Guid>();
 
             // add all items.
             foreach (TokenSyncModel item in _platformService.RemoteTokenListWaitingForPinUpdate)
@@ -1086,6 +1087,7 @@ namespace Ralmefen.SafeId.Base.Services
                     if (saved)
                     {
                         downloadCount++;
+                        savedTokenIds.Add(item.Token.Id);
                     }
                     else
                     {
@@ -1103,7 +1105,7 @@ namespace Ralmefen.SafeId.Base.Services
                 SettingsProvider.SafeIdApi,
                 new DeviceTokenRegister
                 {
-                    Ids = this._platformService.RemoteTokenListWaitingForPinUpdate.Select(i => i.Token.Id).ToList()
+                    Ids = savedTokenIds
                 },
                 $"UserDevices/{userAccount.DeviceId}/Tokens",
                 cts.Token,
