@@ -615,6 +615,13 @@ namespace Ralmefen.SafeId.Base.Services
 
             _platformService.LocalTokenListWaitingForPin = null;
 
+            if (uploadFailedCount > 0)
+            {
+                _platformService.ShowInformationMessageOnUI(
+                    TextProvider.GetValue("action_failed"),
+                    TextProvider.GetValue("backup_failed"));
+            }
+
             if (_platformService.RemoteTokenListWaitingForPinUpdate.Count == 0)
             {
                 _platformService.RemoteTokenListWaitingForPinUpdate = null;
@@ -626,7 +633,7 @@ namespace Ralmefen.SafeId.Base.Services
                     tokenReloadCallback?.Invoke(null, null, true);
                 });
 
-                return true;
+                return uploadFailedCount == 0;
             }
 
             if (_platformService.RemoteDownloadAccepted)
