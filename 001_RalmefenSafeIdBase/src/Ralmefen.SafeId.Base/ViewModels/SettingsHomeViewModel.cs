@@ -1130,12 +1130,20 @@ namespace Ralmefen.SafeId.Base.ViewModels
         private async void SaveUIStyle()
         {
             PlatformService.AppUiSettings = _appUiSettings;
+            bool saved = false;
             try
             {
-                await _localDatabaseService.AddKeyValuePair(DbConstants.UIStyleKey, JsonConvert.SerializeObject(_appUiSettings)).ConfigureAwait(true);
+                saved = await _localDatabaseService.AddKeyValuePair(DbConstants.UIStyleKey, JsonConvert.SerializeObject(_appUiSettings)).ConfigureAwait(true);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LoggerService.Error(Tag, ex);
+            }
+
+            if (!saved)
+            {
+                PlatformService.ShowInformationMessage(TextProvider.GetValue("action_failed"), TextProvider.GetValue("error_occured_when_saving_data"));
+                return;
             }
 
             PlatformService.ShowInformationMessage(TextProvider.GetValue("theme_saved"), TextProvider.GetValue("them_saved_msg"));
