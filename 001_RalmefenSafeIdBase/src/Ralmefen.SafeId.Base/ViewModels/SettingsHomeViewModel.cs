@@ -674,9 +674,6 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 {
                     //app level login is not required. No one use the useType
                     await _cacheDataService.SaveKeyValue(DbConstants.DnBiometricAuthSetup, null, true).ConfigureAwait(false);
-                }
-                else
-                {
                     AppBiometicEnabled = false;
                 }
                 _appBioLockEnabled = false;
