@@ -560,9 +560,10 @@ namespace Ralmefen.SafeId.Base.ViewModels
           ErrorMessage = TextProvider.GetValue("token_delete_failed");
         }
       }
-      catch (Exception)
+      catch (Exception e)
       {
-        //Ignore
+        LoggerService.Error("DeleteItem", e);
+        ErrorMessage = TextProvider.GetValue("token_delete_failed");
       }
       finally
       {
