@@ -144,6 +144,11 @@ namespace SafeId.Tests
             var renamed = list.TokenList.Single(i => i.Token.Type == OtpType.Totp);
             var deleted = list.TokenList.Single(i => i.Token.Type == OtpType.Hotp);
 
+            // save with no token selected: an error, not nothing
+            list.SelectedItem = null;
+            list.EditAccountCommand.Execute("save");
+            await AppHarness.WaitUntil(() => list.ErrorMessage == TextProvider.GetValue("token_update_failed"));
+
             // TokenEditViewController: the fields go into the selected token, then save
             list.SelectedItem = renamed;
             list.ToolbarItemCommand.Execute("edit");
