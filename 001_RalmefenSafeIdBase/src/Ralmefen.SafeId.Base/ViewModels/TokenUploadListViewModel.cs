@@ -368,8 +368,10 @@ namespace Ralmefen.SafeId.Base.ViewModels
                     ErrorMessage = TextProvider.GetValue("token_update_failed");
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                LoggerService.Error("UpdateItem", e);
+                ErrorMessage = TextProvider.GetValue("token_update_failed");
             }
             finally
             {
