@@ -178,8 +178,10 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 {
                     await LoadDataAsync(force).ConfigureAwait(true);
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    LoggerService.Error(Tag, e);
+                    PlatformService.ShowInformationMessageOnUI(TextProvider.GetValue("action_failed"), TextProvider.GetValue("error_occured_when_getting_data"));
                 }
                 finally
                 {
