@@ -151,6 +151,41 @@ namespace SafeId.Tests
         }
 
         [Fact]
+        public async Task TokenThatNeedsThePinDeletedFromTheCloudListTakesThePinWithItWhenTheAppLockIsOff()
+        {
+            using var server = SafeIdServerApp.Start();
+            var app = await StartUnlockedAppAsync(server);
+            await SignInAsync(app, server, Email, true);
+            var keyPage = OpenBackupKeyPage(app);
+            await AppHarness.WaitUntil(() => keyPage.SendEmailVisible);
+
+            // a token that needs the PIN (AddTokenViewController), then the app lock off (SettingsViewController)
+            var add = app.Resolve<AddTokenViewModel>();
+            add.LoadData(false);
+            add.OnResume();
+            add.ShowManualTokenDialogCommand.Execute("show");
+            add.ManualTokenValue = TokenJobSetup.TotpLink + "&tso=" + TokenJobSetup.Tso("pin");
+            var count = app.Navigations.Count;
+            add.SaveTokenCommand.Execute(null);
+            await AppHarness.WaitUntil(() => app.Navigations.Count > count);
+
+            var settings = await TokenJobSetup.OpenSettingsAsync(app);
+            settings.CardItemClickedCommand.Execute("lock_card");
+            settings.AppPinLockEnabled = false;
+            settings.SaveAppLockSettingsCommand.Execute(null);
+            settings.CurrentPin = Pin;
+            settings.VerifyPinForActionCommand.Execute(null);
+            await AppHarness.WaitUntil(() => !app.Platform.AppLockEnabled);
+
+            // the token's row in TokenUploadListViewController, deleted from its menu
+            var upload = OpenTokenUploadList(app);
+            await AppHarness.WaitUntil(() => upload.TokensList.Count == 1 && !upload.IsBusy);
+            upload.TokensList[0].SelectItemCommand.Execute("delete");
+            await AppHarness.WaitUntil(() => upload.TokensList.Count == 0 && !upload.IsBusy);
+            Assert.Null(await app.Resolve<ICacheDataService>().GetAppHashedPin());
+        }
+
+        [Fact]
         public async Task DevicesOfTheAccountAreListedMadePrimaryAndDeleted()
         {
             using var server = SafeIdServerApp.Start();

@@ -223,6 +223,11 @@ namespace SafeId.Tests
             var before = TokenJobSetup.CurrentTotps();
             Assert.Contains(await TokenJobSetup.CopyByClickAsync(view), before.Concat(TokenJobSetup.CurrentTotps()));
             await TokenJobSetup.CloseCodeViewAsync(view);
+
+            // the last token that needs the PIN deleted: with the app lock off, the PIN goes with it
+            list.ToolbarItemCommand.Execute("delete");
+            await AppHarness.WaitUntil(() => list.TokenList.Count == 0 && !list.IsBusy);
+            Assert.Null(await next.Resolve<ICacheDataService>().GetAppHashedPin());
         }
     }
 

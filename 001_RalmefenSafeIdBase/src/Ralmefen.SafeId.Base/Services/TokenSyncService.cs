@@ -1283,6 +1283,15 @@ namespace Ralmefen.SafeId.Base.Services
                 }
             }
 
+            if (removePin && success)
+            {
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppHashedPinKey, null, true).ConfigureAwait(false);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppMasterKey2, null, true).ConfigureAwait(false);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppBackupMasterKey2, null, true).ConfigureAwait(false);
+                await _cacheDataService.SaveKeyValue(DbConstants.DnAppLoginEncryptCheckKey2, null, true).ConfigureAwait(false);
+                _encryptionService.SetKey(_encryptionService.GetKey(), null);
+            }
+
             return success;
         }
 

@@ -545,10 +545,18 @@ namespace Ralmefen.SafeId.Base.ViewModels
       IsBusy = true;
       try
       {
-        await DoesPinRemoveRequired(obj).ConfigureAwait(false);
+        var removePin = await DoesPinRemoveRequired(obj).ConfigureAwait(false);
         var result = await _tokenSyncService.DeleteToken(obj.Token).ConfigureAwait(false);
         if (result)
         {
+          if (removePin)
+          {
+            await _cacheDataService.SaveKeyValue(DbConstants.DnAppHashedPinKey, null, true).ConfigureAwait(false);
+            await _cacheDataService.SaveKeyValue(DbConstants.DnAppMasterKey2, null, true).ConfigureAwait(false);
+            await _cacheDataService.SaveKeyValue(DbConstants.DnAppBackupMasterKey2, null, true).ConfigureAwait(false);
+            await _cacheDataService.SaveKeyValue(DbConstants.DnAppLoginEncryptCheckKey2, null, true).ConfigureAwait(false);
+            _encryptionService.SetKey(_encryptionService.GetKey(), null);
+          }
           await LoadDataAsync(false);
           PlatformService.BeginInvokeOnMainThread(() =>
           {
