@@ -287,7 +287,7 @@ namespace SafeId.Tests
             var keyPage = OpenBackupKeyPage(first);
             await AppHarness.WaitUntil(() => keyPage.SendEmailVisible);
             var key = keyPage.GeneratedBackupKey;
-            await AddTokenAsync(first, SecretA);    // with the backup key set, the token goes to the cloud at once
+            await AddTokenAsync(first, SecretA, "otpauth://totp/ada?secret=" + SecretA + "&appurl=https://example.com/login");    // with the backup key set, the token goes to the cloud at once
             var token = Assert.Single(await first.Resolve<ICacheDataService>().GetTokenList());
 
             var second = await StartUnlockedAppAsync(server);
@@ -303,7 +303,8 @@ namespace SafeId.Tests
 
             Push(second, "token_add", token.Id.ToString());
             await AppHarness.WaitUntil(() => actions.Contains(SafeIDConstants.TokenAdd));
-            Assert.Equal(SecretA, Assert.Single(await cache.GetTokenList(), i => i.Id == token.Id).Secret);
+            var added = Assert.Single(await cache.GetTokenList(), i => i.Id == token.Id);
+            Assert.Equal((SecretA, "https://example.com/login"), (added.Secret, added.Appurl));
 
             Push(second, "token_delete", token.Id.ToString());
             await AppHarness.WaitUntil(() => actions.Contains(SafeIDConstants.TokenDelete));
@@ -381,8 +382,8 @@ namespace SafeId.Tests
             return app;
         }
 
-        // As AddTokenViewController: LoadData and OnResume, then the manual entry saved; the page then goes back.
-        private static async Task AddTokenAsync(AppHarness app, string secret)
+        // As AddTokenViewController: LoadData and OnResume, then the manual entry (or a link) saved; the page then goes back.
+        private static async Task AddTokenAsync(AppHarness app, string secret, string link = null)
         {
             var count = app.Navigations.Count;
             var addToken = app.Resolve<AddTokenViewModel>();
@@ -391,6 +392,7 @@ namespace SafeId.Tests
             addToken.ShowManualTokenDialogCommand.Execute("show");
             addToken.AccountName = secret.ToLowerInvariant() + "@example.com";
             addToken.SecretKey = secret;
+            addToken.ManualTokenValue = link;
             addToken.SaveTokenCommand.Execute(null);
             await AppHarness.WaitUntil(() => app.Navigations.Count > count);
         }

@@ -118,6 +118,7 @@ namespace Ralmefen.SafeId.Base.Helpers
                 GeneralTokenData generalToken = JsonConvert.DeserializeObject<GeneralTokenData>(generalJson);
                 model.Appicon = generalToken.Appicon;
                 model.Applogo = generalToken.Applogo;
+                model.Appurl = generalToken.Appurl;
                 model.OrganisationId = generalToken.OrganisationId;
                 model.BackgroundColor = generalToken.BackgroundColor;
                 model.TextColor = generalToken.TextColor;
