@@ -315,6 +315,11 @@ namespace SafeId.Tests
             Assert.Null(await cache.GetUser());
             Assert.Null(await cache.GetRemoteTokensList());
             Assert.Null(await second.Resolve<ILocalDatabaseService>().GetKeyValueAsync("ACC_TOKEN_TEMP"));
+
+            // the account page's sync, without the account, ends its busy state
+            var myAccount = second.Resolve<MyAccountViewModel>();
+            await ((IAsyncCommand)myAccount.LoadFromRemoteCommand).ExecuteAsync();
+            Assert.False(myAccount.IsBusy);
         }
 
         [Fact]

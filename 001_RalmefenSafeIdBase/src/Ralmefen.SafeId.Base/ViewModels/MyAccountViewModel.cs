@@ -100,6 +100,12 @@ namespace Ralmefen.SafeId.Base.ViewModels
         {
             IsBusy = true;
             Account userAccount = await _cacheDataService.GetUser();
+            if (userAccount == null)
+            {
+                IsBusy = false;
+                return;
+            }
+
             var cancellationTokenSource = new CancellationTokenSource();
             ApiResponse<Response<Account>> remoteUser = await _restService.Get<Response<Account>>(SettingsProvider.SafeIdApi,
                 $"Accounts/{userAccount.Id}", cancellationTokenSource.Token);
