@@ -178,6 +178,30 @@ namespace SafeId.Tests
         }
 
         [Fact]
+        public async Task TokenFieldsEnteredByHandAreKeptWhole()
+        {
+            var app = await TokenJobSetup.StartWithTokensAsync();
+
+            // AddTokenViewController's fields: a Mobile ID seed (18 digits) with its serial, then a secret with a serial
+            foreach (var (account, serial, secret) in new[] { ("Jane Doe & Co", "12345678", "120009712345678905"), ("bob", "SN#42 & 43", TokenJobSetup.RfcSecret) })
+            {
+                var add = app.Resolve<AddTokenViewModel>();
+                add.LoadData(false);
+                add.OnResume();
+                add.AccountName = account;
+                add.SerialNumber = serial;
+                add.SecretKey = secret;
+                app.Platform.TokenAdded = false;
+                add.SaveTokenCommand.Execute(null);
+                await AppHarness.WaitUntil(() => app.Platform.TokenAdded);
+            }
+
+            var tokens = await app.Resolve<ICacheDataService>().GetTokenList();
+            Assert.Equal("12345678", tokens.Single(i => i.AccountName == "Jane Doe & Co").TkSn);
+            Assert.Equal("SN#42 & 43", tokens.Single(i => i.AccountName == "bob").TkSn);
+        }
+
+        [Fact]
         public async Task TokenThatNeedsThePinIsShownOnlyAfterThePinIsEntered()
         {
             var app = await TokenJobSetup.StartWithTokensAsync(TokenJobSetup.TotpLink + "&tso=" + TokenJobSetup.Tso("pin"));

@@ -106,13 +106,13 @@ namespace Ralmefen.SafeId.Base.ViewModels
                     if (SecretKey.Length == 18 && SecretKey.All(i => char.IsDigit(i)))
                     {
                         //This is likely a serial key of a mobile id profile
-                        value = $"mobileid://www.vendor.example/mobileid/install?sn={SerialNumber}&seed={SecretKey}&accountname={AccountName}";
+                        value = $"mobileid://www.vendor.example/mobileid/install?sn={System.Web.HttpUtility.UrlEncode(SerialNumber)}&seed={SecretKey}&accountname={System.Web.HttpUtility.UrlEncode(AccountName)}";
                     }
                     else
                     {
                         //Fallback to allow a 2FA token url in the data entry fields even though this option has not been made available on the user interface
                         //UriUtil reads the account name back through Uri.LocalPath and then RemoveUrlEncode, so it is escaped for both
-                        value = $"otpauth://totp/{Uri.EscapeDataString(System.Web.HttpUtility.UrlEncode(AccountName))}?tksn={SerialNumber}&secret={SecretKey}";
+                        value = $"otpauth://totp/{Uri.EscapeDataString(System.Web.HttpUtility.UrlEncode(AccountName))}?tksn={System.Web.HttpUtility.UrlEncode(SerialNumber)}&secret={SecretKey}";
                     }
                 }
                 
