@@ -323,6 +323,19 @@ namespace SafeId.Tests
         }
 
         [Fact]
+        public async Task IssuerLogoIsLookedUpUnderTheWholeIssuerName()
+        {
+            using var server = SafeIdServerApp.Start();
+            var app = await StartUnlockedAppAsync(server);
+            await AddTokenAsync(app, SecretA, "otpauth://totp/ada?secret=" + SecretA + "&issuer=GitHub%20%26%20Co");
+            await AddTokenAsync(app, SecretB, "otpauth://totp/bob?secret=" + SecretB + "&issuer=GitHub");
+
+            var tokens = await app.Resolve<ICacheDataService>().GetTokenList();
+            Assert.Null(tokens.Single(i => i.Issuer == "GitHub & Co").Appicon);
+            Assert.Equal("github_icon", tokens.Single(i => i.Issuer == "GitHub").Appicon);
+        }
+
+        [Fact]
         public async Task SigningInWithAnUnknownEmailAndRegisteringATakenOneAreRefused()
         {
             using var server = SafeIdServerApp.Start();

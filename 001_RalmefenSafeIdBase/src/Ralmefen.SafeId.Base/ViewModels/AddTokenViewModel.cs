@@ -582,7 +582,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
             }
 
             var ctx = new System.Threading.CancellationTokenSource();
-            var response = await _restService.Get<WellKnownCompany>(SettingsProvider.SafeIdApi, $"WellKnownCompany?name={nameToLookFor}",
+            var response = await _restService.Get<WellKnownCompany>(SettingsProvider.SafeIdApi, $"WellKnownCompany?name={Uri.EscapeDataString(nameToLookFor)}",
                 ctx.Token, true);
 
             if (string.IsNullOrEmpty(response?.Data?.IconUrl))
