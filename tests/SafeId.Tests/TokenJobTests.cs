@@ -115,6 +115,7 @@ namespace SafeId.Tests
         {
             var app = await TokenJobSetup.StartWithTokensAsync(
                 $"otpauth://totp/ACME:alice?secret={TokenJobSetup.RfcSecret}&issuer=ACME&digits=8&period=60&tksn=SN-42");
+            Assert.Equal(TextProvider.GetValue("token_added"), app.Alerts.Single());
             var list = await TokenJobSetup.LoadListAsync(app);
 
             list.ToolbarItemCommand.Execute("view");

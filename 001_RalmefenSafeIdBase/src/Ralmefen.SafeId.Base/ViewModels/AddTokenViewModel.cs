@@ -551,8 +551,8 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 if (token.TkExp > 0)
                 {
                     message += $". This token will expire on {new DateTime(token.TkExp, DateTimeKind.Utc)}";
-                    PlatformService.ShowInformationMessage(TextProvider.GetValue("action_success"), message);
                 }
+                PlatformService.ShowInformationMessage(TextProvider.GetValue("action_success"), message);
             }
             else
             {
