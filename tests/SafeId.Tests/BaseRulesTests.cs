@@ -115,6 +115,16 @@ namespace SafeId.Tests
         {
             Assert.Equal("invalid_qr_code", UriUtil.DecodeString(null, "https://example.com/?secret=JBSWY3DP", null).ErrorMessage);
             Assert.NotNull(UriUtil.DecodeString(null, "otpauth://totp/ACME:john?issuer=ACME", null).ErrorMessage);
+            Assert.Equal("invalid_qr_code", UriUtil.DecodeString(null, "mobileid://www.vendor.example/mobileid/install?seed=120009712345678905", null).ErrorMessage);
+        }
+
+        [Fact]
+        public void MobileIdSerialPastTheIntRangeIsChecked()
+        {
+            // version 1, check digit of the serial 12345678901, bit mask 00097, seed digits 1234567890, check digit
+            var result = UriUtil.DecodeString(null, "mobileid://www.vendor.example/mobileid/install?sn=12345678901&seed=150009712345678902", null);
+            Assert.Null(result.ErrorMessage);
+            Assert.Equal("12345678901", result.Token.TkSn);
         }
     }
 }

@@ -301,6 +301,13 @@ namespace Ralmefen.SafeId.Base.Util
             TokenModel token = new TokenModel();
 
             token.TkSn = nameValues["sn"];
+            if (!long.TryParse(token.TkSn, out long serialNumber))
+            {
+                return new DecodeTokenModel
+                {
+                    ErrorMessage = "invalid_qr_code"
+                };
+            }
 
             //Follow the Mobile ID QR Code and Deep Link structure and decode the hex string after seed and/or extra are retrieved and decrypted
             try
@@ -322,7 +329,7 @@ namespace Ralmefen.SafeId.Base.Util
                 int seedVer = MobileIdUtils.toTINYINT(seedClear, 0, 1); 
 
                 //TINYINT - 1    - checkSum
-                int checkSumCompare = MobileIdUtils.calcChecksum(int.Parse(token.TkSn), token.TkSn.Length);
+                int checkSumCompare = MobileIdUtils.calcChecksum(serialNumber, token.TkSn.Length);
                 int checkSum = MobileIdUtils.toTINYINT(seedClear, 1, 1);
                 if (checkSum != checkSumCompare)
                     return new DecodeTokenModel
