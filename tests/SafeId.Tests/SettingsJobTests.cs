@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -93,11 +94,14 @@ namespace SafeId.Tests
             var app = await TokenJobSetup.StartWithTokensAsync(
                 TokenJobSetup.TotpLink + "&tso=" + TokenJobSetup.Tso("pin", pinLifeDays: 90, retries: 3, lockoutSeconds: 60, appIdleSeconds: 300));
 
-            // the next run reads the policy back from the app's data
+            // the next run reads the policy back from the app's data; AppPolicyViewController shows what it is told of
             var next = await app.RestartAsync();
             var policy = next.Resolve<AppPolicyViewModel>();
+            var changed = new List<string>();
+            policy.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
             policy.LoadData();
-            await AppHarness.WaitUntil(() => policy.PinPairsValidationRule != null);
+            await AppHarness.WaitUntil(() => changed.Contains(nameof(policy.PinPairsValidationRule)));
+            Assert.Contains(nameof(policy.AppIdleTimetoLock), changed);
 
             var seconds = TextProvider.GetValue("seconds_sim");
             Assert.Equal("3", policy.AppPolicyPinRetry);

@@ -128,6 +128,7 @@ namespace Ralmefen.SafeId.Base.ViewModels
                 OnPropertyChanged(nameof(AppPolicyPinRetry));
                 OnPropertyChanged(nameof(AppPolicyPinLife));
                 OnPropertyChanged(nameof(AppPolicyPinLock));
+                OnPropertyChanged(nameof(AppIdleTimetoLock));
                 OnPropertyChanged(nameof(PinLengthValidationRule));
                 OnPropertyChanged(nameof(PinNumbersValidationRule));
                 OnPropertyChanged(nameof(PinLowerValidationRule));
