@@ -53,7 +53,9 @@ namespace Ralmefen.SafeId.Base.Validation
         {
             this.Value = string.Empty;
             this.Errors.Clear();
+            this.IsValid = true;
             this.OnPropertyChanged(nameof(this.FirstError));
+            this.OnPropertyChanged(nameof(this.Errors));
         }
     }
 }
