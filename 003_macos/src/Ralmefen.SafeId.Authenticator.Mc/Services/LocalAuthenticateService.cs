@@ -29,7 +29,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Services
                         resultCallback.Invoke(false);
                     }
                 });
-                context.EvaluatePolicy(LAPolicy.DeviceOwnerAuthentication, "Please verify yourself", handler);
+                context.EvaluatePolicy(lAPolicy, "Please verify yourself", handler);
                 return true;
             }
 
