@@ -20,6 +20,7 @@ using Ralmefen.SafeId.Base.Models;
 using Ralmefen.SafeId.Base.Services;
 using Ralmefen.SafeId.Base.ViewModels;
 using SkiaSharp;
+using SkiaSharp.Views.Mac;
 using Xunit;
 
 namespace SafeId.Tests
@@ -105,6 +106,60 @@ namespace SafeId.Tests
             login.LoginCommand.Execute(null);
             await AppHarness.WaitUntil(() => root.PerformedSegues.Contains("GridTokenSegue"));
             Assert.DoesNotContain("TokenViewSegue", root.PerformedSegues);
+        }
+
+        [Fact]
+        public async Task CountdownOfAPeriodThatDoesNotDivideAMinuteFollowsItsWindow()
+        {
+            var app = await TokenJobSetup.StartWithTokensAsync(TokenJobSetup.TotpLink.Replace("period=30", "period=45"), TokenJobSetup.TotpLink.Replace("period=30", "period=90"));
+            var list = await TokenJobSetup.LoadListAsync(app);
+
+            // windows of 45 s start with the minute every third minute, of 90 s every second one: a minute where one of them does not
+            await AppHarness.WaitUntil(() => DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 60 % 6 != 0 && DateTime.UtcNow.Second < 50, 75000);
+            foreach (var item in list.TokenList)
+            {
+                // the blue arc of the row's circle is the part of the window still left
+                var view = await TokenJobSetup.ShowCodeViewAsync(new DrawnCodeView(), item, 640, 128);
+                await AppHarness.WaitUntil(() => view.Drawn?.Item3.IsEmpty == false);
+                var (frame, at, timer) = view.Drawn;
+                var period = item.Token.Period;
+                var left = period - at.ToUnixTimeMilliseconds() % (period * 1000) / 1000.0;
+                var offBy = Math.Abs(DrawnCodeView.ArcDegrees(frame, timer) - left / period * 360);
+                offBy = Math.Min(offBy, 360 - offBy);
+                Assert.True(offBy < 20, $"period {period}: arc off by {offBy:0} degrees");
+                await TokenJobSetup.CloseCodeViewAsync(view);
+            }
+        }
+
+        // A row's code view that keeps the last frame it drew, when it drew it and where its timer circle is.
+        private class DrawnCodeView : CircleProgressWithText
+        {
+            public DrawnCodeView() : base(true)
+            {
+            }
+
+            public Tuple<SKBitmap, DateTimeOffset, SKRect> Drawn { get; private set; }
+
+            // The degrees of the timer circle, clockwise from twelve o'clock, drawn in the countdown's blue.
+            public static int ArcDegrees(SKBitmap frame, SKRect timer)
+            {
+                return Enumerable.Range(0, 360).Count(degree =>
+                {
+                    var angle = degree * Math.PI / 180;
+                    var pixel = frame.GetPixel((int)(timer.MidX + timer.Width / 2 * Math.Sin(angle)), (int)(timer.MidY - timer.Height / 2 * Math.Cos(angle)));
+                    return pixel.Blue > 180 && pixel.Red < 120;
+                });
+            }
+
+            protected override void OnPaintSurface(SKPaintSurfaceEventArgs e)
+            {
+                var at = DateTimeOffset.UtcNow;
+                base.OnPaintSurface(e);
+                using (var image = e.Surface.Snapshot())
+                {
+                    Drawn = Tuple.Create(SKBitmap.FromImage(image), at, TimerDimentions);
+                }
+            }
         }
     }
 

@@ -412,7 +412,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
             }
             else
             {
-                countDown = seconds - ((DateTime.UtcNow.Second) % seconds);
+                countDown = seconds - (int)(((DateTime.UtcNow.Ticks - UnixEpochTicks) / TicksToSeconds) % seconds);
                 sweepAngle = ((countDown - (DateTime.UtcNow.Millisecond / 1000f)) / seconds) * 360f;
             }
             GenerateOtp();
