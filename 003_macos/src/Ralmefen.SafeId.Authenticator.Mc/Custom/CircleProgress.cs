@@ -535,7 +535,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
             }
             if (Token.Token.Type == OtpType.Totp)
             {
-                var window = ((DateTime.Now.Ticks - UnixEpochTicks) / TicksToSeconds) / Token.Token.Period;
+                var window = ((DateTime.UtcNow.Ticks - UnixEpochTicks) / TicksToSeconds) / Token.Token.Period;
                 if (window != _lastWindow || _otpText == null)
                 {//Generate the new otp once for every duration
                     _lastWindow = window;
