@@ -446,25 +446,31 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                                             y + (height / 2f) + radius);
                 }
                 //Outer circle but outer most circle
-                canvas.DrawCircle(
-                    new SKPoint(x + width / 2, y + height / 2),
-                    radius,
-                    new SKPaint
-                    {
-                        Style = SKPaintStyle.Stroke,
-                        Color = NSColorHelper.FromHex("#FF9800").ToSKColor(),
-                        StrokeWidth = 2,
-                        StrokeCap = SKStrokeCap.Round,
-                        IsAntialias = true
-                    });
-                canvas.DrawPath(path, new SKPaint
+                using (var circlePaint = new SKPaint
+                {
+                    Style = SKPaintStyle.Stroke,
+                    Color = NSColorHelper.FromHex("#FF9800").ToSKColor(),
+                    StrokeWidth = 2,
+                    StrokeCap = SKStrokeCap.Round,
+                    IsAntialias = true
+                })
+                {
+                    canvas.DrawCircle(
+                        new SKPoint(x + width / 2, y + height / 2),
+                        radius,
+                        circlePaint);
+                }
+                using (var arcPaint = new SKPaint
                 {
                     Style = SKPaintStyle.Stroke,
                     Color = NSColorHelper.FromHex(color).ToSKColor(),
                     StrokeWidth = strokeWidth,
                     StrokeCap = SKStrokeCap.Round,
                     IsAntialias = true
-                });
+                })
+                {
+                    canvas.DrawPath(path, arcPaint);
+                }
             }
             if (Token.Token.OtpDsp > 0)//Draw the sand clock if the user enabled to see the sand clock
             {
@@ -491,14 +497,17 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                     var gap = textSize / 2.5f;
                     path.MoveTo((x + (width / 2)) - radius, y + (height / 2) + gap);
                     path.LineTo((x + (width / 2)) + radius, y + (height / 2) + gap);
-                    canvas.DrawTextOnPath(countDown.ToString("00"), path, SKPoint.Empty, new SKPaint
+                    using (var countDownPaint = new SKPaint
                     {
                         Style = SKPaintStyle.Fill,
                         TextSize = textSize,
                         Color = NSColorHelper.FromHex(AppStyles.GetAppTextColor(AppDelegate.ThemeId)).ToSKColor(),
                         TextAlign = SKTextAlign.Center,
                         IsAntialias = true
-                    });
+                    })
+                    {
+                        canvas.DrawTextOnPath(countDown.ToString("00"), path, SKPoint.Empty, countDownPaint);
+                    }
                 }
             }
             else//HOTP - Svg icon - Refresh

@@ -81,15 +81,16 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Custom
                 centerBottom = new SKPoint(_centerX, _offsetY + _totalHeight + OuterStrokeWidth / 2 - GapWithOutline);
             }
 
-            var fillPaint = new SKPaint
+            using (var fillPaint = new SKPaint
             {
                 Style = SKPaintStyle.StrokeAndFill,
                 Color = NSColorHelper.FromHex(FillColor).ToSKColor(),
                 StrokeWidth = StrokeWidth,
                 IsAntialias = true,
-            };
-
-            canvas.DrawLine(new SKPoint(centerTop.X, centerTop.Y - 3), centerBottom, fillPaint);
+            })
+            {
+                canvas.DrawLine(new SKPoint(centerTop.X, centerTop.Y - 3), centerBottom, fillPaint);
+            }
 
             var animationLength = (_h1 * progress);
             using (var path = new SKPath())
