@@ -91,17 +91,19 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Helpers
                 {
                     try
                     {
-                        var fileData = IO.File.OpenRead(imagePath);
-                        if (fileData != null && fileData.Length > 0)
+                        using (var fileData = IO.File.OpenRead(imagePath))
                         {
-                            var image = NSImage.FromStream(fileData);
-                            fileData.Close();
-                            return image;
-                        }
-                        else
-                        {
-                            fileData.Close();
-                            IO.File.Delete(imagePath);
+                            if (fileData != null && fileData.Length > 0)
+                            {
+                                var image = NSImage.FromStream(fileData);
+                                fileData.Close();
+                                return image;
+                            }
+                            else
+                            {
+                                fileData.Close();
+                                IO.File.Delete(imagePath);
+                            }
                         }
                     }
                     catch (Exception ex)
