@@ -42,7 +42,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc
         #region Methods
         public async override void ViewDidLoad()
         {
-            base.ViewDidAppear();
+            base.ViewDidLoad();
             _platformService.ChangeTitleCallback(TextProvider.GetValue("login"));
             _platformService.ControlMenuItem(false, new List<string>());
             _viewModel.FocusPinCallback = () =>
