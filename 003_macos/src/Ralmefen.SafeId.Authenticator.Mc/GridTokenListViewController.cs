@@ -202,7 +202,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc
                             }
                             catch (Exception ex)
                             {
-
+                                _loggerService.Error("EditPopupFailed", ex);
                             }
                         }
                         else
