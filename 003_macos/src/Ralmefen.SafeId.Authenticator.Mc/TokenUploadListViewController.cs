@@ -145,7 +145,10 @@ namespace Ralmefen.SafeId.Authenticator.Mc
 
 							_tokenEditPopup.AddToView (View);
 						}
-						catch (Exception ex) { }
+						catch (Exception ex)
+						{
+							BaseAppNavigation.Resolve<ILoggerService> ().Error ("EditPopupFailed", ex);
+						}
 					} else {
 						try
 						{
