@@ -214,8 +214,9 @@ public class TokenListViewController : NSViewController
                         _tokenEditPopup.TxtIssuer.StringValue = _viewModel.EditTokenIssuer ?? string.Empty;
                         _tokenEditPopup.AddToView(View);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        BaseAppNavigation.Resolve<ILoggerService>().Error("EditPopupFailed", ex);
                     }
                 }
                 else
