@@ -47,7 +47,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.DataSource
             menuButton.Image = new NSImage(AppDelegate.ThemeId == 1 ? "ic_more_white.png" : "ic_more_black.png");
             menuButton.TranslatesAutoresizingMaskIntoConstraints = false;
 
-            var menuButtonTrailing = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.Trailing, 1, 5);
+            var menuButtonTrailing = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.Trailing, 1, -5);
             var menuButtonCenterY = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.CenterY, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.CenterY, 1, 0);
             var menuButtonWidth  = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.Width, NSLayoutRelation.Equal, 1, 30);
             var menuButtonHeight  = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1, 40);
