@@ -60,7 +60,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.DataSource
             imageView.SetBoundsSize(new CoreGraphics.CGSize(35, 35));
             imageView.TranslatesAutoresizingMaskIntoConstraints = false;
             imageView.ImageScaling = NSImageScale.ProportionallyUpOrDown;
-            var imageTrailing = NSLayoutConstraint.Create(imageView, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, menuButton, NSLayoutAttribute.Leading, 1, 5);
+            var imageTrailing = NSLayoutConstraint.Create(imageView, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, menuButton, NSLayoutAttribute.Leading, 1, -5);
             var imageCenterY = NSLayoutConstraint.Create(imageView, NSLayoutAttribute.CenterY, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.CenterY, 1, 0);
             var imageWidth = NSLayoutConstraint.Create(imageView, NSLayoutAttribute.Width, NSLayoutRelation.Equal, 1, 55);
             var imageHeight = NSLayoutConstraint.Create(imageView, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1, 35);
@@ -78,7 +78,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.DataSource
                 businessImageView.ImageScaling = NSImageScale.ProportionallyDown;
                 cardBackgroundView.AddSubview(businessImageView);
 
-                cardBackgroundView.AddConstraint(NSLayoutConstraint.Create(businessImageView, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, imageView, NSLayoutAttribute.Leading, 1, 5));
+                cardBackgroundView.AddConstraint(NSLayoutConstraint.Create(businessImageView, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, imageView, NSLayoutAttribute.Leading, 1, -5));
                 cardBackgroundView.AddConstraint(NSLayoutConstraint.Create(businessImageView, NSLayoutAttribute.CenterY, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.CenterY, 1, 0));
                 cardBackgroundView.AddConstraint(NSLayoutConstraint.Create(businessImageView, NSLayoutAttribute.Width, NSLayoutRelation.Equal, 1, 35));
                 cardBackgroundView.AddConstraint(NSLayoutConstraint.Create(businessImageView, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1, 35));
@@ -105,7 +105,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.DataSource
 
             var titleLeft = NSLayoutConstraint.Create(tokenName, NSLayoutAttribute.Leading, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.Leading, 1, 5);
             var titleBottom= NSLayoutConstraint.Create(tokenName, NSLayoutAttribute.Bottom, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.CenterY, 1, 5);
-            var titleRight = NSLayoutConstraint.Create(tokenName, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, businessImageView == null ? imageView : businessImageView, NSLayoutAttribute.Leading, 1, 5);
+            var titleRight = NSLayoutConstraint.Create(tokenName, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, businessImageView == null ? imageView : businessImageView, NSLayoutAttribute.Leading, 1, -5);
             var titleHeight = NSLayoutConstraint.Create(tokenName, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1, 18);
             cardBackgroundView.AddSubview(tokenName);
 
@@ -121,7 +121,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.DataSource
 
             var codeLeft = NSLayoutConstraint.Create(tokenCode, NSLayoutAttribute.Leading, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.Leading, 1, 5);
             var codeTop= NSLayoutConstraint.Create(tokenCode, NSLayoutAttribute.Top, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.CenterY, 1, 3);
-            var codeRight = NSLayoutConstraint.Create(tokenCode, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, businessImageView == null ? imageView : businessImageView, NSLayoutAttribute.Leading, 1, 5);
+            var codeRight = NSLayoutConstraint.Create(tokenCode, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, businessImageView == null ? imageView : businessImageView, NSLayoutAttribute.Leading, 1, -5);
 
             var codeHeight = NSLayoutConstraint.Create(tokenCode, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1, 18);
             cardBackgroundView.AddSubview(tokenCode);
