@@ -47,7 +47,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.DataSource
             menuButton.Image = new NSImage(AppDelegate.ThemeId == 1 ? "ic_more_white.png" : "ic_more_black.png");
             menuButton.TranslatesAutoresizingMaskIntoConstraints = false;
 
-            var menuButtonTrailing = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.Trailing, 1, 5);
+            var menuButtonTrailing = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.Trailing, 1, -5);
             var menuButtonCenterY = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.CenterY, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.CenterY, 1, 0);
             var menuButtonWidth  = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.Width, NSLayoutRelation.Equal, 1, 30);
             var menuButtonHeight  = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1, 40);
@@ -66,7 +66,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.DataSource
                 primaryImageView.ImageScaling = NSImageScale.ProportionallyDown;
                 cardBackgroundView.AddSubview(primaryImageView);
 
-                cardBackgroundView.AddConstraint(NSLayoutConstraint.Create(primaryImageView, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, menuButton, NSLayoutAttribute.Leading, 1, 5));
+                cardBackgroundView.AddConstraint(NSLayoutConstraint.Create(primaryImageView, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, menuButton, NSLayoutAttribute.Leading, 1, -5));
                 cardBackgroundView.AddConstraint(NSLayoutConstraint.Create(primaryImageView, NSLayoutAttribute.CenterY, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.CenterY, 1, 0));
                 cardBackgroundView.AddConstraint(NSLayoutConstraint.Create(primaryImageView, NSLayoutAttribute.Width, NSLayoutRelation.Equal, 1, 25));
                 cardBackgroundView.AddConstraint(NSLayoutConstraint.Create(primaryImageView, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1, 25));
@@ -93,7 +93,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.DataSource
 
             var titleLeft = NSLayoutConstraint.Create(tokenName, NSLayoutAttribute.Leading, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.Leading, 1, 5);
             var titleTop= NSLayoutConstraint.Create(tokenName, NSLayoutAttribute.Top, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.Top, 1, 5);
-            var titleRight = NSLayoutConstraint.Create(tokenName, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, GetRightView(menuButton, primaryImageView), NSLayoutAttribute.Leading, 1, 5);
+            var titleRight = NSLayoutConstraint.Create(tokenName, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, GetRightView(menuButton, primaryImageView), NSLayoutAttribute.Leading, 1, -5);
             var titleHeight = NSLayoutConstraint.Create(tokenName, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1, 18);
             cardBackgroundView.AddSubview(tokenName);
 
@@ -107,7 +107,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.DataSource
 
             var codeLeft = NSLayoutConstraint.Create(tokenCode, NSLayoutAttribute.Leading, NSLayoutRelation.Equal, cardBackgroundView, NSLayoutAttribute.Leading, 1, 5);
             var codeTop= NSLayoutConstraint.Create(tokenCode, NSLayoutAttribute.Top, NSLayoutRelation.Equal, tokenName, NSLayoutAttribute.Bottom, 1, 5);
-            var codeRight = NSLayoutConstraint.Create(tokenCode, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, GetRightView(menuButton, primaryImageView), NSLayoutAttribute.Leading, 1, 5);
+            var codeRight = NSLayoutConstraint.Create(tokenCode, NSLayoutAttribute.Trailing, NSLayoutRelation.Equal, GetRightView(menuButton, primaryImageView), NSLayoutAttribute.Leading, 1, -5);
 
             var codeHeight = NSLayoutConstraint.Create(tokenCode, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1, 18);
             cardBackgroundView.AddSubview(tokenCode);
