@@ -48,7 +48,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.DataSource
                 menuButton.Image = new NSImage(AppDelegate.ThemeId == 1 ? "ic_more_white.png" : "ic_more_black.png" );
                 menuButton.TranslatesAutoresizingMaskIntoConstraints = false;
 
-                NSLayoutConstraint menuButtonLeft = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.Right, NSLayoutRelation.Equal, parentBox, NSLayoutAttribute.Right, 1.0f, 5);
+                NSLayoutConstraint menuButtonLeft = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.Right, NSLayoutRelation.Equal, parentBox, NSLayoutAttribute.Right, 1.0f, -5);
                 NSLayoutConstraint menuButtonTop = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.Top, NSLayoutRelation.Equal, parentBox, NSLayoutAttribute.Top, 1.0f, 0);
                 NSLayoutConstraint menuButtonWidth = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.Width, NSLayoutRelation.Equal, 1.0f, 30);
                 NSLayoutConstraint menuButtonHeight = NSLayoutConstraint.Create(menuButton, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1.0f, 40);
@@ -69,7 +69,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.DataSource
                     parentBox.AddConstraint(NSLayoutConstraint.Create(primaryImageView, NSLayoutAttribute.Right, NSLayoutRelation.Equal, parentBox, NSLayoutAttribute.Right, 1.0f, -5));
                 } else
                 {
-                    parentBox.AddConstraint(NSLayoutConstraint.Create(primaryImageView, NSLayoutAttribute.Right, NSLayoutRelation.Equal, menuButton, NSLayoutAttribute.Left, 1.0f, 5));
+                    parentBox.AddConstraint(NSLayoutConstraint.Create(primaryImageView, NSLayoutAttribute.Right, NSLayoutRelation.Equal, menuButton, NSLayoutAttribute.Left, 1.0f, -5));
                 }
                 parentBox.AddConstraint(NSLayoutConstraint.Create(primaryImageView, NSLayoutAttribute.Top, NSLayoutRelation.Equal, parentBox, NSLayoutAttribute.Top, 1.0f, 0));
                 parentBox.AddConstraint(NSLayoutConstraint.Create(primaryImageView, NSLayoutAttribute.Width, NSLayoutRelation.Equal, 1.0f, 25));
@@ -104,7 +104,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.DataSource
                 parentBox.AddConstraint(NSLayoutConstraint.Create(label, NSLayoutAttribute.Right, NSLayoutRelation.Equal, parentBox, NSLayoutAttribute.Right, 1.0f, -5));
             } else
             {
-                parentBox.AddConstraint(NSLayoutConstraint.Create(label, NSLayoutAttribute.Right, NSLayoutRelation.Equal, rightView, NSLayoutAttribute.Left, 1.0f, 5));
+                parentBox.AddConstraint(NSLayoutConstraint.Create(label, NSLayoutAttribute.Right, NSLayoutRelation.Equal, rightView, NSLayoutAttribute.Left, 1.0f, -5));
             }
             parentBox.AddConstraint(NSLayoutConstraint.Create(label, NSLayoutAttribute.Height, NSLayoutRelation.Equal, 1.0f, 18));
 
