@@ -14,5 +14,12 @@ namespace Foundation
         public nint OperatingSystem => (nint)(int)Environment.OSVersion.Platform;
 
         public string OperatingSystemVersionString => Environment.OSVersion.VersionString;
+
+        public NSOperatingSystemVersion OperatingSystemVersion => new NSOperatingSystemVersion { Major = Environment.OSVersion.Version.Major };
+    }
+
+    public struct NSOperatingSystemVersion
+    {
+        public nint Major;
     }
 }

@@ -62,7 +62,7 @@ namespace Ralmefen.SafeId.Authenticator.Mc.Services
 
         public int GetOSVersionCode()
         {
-            return (Int32)NSProcessInfo.ProcessInfo.OperatingSystem;
+            return (Int32)NSProcessInfo.ProcessInfo.OperatingSystemVersion.Major;
         }
 
         public (int width, int height) GetWidthAndHeightFromImageSource(byte[] source)
