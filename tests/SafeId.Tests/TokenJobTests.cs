@@ -111,11 +111,11 @@ namespace SafeId.Tests
         [Fact]
         public async Task CountdownOfAPeriodThatDoesNotDivideAMinuteFollowsItsWindow()
         {
-            var app = await TokenJobSetup.StartWithTokensAsync(TokenJobSetup.TotpLink.Replace("period=30", "period=45"), TokenJobSetup.TotpLink.Replace("period=30", "period=90"));
+            var app = await TokenJobSetup.StartWithTokensAsync(TokenJobSetup.TotpLink.Replace("period=30", "period=45"), TokenJobSetup.TotpLink.Replace("period=30", "period=35"));
             var list = await TokenJobSetup.LoadListAsync(app);
 
-            // windows of 45 s start with the minute every third minute, of 90 s every second one: a minute where one of them does not
-            await AppHarness.WaitUntil(() => DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 60 % 6 != 0 && DateTime.UtcNow.Second < 50, 75000);
+            // windows of 45 s start with the minute every third minute, of 35 s every seventh one: a minute where one of them does not
+            await AppHarness.WaitUntil(() => DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 60 % 21 != 0 && DateTime.UtcNow.Second < 50, 75000);
             foreach (var item in list.TokenList)
             {
                 // the blue arc of the row's circle is the part of the window still left
