@@ -160,14 +160,7 @@ namespace SafeId.Tests
             await AppHarness.WaitUntil(() => keyPage.SendEmailVisible);
 
             // a token that needs the PIN (AddTokenViewController), then the app lock off (SettingsViewController)
-            var add = app.Resolve<AddTokenViewModel>();
-            add.LoadData(false);
-            add.OnResume();
-            add.ShowManualTokenDialogCommand.Execute("show");
-            add.ManualTokenValue = TokenJobSetup.TotpLink + "&tso=" + TokenJobSetup.Tso("pin");
-            var count = app.Navigations.Count;
-            add.SaveTokenCommand.Execute(null);
-            await AppHarness.WaitUntil(() => app.Navigations.Count > count);
+            await AddTokenAsync(app, SecretA, TokenJobSetup.TotpLink + "&tso=" + TokenJobSetup.Tso("pin"));
 
             var settings = await TokenJobSetup.OpenSettingsAsync(app);
             settings.CardItemClickedCommand.Execute("lock_card");
